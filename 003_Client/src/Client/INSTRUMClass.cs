@@ -1,0 +1,4 @@
+namespace Beltetro.LLC.Structures
+{
+	using Beltetro.SerialProtocol;
+}

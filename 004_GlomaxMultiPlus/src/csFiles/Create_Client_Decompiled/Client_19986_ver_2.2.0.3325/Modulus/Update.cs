@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Diagnostics;
+using System.IO;
+using Beltetro.LLC.Client;
+
+using ModulusIISetupCE;
+using UIControls;
+
+namespace Modulus
+{
+	internal class Update
+	{
+		private const string installerPrefix = "Modulus";
+
+		private const string installerID = "SetupCE";
+
+		private const string dialogTitle = "Update";
+
+		private DialogFrm updateDialog;
+
+		private string installerName = string.Empty;
+
+		private bool userUpdate;
+
+		public void ConfirmUpdate(bool user)
+		{
+			userUpdate = user;
+			if (FlashDrive.Detected)
+			{
+				TestUpdates();
+			}
+			else if (user)
+			{
+				WaitForFlash waitForFlash = new WaitForFlash("Update", "");
+				waitForFlash.ShowDialog(TestUpdates);
+			}
+		}
+
+		private void TestUpdates()
+		{
+			if (GetUSBLDFFiles() != null)
+			{
+				if (userUpdate || !LDFCopied())
+				{
+					ldfUpdateOptions();
+					return;
+				}
+			}
+			ConfigSettings.Application.Load();
+			if ((bool)ConfigSettings.Application.GetValue("UserInterface", "LDFUpdate", false))
+			{
+				return;
+			}
+			TestInstaller();
+		}
+
+		private FileInfo[] GetUSBLDFFiles()
+		{
+			DirectoryInfo dir = new DirectoryInfo(FlashDrive.Root);
+			FileInfo[] files = dir.GetFiles("*.ldf");
+			if (files.Length > 0)
+			{
+				return files;
+			}
+			return null;
+		}
+
+		public FileInfo[] GetLDFFiles()
+		{
+			DirectoryInfo dir = new DirectoryInfo(ConfigSettings.ConfigPath);
+			FileInfo[] files = dir.GetFiles("*.ldf");
+			if (files.Length > 0)
+			{
+				return files;
+			}
+			return null;
+		}
+
+		private void ldfUpdateOptions()
+		{
+            updateDialog = new DialogFrm();
+            updateDialog.Show("Update", "Update the firmware?", -1, DialogButtons.OK_CANCEL, cmdUpdate_Action);
+		}
+
+		private bool LDFCopied()
+		{
+			try
+			{
+				string configPath = ConfigSettings.ConfigPath;
+				FileInfo[] uSBLDFFiles = GetUSBLDFFiles();
+				FileInfo[] lDFFiles = GetLDFFiles();
+				FileStream st = uSBLDFFiles[0].OpenRead();
+				using (StreamReader stream = new StreamReader(st))
+				{
+					FileStream st2 = lDFFiles[0].OpenRead();
+					using (StreamReader stream2 = new StreamReader(st2))
+					{
+						for (int i = 0; i < 10; i++)
+						{
+							string strB = stream2.ReadLine();
+							if (stream.ReadLine() != strB)
+							{
+								return false;
+							}
+						}
+					}
+				}
+				return true;
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		private void cmdUpdate_Action(object sender, EventArgs e)
+		{
+			UIManager uIManager = UIManager.Instance();
+			if (updateDialog.DialogResult != DialogResult.OK)
+			{
+				TestInstaller();
+				return;
+			}
+			CopyLDFFiles();
+			ConfigSettings.Application.Load();
+			ConfigSettings.Application.SetValue("UserInterface", "LDFUpdate", true);
+			ConfigSettings.Application.Save();
+			DialogFrm dialogFrm = new DialogFrm();
+			dialogFrm.Show("Update", "To start the firmware update, turn the instrument off, remove USB memory stick, then turn the instrument on.", -1, DialogButtons.NONE, null);
+		}
+
+		private void CopyLDFFiles()
+		{
+			string configPath = ConfigSettings.ConfigPath;
+			FileInfo[] uSBLDFFiles = GetUSBLDFFiles();
+			for (int i = 0; i < uSBLDFFiles.Length; i++)
+			{
+				string destFileName = configPath + "\\" + uSBLDFFiles[i].Name;
+				uSBLDFFiles[i].CopyTo(destFileName, true);
+			}
+		}
+
+		public void FlashStatusHandler(object sender, EventArgs e)
+		{
+			if (Instrument.Status.RunState != RunState.Running && Instrument.Status.RunState != RunState.Updating)
+			{
+				ConfirmUpdate(user: false);
+			}
+		}
+
+		private void TestInstaller()
+		{
+			FileInfo fileInfo = null;
+			DirectoryInfo dir = new DirectoryInfo(FlashDrive.Root);
+			FileInfo[] files = dir.GetFiles("Modulus*.exe");
+			foreach (FileInfo fileInfo2 in files)
+			{
+				if (fileInfo2.Name.IndexOf("SetupCE") > 0)
+				{
+					installerName = fileInfo2.Name;
+					fileInfo = fileInfo2;
+					break;
+				}
+			}
+			if (fileInfo != null)
+			{
+				InstallerOptions(fileInfo);
+			}
+			else if (userUpdate)
+			{
+				NoInstaller();
+			}
+		}
+
+		private void NoInstaller()
+		{
+			UIManager uIManager = UIManager.Instance();
+			uIManager.MessageDialog("Update", "Installer file not found", MessageBoxIcon.Exclamation);
+		}
+
+		private void InstallerOptions(FileInfo installer)
+		{
+			Version installerVersion = GetInstallerVersion(installer);
+			if (NewerVersion(installerVersion) || userUpdate)
+			{
+                string text = "Install software version " + installerVersion + "?";
+				UIManager uIManager = UIManager.Instance();
+				updateDialog = new DialogFrm();
+                updateDialog.Show("Update", text, -1, DialogButtons.OK_CANCEL, cmdInstall_Action);
+			}
+		}
+
+		private bool NewerVersion(Version newVersion)
+		{
+			Version version = new Version("2.2.0.3325");
+			bool result = newVersion > version;
+			return result;
+		}
+
+		private Version GetInstallerVersion(FileInfo installer)
+		{
+			ModulusIISetupCE.FileVersionInfo versionInfo = ModulusIISetupCE.FileVersionInfo.GetVersionInfo(installer.FullName);
+			return new Version(versionInfo.FileVersion);
+		}
+
+		private void cmdInstall_Action(object sender, EventArgs e)
+		{
+			UIManager uIManager = UIManager.Instance();
+			switch (updateDialog.DialogResult)
+			{
+			case DialogResult.OK:
+			{
+				Process.Start(Path.Combine(FlashDrive.Root, installerName), "/auto");
+				Instrument.Dispose();
+				Application.Exit();
+				break;
+			}
+			case DialogResult.Cancel:
+				break;
+			}
+		}
+	}
+}

@@ -1,0 +1,4 @@
+namespace UIControls
+{
+	public enum DialogButtons {Cancel, OK, OKCancel, YesNoCancel, YesNo, None};
+}
