@@ -1,0 +1,80 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using SetupFileBuilder;
+using Xunit;
+
+namespace Modulus.Tests
+{
+    public class SetupCETests
+    {
+        [Fact]
+        public void SetupFileRoundTripAndChecksum()
+        {
+            MemoryStream stream = new MemoryStream();
+            SetupFileWriter writer = new SetupFileWriter(stream);
+            string[] names = { "Protocols\\A.csv", "Protocols\\B.csv", "gen_hlp.txt" };
+            foreach (string name in names)
+            {
+                byte[] data = Encoding.ASCII.GetBytes("data of " + name);
+                writer.BeginWrite(name, data.Length);
+                writer.WriteData(data, 0, data.Length);
+                writer.EndWrite();
+            }
+            byte[] file = stream.ToArray();
+
+            SetupFileReader reader = new SetupFileReader(new MemoryStream(file));
+            string entry;
+            int length;
+            int count = 0;
+            while (reader.BeginRead(out entry, out length))
+            {
+                byte[] buffer = new byte[length];
+                Assert.Equal(length, reader.ReadData(buffer, 0, buffer.Length));
+                reader.EndRead();
+                Assert.Equal(names[count], entry);
+                Assert.Equal("data of " + entry, Encoding.ASCII.GetString(buffer));
+                count++;
+            }
+            Assert.Equal(names.Length, count);
+
+            file[file.Length - 8] ^= 0x55;
+            reader = new SetupFileReader(new MemoryStream(file));
+            for (int i = 0; i < names.Length - 1; i++)
+            {
+                reader.BeginRead(out entry, out length);
+                reader.ReadData(new byte[length], 0, length);
+                reader.EndRead();
+            }
+            reader.BeginRead(out entry, out length);
+            reader.ReadData(new byte[length], 0, length);
+            Assert.Throws<FormatException>(() => reader.EndRead());
+        }
+
+        [Fact]
+        public void InstallerOffWindowsCEShowsInstructionsAndExits()
+        {
+            MethodInfo main = typeof(ModulusIISetupCE.SetupForm).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            Thread thread = UiHelper.StartUi(delegate { main.Invoke(null, new object[] { new string[0] }); });
+            Form box = UiHelper.WaitForForm(delegate(Form f) { return f.Text == "Glomax Multi Plus Embedded Software"; });
+            string text = UiHelper.FieldText(box, "thumb drive");
+            Assert.Contains("copy this file to a USB", text);
+            Assert.Contains("Version:\t2.2.0 (Rev 3325)", text);
+            box.Invoke(new MethodInvoker(box.Close));
+            Assert.True(thread.Join(5000));
+        }
+
+        [Fact]
+        public void VersionInfoCarriesTheVersion()
+        {
+            string path = typeof(VersionInfo).Assembly.Location;
+            System.Diagnostics.FileVersionInfo info = System.Diagnostics.FileVersionInfo.GetVersionInfo(path);
+            Assert.Equal("2.2.0.3325", info.FileVersion);
+            Assert.Equal("2.2.0 (Rev 3325)", info.Comments);
+        }
+    }
+}
