@@ -59,13 +59,14 @@ namespace Modulus.Tests
         public void InstallerOffWindowsCEShowsInstructionsAndExits()
         {
             MethodInfo main = typeof(ModulusIISetupCE.SetupForm).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
-            Thread thread = UiHelper.StartUi(delegate { main.Invoke(null, new object[] { new string[0] }); });
+            ManualResetEvent exited = new ManualResetEvent(false);
+            UiHelper.Begin(delegate { main.Invoke(null, new object[] { new string[0] }); exited.Set(); });
             Form box = UiHelper.WaitForForm(delegate(Form f) { return f.Text == "Glomax Multi Plus Embedded Software"; });
             string text = UiHelper.FieldText(box, "thumb drive");
             Assert.Contains("copy this file to a USB", text);
             Assert.Contains("Version:\t2.2.0 (Rev 3325)", text);
-            box.Invoke(new MethodInvoker(box.Close));
-            Assert.True(thread.Join(5000));
+            UiHelper.Run(box.Close);
+            Assert.True(exited.WaitOne(5000));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -9,29 +10,105 @@ using Xunit;
 namespace Modulus.Tests
 {
     /// <summary>
-    /// Runs a modal piece of the program on its own UI thread and finds the form it opens.
+    /// One UI thread for all tests: runs code on it, finds the forms it opens and touches controls
+    /// the way the touch screen does (mouse down and up at a point).
     /// </summary>
     public static class UiHelper
     {
-        public static Thread StartUi(ThreadStart start)
+        private static Form host;
+
+        public static Form Host
         {
-            Thread thread = new Thread(start);
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.IsBackground = true;
-            thread.Start();
-            return thread;
+            get
+            {
+                if (host == null)
+                {
+                    ManualResetEvent ready = new ManualResetEvent(false);
+                    Thread thread = new Thread(delegate()
+                    {
+                        host = new Form();
+                        host.ClientSize = new Size(640, 480);
+                        host.Load += delegate { ready.Set(); };
+                        Application.Run(host);
+                    });
+                    thread.SetApartmentState(ApartmentState.STA);
+                    thread.IsBackground = true;
+                    thread.Start();
+                    ready.WaitOne();
+                }
+                return host;
+            }
+        }
+
+        public static void Run(MethodInvoker action)
+        {
+            Host.Invoke(action);
+        }
+
+        public static T Run<T>(Func<T> function)
+        {
+            return (T)Host.Invoke(function);
+        }
+
+        /// <summary>Starts a call that shows a modal form; returns at once.</summary>
+        public static void Begin(MethodInvoker action)
+        {
+            Host.BeginInvoke(action);
         }
 
         public static Form WaitForForm(Predicate<Form> match)
         {
             for (int i = 0; i < 200; i++)
             {
-                foreach (Form form in Application.OpenForms)
-                    if (form.Visible && match(form))
-                        return form;
+                Form found = Run(delegate
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (form.Visible && match(form))
+                            return form;
+                    return (Form)null;
+                });
+                if (found != null)
+                    return found;
                 Thread.Sleep(50);
             }
             throw new TimeoutException("form did not open");
+        }
+
+        public static void Touch(Control control, int x, int y)
+        {
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+            Run(delegate
+            {
+                Call(control, "OnMouseDown", e);
+                Call(control, "OnMouseUp", e);
+            });
+        }
+
+        public static void Touch(Control control)
+        {
+            Touch(control, control.Width / 2, control.Height / 2);
+        }
+
+        public static object Call(object target, string method, params object[] args)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                MethodInfo info = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                    return info.Invoke(target, args);
+            }
+            throw new MissingMethodException(target.GetType().Name, method);
+        }
+
+        public static object Field(object target, string name)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                    return info.GetValue(target);
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
         }
 
         public static string FieldText(object target, string part)
@@ -40,6 +117,20 @@ namespace Modulus.Tests
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
                     if (field.FieldType == typeof(string) && ((string)field.GetValue(target) ?? "").Contains(part))
                         return (string)field.GetValue(target);
+            return null;
+        }
+
+        /// <summary>Finds a button by its text among a control's children.</summary>
+        public static T Find<T>(Control parent, string text) where T : Control
+        {
+            foreach (Control child in parent.Controls)
+            {
+                if (child is T && child.Text == text)
+                    return (T)child;
+                T inner = Find<T>(child, text);
+                if (inner != null)
+                    return inner;
+            }
             return null;
         }
     }

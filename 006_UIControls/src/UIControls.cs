@@ -280,6 +280,15 @@ namespace UIControls
 					CreateOKButton(middleBtnLeft);
 					CreateCancelButton(rightBtnLeft);
 					break;
+				case DialogButtons.Close:
+					cmdCancel = CreateButton(rightBtnLeft, false, buttonFont, "Close", new System.EventHandler(cmdCancel_Action));
+					break;
+				case DialogButtons.Single:
+					CreateCancelButton((Width - buttonWidth) / 2);
+					break;
+				case DialogButtons.None:
+				case DialogButtons.UserMessage:
+					break;
 			}
 		}
 

@@ -61,9 +61,13 @@ namespace Beltetro.DirectIO
 				Wait (duration);
 				TurnOff ();
 			}
-			else
+			else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
 				Win32.Beep (frequency, duration);
+			}
+			else
+			{
+				Console.Beep (frequency, duration);
 			}
 		}
 

@@ -80,7 +80,8 @@ namespace UIControls
 				sysTime.minute = (ushort)clock.Minute;
 				sysTime.second = (ushort)clock.Second;
 
-				SetLocalTime(ref sysTime);
+				if (Environment.OSVersion.Platform == PlatformID.WinCE)
+					SetLocalTime(ref sysTime);
 
 				if (changedHandler != null)
 					changedHandler(this, new EventArgs());

@@ -205,7 +205,7 @@ namespace UIControls
             // Check first if file exists.
             if (fileInfo.GetLength(0) > 0)
             {
-                string str = fileInfo[0].DirectoryName + "\\" + newName + ".csv";
+                string str = Path.Combine(fileInfo[0].DirectoryName, newName + ".csv");
                 fileInfo[0].MoveTo(str);
                 CreateFileList(-1);
                 ShowCurrentFile(newName);

@@ -1,4 +1,4 @@
 namespace UIControls
 {
-	public enum DialogButtons {Cancel, OK, OKCancel, YesNoCancel, YesNo, None};
+	public enum DialogButtons {Cancel, OK, OKCancel, YesNoCancel, YesNo, None, Close, Single, UserMessage};
 }
