@@ -17,6 +17,12 @@ namespace Modulus.Tests
     {
         private static Form host;
 
+        static UiHelper()
+        {
+            // Mono's X input method support crashes now and then when several forms open on Xvfb
+            Environment.SetEnvironmentVariable("MONO_WINFORMS_XIM_STYLE", "disabled");
+        }
+
         public static Form Host
         {
             get

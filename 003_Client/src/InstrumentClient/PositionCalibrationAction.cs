@@ -188,28 +188,16 @@ namespace Beltetro.LLC.Client
         /// </summary>
         private Rectangle GetSurroundingRect(ArrayList points)
         {
-            Rectangle rect = Rectangle.FromLTRB(int.MaxValue, int.MaxValue, int.MinValue, int.MinValue);
+            int left = int.MaxValue, top = int.MaxValue, right = int.MinValue, bottom = int.MinValue;
             foreach (Point p in points)
             {
-                if (p.X < rect.X)
-                {
-                    rect.X = p.X;
-                }
-                if (p.X > rect.Right)
-                {
-                    rect.Width = p.X - rect.X;
-                }
-                if (p.Y < rect.Y)
-                {
-                    rect.Y = p.Y;
-                }
-                if (p.Y > rect.Bottom)
-                {
-                    rect.Height = p.Y - rect.Y;
-                }
+                left = Math.Min(left, p.X);
+                right = Math.Max(right, p.X);
+                top = Math.Min(top, p.Y);
+                bottom = Math.Max(bottom, p.Y);
             }
 
-            return rect;
+            return Rectangle.FromLTRB(left, top, right, bottom);
         }
 
         /// <summary>

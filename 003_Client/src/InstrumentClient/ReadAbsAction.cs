@@ -72,14 +72,14 @@ namespace Beltetro.LLC.Client
                                 MoveToPos(Beltetro.LLC.Structures.PlateTargets.Steps, scanPoint.row, scanPoint.col);
                                 int readCount = StartOperation(new System.Collections.BitArray(new bool[] { false }), absProtocol);
 
+                                if (readCount == 0)
+                                {
+                                    readCount = 1;
+                                }
                                 // If ABS Protocol is in dual clear mode with 2 exposures the total read count must be adjusted
                                 if (absProtocol.flt1 > 0 && absProtocol.flt2 > 0)
                                 {
                                     readCount *= 2;
-                                }
-                                if (readCount == 0)
-                                {
-                                    readCount = 1;
                                 }
                                 totalReadResult++;
 

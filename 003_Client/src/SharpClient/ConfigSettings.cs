@@ -144,12 +144,16 @@ namespace Beltetro.LLC.Client
                 settingValue = this.dataSet.Tables[sectionName].Rows[0][settingName];
 				if (settingValue != null && settingType != null)
 				{
-					settingValue = Convert.ChangeType(settingValue, settingType, CultureInfo.InvariantCulture);
+					if (settingType.IsEnum)
+						settingValue = Enum.Parse(settingType, settingValue.ToString());
+					else
+						settingValue = Convert.ChangeType(settingValue, settingType, CultureInfo.InvariantCulture);
 				}
 				return settingValue;
 			}
 			catch
 			{
+				settingValue = null;
 			}
 			return settingValue;
 		}

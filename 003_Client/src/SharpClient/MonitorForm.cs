@@ -129,9 +129,13 @@ namespace Beltetro.LLC.Client
                 {
                     return WinCE.GetCapture();
                 }
-                else
+                else if (Environment.OSVersion.Platform == PlatformID.Win32NT)
                 {
                     return Win32.GetCapture();
+                }
+                else
+                {
+                    return IntPtr.Zero;
                 }
             }
             finally
@@ -175,6 +179,10 @@ namespace Beltetro.LLC.Client
 
                         monitorTextBox.ScrollToCaret();
                         monitorTextBox.Update();
+                    }
+                    else
+                    {
+                        monitorTextBox.AppendText(text);
                     }
                 }
             }

@@ -14,7 +14,7 @@ namespace Beltetro.LLC.Client
 		private bool multiReadsPerWell;
         private InstrumentCallback readCallback;
 
-		public ReadFluoAction(int headIndex, BitArray plateMap, Beltetro.LLC.Structures.PROT_FLUO fluoProtocol, bool multiReadsPerWell, Beltetro.LLC.InstrumentCallback readCallback)
+		public ReadFluoAction(int headIndex, BitArray plateMap, Beltetro.LLC.Structures.PROT_FLUO fluoProtocol, bool multiReadsPerWell, Beltetro.LLC.Client.InstrumentCallback readCallback)
 		{
 			this.headIndex = headIndex;
 			this.plateMap = new BitArray(plateMap);
@@ -68,14 +68,14 @@ namespace Beltetro.LLC.Client
 
 								int readResults = StartOperation(singleWellPlateMask, this.fluoProtocol);
 
+								if (readResults == 0)
+								{
+									readResults = 1;
+								}
 								if ((fluoProtocol.vj1 > 0) && (fluoProtocol.vj2 > 0))
 								{
 									// we have Flash 1 and 2
 									readResults = readResults * 2;		// 2 results to expect per run
-								}
-								if (readResults == 0)
-								{
-									readResults = 1;
 								}
 									
 								totalReadResult++;
@@ -92,15 +92,15 @@ namespace Beltetro.LLC.Client
 
 				int readResults = StartOperation(plateMap, this.fluoProtocol);
 				
+				if (readResults == 0)
+				{
+					readResults = 1;
+				}
+
 				if ((fluoProtocol.vj1 > 0) && (fluoProtocol.vj2 > 0))
 				{
 					// we have Flash 1 and 2
 					readResults = readResults*2;		// 2 results to expect per run
-				}
-
-				if (readResults == 0)
-				{
-					readResults = 1;
 				}
 
 				ReadResults(readResults, false, readCallback);

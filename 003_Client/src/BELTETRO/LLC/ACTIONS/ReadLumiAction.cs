@@ -14,7 +14,7 @@ namespace Beltetro.LLC.Client
 		private bool multiReadsPerWell;
         private InstrumentCallback readCallback;
 
-		public ReadLumiAction(int headIndex, BitArray plateMap, Beltetro.LLC.Structures.PROT_LUMI lumiProtocol, bool multiReadsPerWell, Beltetro.LLC.InstrumentCallback readCallback)
+		public ReadLumiAction(int headIndex, BitArray plateMap, Beltetro.LLC.Structures.PROT_LUMI lumiProtocol, bool multiReadsPerWell, Beltetro.LLC.Client.InstrumentCallback readCallback)
 		{
 			this.headIndex = headIndex;
 			this.plateMap = new BitArray(plateMap);
@@ -66,14 +66,14 @@ namespace Beltetro.LLC.Client
 
 								int readResults = StartOperation(singleWellPlateMask, this.lumiProtocol);
 
+								if (readResults == 0)
+								{
+									readResults = 1;
+								}
 								if ((lumiProtocol.ti1 > 0) && (lumiProtocol.ti2 > 0))
 								{
 									// we have Flash 1 and 2
 									readResults = readResults*2;		// 2 results to expect per run
-								}
-								if (readResults == 0)
-								{
-									readResults = 1;
 								}
 
 								totalReadResult++;
