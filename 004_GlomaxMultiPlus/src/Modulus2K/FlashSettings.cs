@@ -13,7 +13,7 @@ namespace Modulus
 				if(	advSettings == null )
 				{
 					bool detected = FlashDrive.Detected;	// in case it's gone
-					string advancedPath = Path.Combine(FlashDrive.Root, @"Modulus Microplate\ConfigSettings.xml");
+					string advancedPath = Path.Combine(Path.Combine(FlashDrive.Root, "Modulus Microplate"), "ConfigSettings.xml");
 					advSettings = new ConfigSettings(advancedPath);
 				}
 			return advSettings;

@@ -5,7 +5,6 @@ namespace Modulus
 	using System.ComponentModel;
 	using System.Resources;
 	using System.Windows.Forms;
-	using CSI;
 	using UIControls;
 
 	public class Guide : System.Windows.Forms.Form

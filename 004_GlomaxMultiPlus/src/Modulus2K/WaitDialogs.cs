@@ -2,7 +2,6 @@ namespace Modulus
 {
 	using System;
 	using System.Windows.Forms;
-	using CSI;
 	using UIControls;
 	using Beltetro.LLC.Client;
 

@@ -54,7 +54,7 @@ namespace Modulus
 		private UIControls.TouchButton CreateButton(string label, int width)
 		{
 			UIControls.TouchButton tb = new UIControls.TouchButton();
-			tb.Activation = UIControls.TouchButton.ActivationState.ImmediateAndNotify;
+			tb.Activation = UIControls.TouchButton.ActivationState.OnPress;
 			tb.Momentary = true;
 			tb.Size = new Size(width, this.skinPanel.Height);
 			tb.Text = label;

@@ -324,7 +324,20 @@ namespace Modulus
 
 		}
 
-	
+		// Show the settings already made for an injector beside their names in the progress list
+		private void SetInjectorResults(int completed, InjectorID row)
+		{
+			InjectorID injector = row;
+			if (!RunWizard.Protocol.GetInject(InjectorID.Left))
+				injector = InjectorID.Right;
+
+			string[] values = {
+				RunWizard.Protocol.GetVolume(injector) + " " + Guide.Resources.GetString("microliter"),
+				RunWizard.Protocol.GetDelay(injector) + " s",
+				RunWizard.Protocol.GetIntegrationTime(injector) + " s" };
+			for (int i = 0; i < Math.Min(completed, subItemCount); i++)
+				subValues[(int)row][i] += " " + values[i];
+		}
 
         public override string[] GetSubTitles(bool preActive)
         {

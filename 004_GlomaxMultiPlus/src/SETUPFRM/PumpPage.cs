@@ -85,7 +85,7 @@ namespace Modulus.InjectorSetup
 						{
 							DialogFrm f = new DialogFrm();
 							f.MessageIcon = System.Windows.Forms.MessageBoxIcon.Error;
-							f.Show("Instrument Problem", "No tray in instrument", -1, DialogButtons.Ok, null);
+							f.Show("Instrument Problem", "No tray in instrument", -1, DialogButtons.OK, null);
 						}
 						else
 						{
@@ -494,7 +494,7 @@ namespace Modulus.InjectorSetup
 				f.MessageIcon = System.Windows.Forms.MessageBoxIcon.Warning;
 				f.Show("Flush Cycles Error", 
 					String.Format("Changed {0} to {1}\r\n\r\nRange 1 - 9 cycles", le.EditValue, le.ReplaceValue),
-					DialogButtons.Ok, null);
+					DialogButtons.OK, null);
 			}
 		}
 		protected override void SetSubTitles()
@@ -583,6 +583,34 @@ namespace Modulus.InjectorSetup
 				case ActionOptions.purge:
 					this.subValues = null;
 				break;
+			}
+		}
+
+		// Show how far the action has come beside the steps in the progress list
+		private void SetResultStrings()
+		{
+			SetSubValues();
+			switch (SetupWizard.Actions)
+			{
+				case ActionOptions.prime:
+					if (primeCompleted)
+						subValues[0][1] += ": " + SetupWizard.GetResString("completed");
+					break;
+				case ActionOptions.flush:
+					if (SetupWizard.FlushType == FlushOptions.standard)
+					{
+						for (int i = 0; i < stdFlushCompleted.Length; i++)
+							if (SubPageIndex > i + 1 || stdFlushCompleted[i])
+								subValues[0][i + 1] += ": " + StdFlushResult(i);
+					}
+					else
+					{
+						if (SubPageIndex > 1)
+							subValues[0][1] += ": " + SetupWizard.FlushCycles;
+						if (customFlushesCompleted > 0)
+							subValues[0][2] += ": " + CustomFlushResult();
+					}
+					break;
 			}
 		}
 

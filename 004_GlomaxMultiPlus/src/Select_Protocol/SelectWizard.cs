@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Resources;
 using System.Reflection;
 using log4net;
-using WizNamespace;
 using UIControls;
 
 namespace Modulus.SelectProtocol

@@ -182,7 +182,7 @@ namespace Modulus
 							{
 								throw new InvalidOperationException("No Plate Detected");
 							}
-							instrumentClient.MovePlate(PlateTargets.ReaderCenter, 3, 4);
+							instrumentClient.MovePlate(PlateTargets.Injector, 3, 4);
 							Instrument.PumpStatus(RunState.Running);
 						}
 

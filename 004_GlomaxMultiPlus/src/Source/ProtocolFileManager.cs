@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 using log4net;
 
-using Modulus.UIControls;
+using UIControls;
 using Beltetro.LLC.Client;
 
 namespace Modulus
@@ -309,6 +309,8 @@ namespace Modulus
             
             string company = (string) Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Global", "Company", "Valvabex");
 			string drive = "Hard Disk";
+			if (Environment.OSVersion.Platform != PlatformID.WinCE)
+				drive = Path.Combine(Beltetro.LLC.Client.ConfigSettings.ConfigPath, drive);	// beside the program off Windows CE
 			string product = (string)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Global", "Product", "Glomax Multi Plus Data");
             string dataPath = Path.Combine(drive, product);
 

@@ -258,7 +258,7 @@ namespace Modulus
 
 					f0.ShowOnTop("Position Calibration", "Calibrating instrument. Please wait...", -1, UIControls.DialogButtons.UserMessage, null);
 
-					Beltetro.LLC.Structures.PLATE_REF findPos = PositionCalibration(Beltetro.LLC.Structures.PlateTargets.FLUO, row, col, p, grids, steps);
+					Beltetro.LLC.Structures.PLATE_REF findPos = PositionCalibration(Beltetro.LLC.Structures.PlateTargets.Fluo, row, col, p, grids, steps);
 
 					if (findPos == null)
 						throw new InvalidOperationException("Calibration failed. Please replace filter.");
@@ -334,7 +334,7 @@ namespace Modulus
 						findPos.rl = 0;
 						findPos.cl = 0;
 
-						PositionCalibration(Beltetro.LLC.Structures.PlateTargets.FLUO, 0, 0, findPos, 0, 0);
+						PositionCalibration(Beltetro.LLC.Structures.PlateTargets.Fluo, 0, 0, findPos, 0, 0);
 					}
 					catch
 					{
@@ -445,7 +445,7 @@ namespace Modulus
 
 					f0.ShowOnTop("Position Calibration", "Calibrating instrument. Please wait...", -1, UIControls.DialogButtons.UserMessage, null);
 
-					Beltetro.LLC.Structures.PLATE_REF findPos = PositionCalibration(Beltetro.LLC.Structures.PlateTargets.ABSORBANCE, row, col, p, grids, steps);
+					Beltetro.LLC.Structures.PLATE_REF findPos = PositionCalibration(Beltetro.LLC.Structures.PlateTargets.Abs, row, col, p, grids, steps);
 
 					if (findPos == null)
 						throw new InvalidOperationException("Calibration failed.");
@@ -518,7 +518,7 @@ namespace Modulus
 						findPos.cf = 0;
 						findPos.rl = 0;
 						findPos.cl = 0;
-						PositionCalibration(Beltetro.LLC.Structures.PlateTargets.ABSORBANCE, 0, 0, findPos, 0, 0);
+						PositionCalibration(Beltetro.LLC.Structures.PlateTargets.Abs, 0, 0, findPos, 0, 0);
 					}
 					catch
 					{
@@ -630,7 +630,7 @@ namespace Modulus
 
 					f0.ShowOnTop("Position Calibration", "Calibrating instrument. Please wait...", -1, UIControls.DialogButtons.UserMessage, null);
 
-					Beltetro.LLC.Structures.PLATE_REF findPos = PositionCalibration(Beltetro.LLC.Structures.PlateTargets.LUMINESCENCE, row, col, p, grids, steps);
+					Beltetro.LLC.Structures.PLATE_REF findPos = PositionCalibration(Beltetro.LLC.Structures.PlateTargets.LPMT, row, col, p, grids, steps);
 
 					if (findPos == null)
 						throw new InvalidOperationException("Calibration failed.");
@@ -703,7 +703,7 @@ namespace Modulus
 						findPos.cf = 0;
 						findPos.ra = 0;
 						findPos.ca = 0;
-						PositionCalibration(Beltetro.LLC.Structures.PlateTargets.LUMINESCENCE, 0, 0, findPos, 0, 0);
+						PositionCalibration(Beltetro.LLC.Structures.PlateTargets.LPMT, 0, 0, findPos, 0, 0);
 					}
 					catch
 					{
@@ -1636,14 +1636,14 @@ namespace Modulus
                 }
 
                 // Define shake parameters
-				targetValue = Beltetro.LLC.Structures.PlateTargets.HORIZONTAL;
+				targetValue = Beltetro.LLC.Structures.PlateTargets.ShakerLinX;
 				switch (protocol.ShakeType)
 				{
 					case ShakeTypes.Linear:
-						targetValue = Beltetro.LLC.Structures.PlateTargets.HORIZONTAL;
+						targetValue = Beltetro.LLC.Structures.PlateTargets.ShakerLinX;
 						break;
 					case ShakeTypes.Orbital:
-						targetValue = Beltetro.LLC.Structures.PlateTargets.CIRCULAR;
+						targetValue = Beltetro.LLC.Structures.PlateTargets.ShakerOrb;
 						break;
 					default:
 						throw new InvalidOperationException();
@@ -2115,7 +2115,7 @@ namespace Modulus
 				lock (currentStatus)
 				{
 					instrumentClient.EndReadFluo();
-					instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.ABSOLUTE, 700, 700,
+					instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.Steps, 700, 700,
 						new Beltetro.LLC.Client.InstrumentCallback(PlateMoveComplete));
 				}
 			}
@@ -2187,7 +2187,7 @@ namespace Modulus
 				lock (currentStatus)
 				{
 					instrumentClient.EndReadLumi();
-					instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.ABSOLUTE, 700, 700,
+					instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.Steps, 700, 700,
 						new Beltetro.LLC.Client.InstrumentCallback(PlateMoveComplete));
 				}
 			}
@@ -2216,7 +2216,7 @@ namespace Modulus
 			try
 			{
 				instrumentClient.EndMovePlate();
-				instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.PNSWITCH, 0, 0,
+				instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.Home, 0, 0,
 					new Beltetro.LLC.Client.InstrumentCallback(ReadHomeComplete));
 			}
 			catch (Exception e)
@@ -2322,7 +2322,7 @@ namespace Modulus
 				lock (currentStatus)
 				{
 					instrumentClient.EndReadAbs();
-					instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.ABSOLUTE, 700, 700,
+					instrumentClient.BeginMovePlate(Beltetro.LLC.Structures.PlateTargets.Steps, 700, 700,
 						new Beltetro.LLC.Client.InstrumentCallback(PlateMoveComplete));
 				}
 			}

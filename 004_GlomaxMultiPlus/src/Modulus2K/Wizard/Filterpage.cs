@@ -2,7 +2,6 @@ namespace Modulus
 {
 	using System.Windows.Forms;
 
-	using CSI;
 	using UIControls;
 
 	public class Filterpage : RadioWizPage

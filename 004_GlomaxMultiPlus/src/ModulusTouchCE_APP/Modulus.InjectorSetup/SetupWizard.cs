@@ -5,12 +5,10 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using UIControls;
-using Instrument;
-using Log4NetLogging;
 
 namespace Modulus.InjectorSetup
 {
-	public enum InjectorOptions { injector1 = 1, injector2, both } ;
+	public enum InjectorOptions { injector1 = 1, injector2, bothInjectors } ;
 	public enum ActionOptions { prime = 1, flush, purge } ;
 	public enum FlushOptions { standard, custom } ;
 
@@ -121,7 +119,7 @@ namespace Modulus.InjectorSetup
 
 		private static void cmdDoor_Action(object sender, System.EventArgs e)
 		{
-			Instrument.Instrument.CloseDoor(!Instrument.Instrument.Status.DoorClosed);
+			Instrument.CloseDoor(!Instrument.Status.DoorClosed);
 		}
 
 		protected override void PageChanged()

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using UIControls;
-using Instrument;
 
 namespace Modulus
 {
@@ -64,7 +63,7 @@ namespace Modulus
 			UIManager ui = UIManager.Instance();
 			Protocol protocol = ui.CurrentProtocol;
 			protocol.WellMap = ui.PlatePad.WellMap;
-			if (protocol.Type == OperationType.Endpoint)
+			if (protocol.Type == OperationType.Absorbance)
 			{
 				protocol.ReferenceWellMap = ui.PlatePad.ReferenceWellMap;
 			}
@@ -96,7 +95,7 @@ namespace Modulus
 				Dialog Dialog = new Dialog("Dialog.png");
 				DialogFrm DialogFrm = new DialogFrm(Dialog);
 				DialogFrm.MessageIcon = MessageBoxIcon.Exclamation; 
-				if (protocol.Type == OperationType.Endpoint && protocol.ValuesPerWell == 2)
+				if (protocol.Type == OperationType.Absorbance && protocol.ValuesPerWell == 2)
 				{
 					DialogFrm.Show("MultiScanning",
 						"Dual wavelength will be disabled",
@@ -176,7 +175,7 @@ namespace Modulus
 			UIManager ui = UIManager.Instance();
 			ui.PlatePad.WellCount = protocol.PlateColumns * protocol.PlateRows;
 			ui.PlatePad.WellMap = protocol.WellMap;
-			if (protocol.Type == OperationType.Endpoint)
+			if (protocol.Type == OperationType.Absorbance)
 			{
 				ui.PlatePad.ReferenceWellMap = protocol.ReferenceWellMap;
 			}
@@ -324,7 +323,7 @@ namespace Modulus
 				case DialogResult.Yes:
 					break;
 				case DialogResult.No:
-					Instrument.Instrument.CloseDoor(false);
+					Instrument.CloseDoor(false);
 					break;
 			}
 		}
@@ -367,7 +366,7 @@ namespace Modulus
 		public void UpdateScanningSettings(Protocol protocol)
 		{
 			cmdScanning.State = protocol.MultiReadsPerWell;
-			if (protocol.PlateColumns == 12 || protocol.PlateColumns == 24 || Instrument.Instrument.Busy)
+			if (protocol.PlateColumns == 12 || protocol.PlateColumns == 24 || Instrument.Busy)
 			{
 				cmdScanning.InActive = true;
 			}

@@ -403,7 +403,7 @@ namespace Modulus
                 {
                     downloadDialog.ForceClose();
                 }
-                mgr.Dialog.Show("Update", "Firmware update complete, turn instrument off then on", DialogButtons.Close);
+                mgr.Dialog.Show("Update", "Firmware update complete, turn instrument off then on", DialogButtons.Close, null);
             }
             else
             {
@@ -505,7 +505,7 @@ namespace Modulus
             FileInfo[] LDFFiles = ugh.GetLDFFiles();
             if (LDFFiles == null)
             {
-                dialog.Show("Update", "No LDF files found to update", -1, DialogButtons.Ok);
+                dialog.Show("Update", "No LDF files found to update", -1, DialogButtons.OK, null);
                 ConfigSettings.Application.SetValue("UserInterface", "LDFUpdate", false);
                 ConfigSettings.Application.Save();
                 Instrument.Initialize();

@@ -63,7 +63,7 @@ namespace Modulus
 		private TouchButton CreateTabButton(string label)
 		{
 			TouchButton touchButton = new TouchButton();
-			touchButton.Activation		= TouchButton.ActivationState.Bright;
+			touchButton.Activation		= TouchButton.ActivationState.OnPress;
 			touchButton.DownTextColor	= Color.Black;
 			touchButton.TextDownOffset  = new Point(0,1);
 			touchButton.Momentary		= false;

@@ -26,7 +26,7 @@ namespace Modulus {
             PostLabel = "";
             Text = mainLabel;
             SettingLocation = location;
-            Activation = ActivationState.Momentary;
+            Activation = ActivationState.OnRelease;
             Momentary = true;
             Notify = false;
             Art = new UIControls.TouchButtonArt("WizMainNormal.png", "WizMainDown.png");

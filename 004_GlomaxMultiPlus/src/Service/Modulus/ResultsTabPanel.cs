@@ -5,8 +5,6 @@ namespace Modulus {
     using System.Windows.Forms;
     using log4net;
     using UIControls;
-    using Button = UIControls.Button;
-    using Panel = UIControls.Panel;
 
     public class ResultsTabPanel : System.Windows.Forms.Panel {
         #region Declare control coordinates.
@@ -120,7 +118,7 @@ namespace Modulus {
 
         public void UpdateAbsMethod() {
             // Kinetics or Absorbance
-            if (displayProtocol.getMultiplexOperationType(resultPanel.RunIndex) == ProtocolType.Absorbance) {
+            if (displayProtocol.getMultiplexOperationType(resultPanel.RunIndex) == OperationType.Absorbance) {
                 int valuesPerWell;
                 if (displayProtocol.MultiplexProtocolList.Count == 0)
                     valuesPerWell = displayProtocol.ValuesPerWell;
@@ -228,7 +226,7 @@ namespace Modulus {
                                             location, "",
                                             new EventHandler(cmdResultColLeft_Action));
             cmdResultColLeft.Repeat = true;
-            cmdResultColLeft.Activation = TouchButton.ActivationState.SelectAll;
+            cmdResultColLeft.Activation = TouchButton.ActivationState.OnPress;
 
             // Result Right Column Scroll
             location = new Point(colRightBtnLeft, scrollBtnTop);
@@ -236,7 +234,7 @@ namespace Modulus {
                                              location, "",
                                              new EventHandler(cmdResultColRight_Action));
             cmdResultColRight.Repeat = true;
-            cmdResultColRight.Activation = TouchButton.ActivationState.SelectAll;
+            cmdResultColRight.Activation = TouchButton.ActivationState.OnPress;
 
             //Result Row Up / Down Scroll
             //Up
@@ -244,7 +242,7 @@ namespace Modulus {
             cmdResultRowUp = CreateButton("ScrollUpNormal.png", "ScrollUpDown.png", "ScrollUpInactive.png", location, "",
                                           new EventHandler(cmdResultRowUp_Action));
             cmdResultRowUp.Repeat = true;
-            cmdResultRowUp.Activation = TouchButton.ActivationState.SelectAll;
+            cmdResultRowUp.Activation = TouchButton.ActivationState.OnPress;
 
             //Down
             location = new Point(rowScrollBtnLeft, rowDownBtnTop);
@@ -252,7 +250,7 @@ namespace Modulus {
                                             location, "",
                                             new EventHandler(cmdResultRowDown_Action));
             cmdResultRowDown.Repeat = true;
-            cmdResultRowDown.Activation = TouchButton.ActivationState.SelectAll;
+            cmdResultRowDown.Activation = TouchButton.ActivationState.OnPress;
 
             UpdateColBtns();
             UpdateRowBtns();

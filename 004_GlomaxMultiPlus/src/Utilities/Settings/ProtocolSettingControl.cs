@@ -57,7 +57,7 @@ namespace Modulus
                 case DialogResult.Yes:
                     mgr.EditDialog.EditText = mgr.CurrentInfo.Name;
                     mgr.EditDialog.OKLabel = "Save";
-                    mgr.EditDialog.Show("Save Protocol As", "", DialogButtons.Ok_Cancel, 
+                    mgr.EditDialog.Show("Save Protocol As", "", DialogButtons.OKCancel, 
                         new EventHandler(cmdSaveName_Action));
                     break;
                 case DialogResult.No:

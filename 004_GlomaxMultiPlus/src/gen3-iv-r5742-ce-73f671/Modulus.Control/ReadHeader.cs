@@ -103,7 +103,7 @@ namespace Modulus
         {
             TouchButton button = new TouchButton();
 
-            button.Activation = TouchButton.ActivationState.DOWN;
+            button.Activation = TouchButton.ActivationState.OnPress;
             button.Size = new Size(width, skinPanel.Height);
             button.Text = label;
             button.Draw += new EventHandler(skinPanel.TouchButton_Draw);

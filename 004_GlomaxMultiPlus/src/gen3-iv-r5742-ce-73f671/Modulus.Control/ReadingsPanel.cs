@@ -237,7 +237,7 @@ namespace Modulus
                     DialogFrm dialogFrm = new DialogFrm(dialog);
 
                     dialogFrm.MessageIcon = MessageBoxIcon.Warning;
-                    dialogFrm.Show("Multiple Readings", "Injectors will be disabled", -1, DialogButtons.OK_Cancel, null);
+                    dialogFrm.Show("Multiple Readings", "Injectors will be disabled", -1, DialogButtons.OKCancel, null);
 
                     if (dialogFrm.DialogResult == DialogResult.OK)
                     {
@@ -259,7 +259,7 @@ namespace Modulus
                 DialogFrm dialogFrm = new DialogFrm(dialog);
 
                 dialogFrm.MessageIcon = MessageBoxIcon.Warning;
-                dialogFrm.Show("Multiple Readings", "Scanning will be disabled", -1, DialogButtons.OK_Cancel, null);
+                dialogFrm.Show("Multiple Readings", "Scanning will be disabled", -1, DialogButtons.OKCancel, null);
 
                 if (dialogFrm.DialogResult == DialogResult.OK)
                 {

@@ -6,7 +6,6 @@ namespace Modulus
     using System.Collections;
     using Beltetro.LLC.Client;
     using UIControls;
-    using ICI = InstrumentClient.ICI;
     using log4net;
     using Microsoft.Win32;
     using Modulus.InjectorSetup;

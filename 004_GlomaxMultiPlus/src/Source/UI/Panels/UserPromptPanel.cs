@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Modulus.UIControls;
+using UIControls;
 
 namespace Modulus
 {

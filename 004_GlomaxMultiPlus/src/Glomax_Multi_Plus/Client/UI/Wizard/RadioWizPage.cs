@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 
 using UIControls;
-using Modulus.Utility;
 
 namespace Modulus
 {
@@ -91,7 +90,7 @@ namespace Modulus
     {
       TouchButton radio = new TouchButton();
       radio.Art = new TouchButtonArt(RadioNormalArt, RadioDownArt);
-      radio.Activation = TouchButton.ActivationState.TextOnFront;
+      radio.Activation = TouchButton.ActivationState.OnPress;
       radio.DownTextColor = Color.Black;
       radio.UseBackColor = true;
       radio.BackColor = this.BackColor;

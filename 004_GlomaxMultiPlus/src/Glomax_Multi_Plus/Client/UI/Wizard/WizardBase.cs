@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 
 using UIControls;
-using Modulus.Utility;
 namespace Modulus
 {
   public class WizardBase : Control

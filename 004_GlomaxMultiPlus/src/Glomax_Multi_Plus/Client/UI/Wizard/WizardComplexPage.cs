@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 
 using UIControls;
-using Modulus.Utility;
 
 using log4net;
 

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using UIControls;
-using Modulus.Utility;
 namespace Modulus
 {
 	public class WizardPage : Control

@@ -292,7 +292,7 @@ namespace Modulus
 			UIManager uim = UIManager.Instance();
 			UIControls.Dialog d = uim.Dialog;
 			d.Modal = true;
-			d.Show("Delete Archive", "Deleting all archived files", UIControls.DialogButtons.NONE, null);
+			d.Show("Delete Archive", "Deleting all archived files", UIControls.DialogButtons.None, null);
 
 			System.Windows.Forms.Application.DoEvents();
 			
@@ -322,7 +322,7 @@ namespace Modulus
 			button.SettingLocation = location;
 			button.Art = new UIControls.TouchButtonArt(normalArt, downArt, "");
 
-			button.Activation = UIControls.TouchButton.ActivationState.OnClickDown;
+			button.Activation = UIControls.TouchButton.ActivationState.OnPress;
 			button.Momentary = true;
 
 			button.SetFont(new Font("Tahoma", 14, FontStyle.Regular));

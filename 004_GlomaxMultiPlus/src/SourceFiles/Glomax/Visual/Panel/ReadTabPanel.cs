@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
 using Microsoft.Win32;
-using ModulusInstrument;
 using UIControls;
 using log4net;
 #endregion
@@ -436,7 +435,7 @@ namespace Modulus
 		private void CreatePrevButton()
 		{
 			cmdPrevButton = new PlainButton( new Point(95, 20), "PrevResultNormal.png", "PrevResultDown.png", "PrevResultDown.png", "", new EventHandler(cmdPrevButton_Action) );
-			cmdPrevButton.Activation = TouchButton.ActivationState.Down;			
+			cmdPrevButton.Activation = TouchButton.ActivationState.OnPress;			
 			this.Controls.Add(cmdPrevButton);
 			cmdPrevButton.BringToFront();
 		}
@@ -455,7 +454,7 @@ namespace Modulus
 		private void CreateNextButton()
 		{
 			cmdNextButton = new PlainButton( new Point(95, 312), "NextResultNormal.png", "NextResultDown.png", "NextResultDown.png", "", new EventHandler(cmdNextButton_Action) );
-			cmdNextButton.Activation = TouchButton.ActivationState.Down;
+			cmdNextButton.Activation = TouchButton.ActivationState.OnPress;
 			this.Controls.Add(cmdNextButton);
 			cmdNextButton.BringToFront();
 		}

@@ -81,7 +81,7 @@ namespace Modulus
 		private void ldfUpdateOptions()
 		{
             updateDialog = new DialogFrm();
-            updateDialog.Show("Update", "Update the firmware?", -1, DialogButtons.OK_CANCEL, cmdUpdate_Action);
+            updateDialog.Show("Update", "Update the firmware?", -1, DialogButtons.OKCancel, cmdUpdate_Action);
 		}
 
 		private bool LDFCopied()
@@ -128,7 +128,7 @@ namespace Modulus
 			ConfigSettings.Application.SetValue("UserInterface", "LDFUpdate", true);
 			ConfigSettings.Application.Save();
 			DialogFrm dialogFrm = new DialogFrm();
-			dialogFrm.Show("Update", "To start the firmware update, turn the instrument off, remove USB memory stick, then turn the instrument on.", -1, DialogButtons.NONE, null);
+			dialogFrm.Show("Update", "To start the firmware update, turn the instrument off, remove USB memory stick, then turn the instrument on.", -1, DialogButtons.None, null);
 		}
 
 		private void CopyLDFFiles()
@@ -188,7 +188,7 @@ namespace Modulus
                 string text = "Install software version " + installerVersion + "?";
 				UIManager uIManager = UIManager.Instance();
 				updateDialog = new DialogFrm();
-                updateDialog.Show("Update", text, -1, DialogButtons.OK_CANCEL, cmdInstall_Action);
+                updateDialog.Show("Update", text, -1, DialogButtons.OKCancel, cmdInstall_Action);
 			}
 		}
 

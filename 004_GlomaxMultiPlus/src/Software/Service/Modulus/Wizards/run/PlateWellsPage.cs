@@ -29,7 +29,7 @@ namespace Modulus {
             Guide.GuidePlatePad.SetParent(Parent);
             Guide.GuidePlatePad.ScreenLocation = new Point(140, 50);
             Guide.GuidePlatePad.WellMap = RunWizard.Protocol.WellMap;
-            if (RunWizard.Protocol.Type == ProtocolType.MultiWavelength)
+            if (RunWizard.Protocol.Type == OperationType.Absorbance)
                 Guide.GuidePlatePad.ReferenceWellMap = RunWizard.Protocol.ReferenceWellMap;
             Guide.GuidePlatePad.ShowPad();
             ((RunWizard) Parent).TitleMessage = Guide.Resources.GetString("plateWellsMessage");
@@ -62,7 +62,7 @@ namespace Modulus {
                 // Wait for door to open (indicated when the instrument becomes not busy).
                 while (Instrument.Busy) {
                     // Upon motor error, exit the loop.
-                    if (Instrument.Status.RunState == Status.RunStates.MotorFault)
+                    if (Instrument.Status.RunState == RunState.NotDetected)
                         break;
                     Application.DoEvents();
                     Thread.Sleep(100);
@@ -123,7 +123,7 @@ namespace Modulus {
         private void HidePlatePad() {
             Guide.GuidePlatePad.Close();
             RunWizard.Protocol.WellMap = Guide.GuidePlatePad.WellMap;
-            if (RunWizard.Protocol.Type == ProtocolType.MultiWavelength)
+            if (RunWizard.Protocol.Type == OperationType.Absorbance)
                 RunWizard.Protocol.ReferenceWellMap = Guide.GuidePlatePad.ReferenceWellMap;
 
             if (RunWizard.Protocol.WellMapTotal(0) ==

@@ -199,7 +199,7 @@ namespace Modulus
             PlainButton button = new PlainButton(location, normalArt, downArt, "", action);
             this.Controls.Add(button);
             button.BringToFront();
-            button.Activation = TouchButton.ActivationState.Release;
+            button.Activation = TouchButton.ActivationState.OnRelease;
             button.Repeat = true;
            return button;
         }

@@ -85,7 +85,7 @@ namespace Modulus
         private PlainButton CreatePlainButton(string normalArt, string downArt, string inactiveArt, Point location, EventHandler action)
         {
             PlainButton button = new PlainButton(location, normalArt, downArt, inactiveArt, "", action);
-            button.Activation = TouchButton.ActivationState.Release;
+            button.Activation = TouchButton.ActivationState.OnRelease;
             this.Controls.Add(button);
             button.BringToFront();
 
@@ -95,7 +95,7 @@ namespace Modulus
         private SettingControl CreateButton(EditPad pad , string normalArt, string downArt, Point location)
         {
             SettingControl button = new SettingControl(pad, location, "","", normalArt, downArt);
-            button.Activation = TouchButton.ActivationState.Press;
+            button.Activation = TouchButton.ActivationState.OnPress;
             button.Momentary =  true;
             this.Controls.Add(button);
             button.BringToFront();

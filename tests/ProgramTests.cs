@@ -1,0 +1,57 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using Beltetro.LLC.Client;
+using Xunit;
+
+namespace Modulus.Tests
+{
+    /// <summary>
+    /// The program started the way App.Main starts it, once for all tests, on the serial-link stand-in.
+    /// </summary>
+    public static class ProgramHelper
+    {
+        private static UIManager manager;
+
+        public static UIManager Start()
+        {
+            if (manager == null)
+            {
+                UiHelper.Run(delegate
+                {
+                    ConfigSettings.Application.SetValue("Communications", "SerialPort", "COM1");
+                    manager = UIManager.Instance();
+                    manager.Initialize();
+                    Instrument.Initialize();
+                });
+                WaitFor(delegate { return Instrument.Status.RunState == RunState.Ready; });
+            }
+            return manager;
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+    }
+
+    public class ProgramTests
+    {
+        [Fact]
+        public void StartReachesAReadyInstrument()
+        {
+            UIManager manager = ProgramHelper.Start();
+            InstrumentStatus status = Instrument.Status;
+            Assert.Equal(RunState.Ready, status.RunState);
+            Assert.True(status.LumoAvailable && status.FluoroAvailable && status.AbsAvailable);
+            Assert.True(status.Injector1Available && status.Injector2Available);
+            Assert.True(status.DoorClosed);
+            Assert.True(status.Plate);
+            Assert.Equal("930000118", Instrument.Config.Instrument.sn);
+            Assert.True(UiHelper.Run(delegate { return manager.StartForm.Visible; }));
+            Assert.Equal(PMTState.Deactivated, status.PMTState);
+        }
+    }
+}
