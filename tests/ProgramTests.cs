@@ -13,6 +13,10 @@ namespace Modulus.Tests
     {
         private static UIManager manager;
 
+        /// <summary>The protocol and script length the start opened.</summary>
+        public static string FirstProtocol;
+        public static int FirstScriptLength;
+
         public static UIManager Start()
         {
             if (manager == null)
@@ -20,8 +24,12 @@ namespace Modulus.Tests
                 UiHelper.Run(delegate
                 {
                     ConfigSettings.Application.SetValue("Communications", "SerialPort", "COM1");
+                    ConfigSettings.Application.SetValue("UserInterface", "LastProtocol", "");
+                    ConfigSettings.Application.Save();
                     manager = UIManager.Instance();
                     manager.Initialize();
+                    FirstProtocol = manager.CurrentProtocol.Label;
+                    FirstScriptLength = manager.ProtocolFiles.Script.Count;
                     Instrument.Initialize();
                 });
                 WaitFor(delegate { return Instrument.Status.RunState == RunState.Ready; });
@@ -52,6 +60,8 @@ namespace Modulus.Tests
             Assert.Equal("930000118", Instrument.Config.Instrument.sn);
             Assert.True(UiHelper.Run(delegate { return manager.StartForm.Visible; }));
             Assert.Equal(PMTState.Deactivated, status.PMTState);
+            Assert.Equal("Protocol", ProgramHelper.FirstProtocol);      // the factory protocol on the first start
+            Assert.Equal(1, ProgramHelper.FirstScriptLength);
         }
     }
 }

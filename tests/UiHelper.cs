@@ -48,12 +48,21 @@ namespace Modulus.Tests
 
         public static void Run(MethodInvoker action)
         {
-            Host.Invoke(action);
+            Run<object>(delegate { action(); return null; });
         }
 
+        /// <summary>Runs on the UI thread; fails instead of hanging when a dialog blocks the call.</summary>
         public static T Run<T>(Func<T> function)
         {
-            return (T)Host.Invoke(function);
+            IAsyncResult call = Host.BeginInvoke(function);
+            if (!call.AsyncWaitHandle.WaitOne(30000))
+            {
+                string forms = "";
+                foreach (Form form in Application.OpenForms)
+                    forms += " [" + form.GetType().Name + (form.Visible ? " " : " hidden ") + (form is DialogFrm ? ((DialogFrm)form).DialogControl.Title + ": " + ((DialogFrm)form).DialogControl.Message : "") + "]";
+                throw new TimeoutException("the UI thread is blocked; forms:" + forms);
+            }
+            return (T)Host.EndInvoke(call);
         }
 
         /// <summary>Starts a call that shows a modal form; returns at once.</summary>

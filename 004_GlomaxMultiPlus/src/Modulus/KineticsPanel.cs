@@ -13,8 +13,8 @@ namespace Modulus
 		private const int panelWidth = 520;
 		private const int panelHeight = 90;
 		private const int settingsTop = 5;
-		private const int intervalLeft = 10;
-		private const int countLeft = 280;
+		private const int intervalLeft = 90;
+		private const int countLeft = 360;
 
 		private NumberSettingControl cmdInterval;
 		private NumberSettingControl cmdCount;
@@ -42,7 +42,7 @@ namespace Modulus
 
 			totalTime = new Label();
 			totalTime.Size = new Size(Width, 15);
-			totalTime.Location = new Point(intervalLeft, Height - 35);
+			totalTime.Location = new Point(10, Height - 35);
 			totalTime.Font = new Font("Tahoma", 10, FontStyle.Regular);
 
 			Controls.Add(cmdInterval);

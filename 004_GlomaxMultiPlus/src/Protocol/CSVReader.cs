@@ -345,6 +345,13 @@ namespace Modulus
                 string[] split = SplitAndRemoveEmptyStrings(line);
                 if (tableName == "ProtocolHeader")
                 {
+                    string[] fields = line.Split(',');
+                    if (fields.Length != 4 || fields[2] != "")
+                    {
+                        // result file: name,value pairs where a value may be empty
+                        split = new string[fields.Length - 1];
+                        Array.Copy(fields, 1, split, 0, split.Length);
+                    }
                     for (int i = 0; i < split.Length - 1; i += 2)
                     {
                         string []splitArray = new string[2];
@@ -394,6 +401,8 @@ namespace Modulus
                     try 
                     {
                         Type type = protocol.Tables[tableName].Columns[columnName].DataType;
+                        if (columnName == "FluoroFilter" && !IsNumeric(split[i]))
+                            split[i] = ((int)Enum.Parse(typeof(FluorometerFP), split[i])).ToString();     // result files name the kit
                         protocol.Tables[tableName].Rows[row][columnName] = Convert.ChangeType(split[i], type, CultureInfo.InvariantCulture);
                     }
                     catch

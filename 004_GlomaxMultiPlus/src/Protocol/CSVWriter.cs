@@ -14,7 +14,7 @@ namespace Modulus
 		}
 
 		public void WriteDataFile(Protocol resultsDataSet, DirectoryInfo directory, string filename) {
-			string fullFilename = directory.FullName + "\\" + filename + ".csv";
+			string fullFilename = Path.Combine(directory.FullName, filename + ".csv");
 			DataSet dataSet = resultsDataSet.GetDataSet();
 			using (StreamWriter writer = new StreamWriter(new FileStream(fullFilename, FileMode.OpenOrCreate)))
 			{

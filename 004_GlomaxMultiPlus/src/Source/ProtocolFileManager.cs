@@ -101,7 +101,6 @@ namespace Modulus
             {
                 Protocol protocol = (Protocol) Script[i];
                 protocolInfo.Category = ProtocolCat.User;
-                protocolInfo.ProtocolIndex = i;
                 protocol.Category = ProtocolCat.User;
                 protocol.WriteProtocolFile(directory, protocolInfo, true);
             }

@@ -1363,7 +1363,7 @@ namespace Modulus
 			{
 				runningProtocol.Filename = currentStatus.AddProtocolFileName;
 				DirectoryInfo info = manager.ProtocolFiles.GetDataDirectory();
-				FileInfo fInfo = new FileInfo(info.FullName + "\\" + runningProtocol.Filename + ".csv");
+				FileInfo fInfo = new FileInfo(Path.Combine(info.FullName, runningProtocol.Filename + ".csv"));
 				fileLength = fInfo.Length;
 			}
 			else

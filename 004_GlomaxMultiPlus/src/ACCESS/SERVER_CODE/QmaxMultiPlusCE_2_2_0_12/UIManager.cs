@@ -182,6 +182,7 @@ namespace Modulus
             if (string.IsNullOrEmpty(protocol))
             {
                 protocol = "Protocol";  // Luminescence
+                cat = ProtocolCat.Factory;
             }
 
             try

@@ -130,7 +130,7 @@ namespace Modulus
             try
             {
                 ProtocolFileManager ProtocolFiles = new ProtocolFileManager() ;
-                string filePath = ProtocolFiles.GetResultPath() + "\\" + fileName + ".csv";
+                string filePath = Path.Combine(ProtocolFiles.GetResultPath(), fileName + ".csv");
                 FileInfo fileInfo = new FileInfo(filePath);
                 if (fileInfo.Length == 0) File.Delete(filePath);
             }

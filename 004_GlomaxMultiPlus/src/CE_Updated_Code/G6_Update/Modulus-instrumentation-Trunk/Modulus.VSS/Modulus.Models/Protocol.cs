@@ -1031,7 +1031,7 @@ namespace Modulus
 		public void WriteProtocolFile(DirectoryInfo directory, ProtocolInfo protocolInfo, bool overWrite)
 		{
 			CSVWriter writer = new CSVWriter();
-			string filename = directory.FullName + @"\" + protocolInfo.Name + ".csv";
+			string filename = Path.Combine(directory.FullName, protocolInfo.Name + ".csv");
 			writer.WriteProtocolFile(this, filename, overWrite);
 			protocolDS.AcceptChanges();
             forceSave = false;
@@ -1061,7 +1061,7 @@ namespace Modulus
 			bool ret = false;
 			if(pInfo.Name != string.Empty)
 			{
-				string filename = directory.FullName + @"\" + pInfo.Name + ".csv";
+				string filename = Path.Combine(directory.FullName, pInfo.Name + ".csv");
 				CSVReader reader = new CSVReader();
 				ret = reader.ReadProtocolFile(this, filename, pInfo.ProtocolIndex);
 				protocolDS.AcceptChanges();
