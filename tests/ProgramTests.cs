@@ -13,9 +13,11 @@ namespace Modulus.Tests
     {
         private static UIManager manager;
 
-        /// <summary>The protocol and script length the start opened.</summary>
+        /// <summary>What the start opened: protocol, script length, instrument status and the guide.</summary>
         public static string FirstProtocol;
         public static int FirstScriptLength;
+        public static InstrumentStatus FirstStatus;
+        public static bool FirstShowsGuide;
 
         public static UIManager Start()
         {
@@ -30,9 +32,11 @@ namespace Modulus.Tests
                     manager.Initialize();
                     FirstProtocol = manager.CurrentProtocol.Label;
                     FirstScriptLength = manager.ProtocolFiles.Script.Count;
+                    FirstShowsGuide = manager.StartForm.Visible;
                     Instrument.Initialize();
                 });
                 WaitFor(delegate { return Instrument.Status.RunState == RunState.Ready; });
+                FirstStatus = Instrument.Status;
             }
             return manager;
         }
@@ -41,7 +45,7 @@ namespace Modulus.Tests
         {
             for (int i = 0; i < 300 && !condition(); i++)
                 Thread.Sleep(100);
-            Assert.True(condition());
+            Assert.True(condition(), "timed out in " + Instrument.Status.RunState + "; forms:" + UiHelper.OpenForms());
         }
     }
 
@@ -51,14 +55,14 @@ namespace Modulus.Tests
         public void StartReachesAReadyInstrument()
         {
             UIManager manager = ProgramHelper.Start();
-            InstrumentStatus status = Instrument.Status;
+            InstrumentStatus status = ProgramHelper.FirstStatus;
             Assert.Equal(RunState.Ready, status.RunState);
             Assert.True(status.LumoAvailable && status.FluoroAvailable && status.AbsAvailable);
             Assert.True(status.Injector1Available && status.Injector2Available);
             Assert.True(status.DoorClosed);
             Assert.True(status.Plate);
             Assert.Equal("930000118", Instrument.Config.Instrument.sn);
-            Assert.True(UiHelper.Run(delegate { return manager.StartForm.Visible; }));
+            Assert.True(ProgramHelper.FirstShowsGuide);
             Assert.Equal(PMTState.Deactivated, status.PMTState);
             Assert.Equal("Protocol", ProgramHelper.FirstProtocol);      // the factory protocol on the first start
             Assert.Equal(1, ProgramHelper.FirstScriptLength);

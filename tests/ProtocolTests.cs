@@ -9,7 +9,7 @@ namespace Modulus.Tests
 {
     public class ProtocolTests
     {
-        private static WizardPage ActivePage(WizardBase wizard)
+        internal static WizardPage ActivePage(WizardBase wizard)
         {
             foreach (WizardPage page in (ArrayList)UiHelper.Field(wizard, "wizPages"))
                 if (page.Active)
@@ -18,14 +18,14 @@ namespace Modulus.Tests
         }
 
         /// <summary>Sets up the active page, then presses Next.</summary>
-        private static WizardPage Next(WizardBase wizard, Action<WizardPage> setup)
+        internal static WizardPage Next(WizardBase wizard, Action<WizardPage> setup)
         {
             WizardPage page = ActivePage(wizard);
             UiHelper.Run(delegate { if (setup != null) setup(page); wizard.NextPage(); });
             return page;
         }
 
-        private static Action<WizardPage> Radio(int index)
+        internal static Action<WizardPage> Radio(int index)
         {
             return delegate(WizardPage page) { ((RadioWizPage)page).ActivateRadio(index); };
         }

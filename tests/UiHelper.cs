@@ -54,15 +54,26 @@ namespace Modulus.Tests
         /// <summary>Runs on the UI thread; fails instead of hanging when a dialog blocks the call.</summary>
         public static T Run<T>(Func<T> function)
         {
-            IAsyncResult call = Host.BeginInvoke(function);
+            return Run(Host, function);
+        }
+
+        /// <summary>Runs on the thread that owns the control (the program shows some dialogs from the instrument's threads).</summary>
+        public static T Run<T>(Control owner, Func<T> function)
+        {
+            IAsyncResult call = owner.BeginInvoke(function);
             if (!call.AsyncWaitHandle.WaitOne(30000))
             {
-                string forms = "";
-                foreach (Form form in Application.OpenForms)
-                    forms += " [" + form.GetType().Name + (form.Visible ? " " : " hidden ") + (form is DialogFrm ? ((DialogFrm)form).DialogControl.Title + ": " + ((DialogFrm)form).DialogControl.Message : "") + "]";
-                throw new TimeoutException("the UI thread is blocked; forms:" + forms);
+                throw new TimeoutException("the UI thread is blocked; forms:" + OpenForms());
             }
-            return (T)Host.EndInvoke(call);
+            return (T)owner.EndInvoke(call);
+        }
+
+        public static string OpenForms()
+        {
+            string forms = "";
+            foreach (Form form in Application.OpenForms)
+                forms += " [" + form.GetType().Name + (form.Visible ? " " : " hidden ") + (form is DialogFrm ? ((DialogFrm)form).DialogControl.Title + ": " + ((DialogFrm)form).DialogControl.Message : "") + "]";
+            return forms;
         }
 
         /// <summary>Starts a call that shows a modal form; returns at once.</summary>
@@ -92,10 +103,11 @@ namespace Modulus.Tests
         public static void Touch(Control control, int x, int y)
         {
             MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
-            Run(delegate
+            Run<object>(control, delegate
             {
                 Call(control, "OnMouseDown", e);
                 Call(control, "OnMouseUp", e);
+                return null;
             });
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the serial link library Beltetro.SerialProtocol (not available): the instrument at the other end of the port.
 // A plain in-memory model of the GloMax Multi+ controller (LLC): one record per controller structure, and the
 // protocols that OPMODE starts (plate moves, plate detection, pumps, non-volatile dictionary, heater, reads).
-// There is no timing: a started protocol completes at once.
+// There is no timing but the pump's: a started protocol completes at once, a pump stroke takes a quarter second.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,6 +13,7 @@ namespace Beltetro.SerialProtocol
 		private const short HomeCode = 0x0281, DoorCode = 0x0085, StepsCode = 0x0286;
 		private const short LumiWithoutPmt = 0x0010;	// PMTM_PROT
 		private const int WellPitch = 900;				// steps between wells (9 mm)
+		private const int StrokeMilliseconds = 250;
 
 		private static Dictionary<string, LinkedInstrument> ports = new Dictionary<string, LinkedInstrument>();
 
@@ -22,6 +23,7 @@ namespace Beltetro.SerialProtocol
 		private string nvd = "";
 		private int nvdRead;
 		private short ambient = 770;		// 25 °C in 0.1 °F
+		private DateTime busyUntil;			// the pump stroke in progress
 		private Dictionary<string, byte[]> firmware = new Dictionary<string, byte[]>();
 
 		public readonly string LoaderVersion = "LDR 1.2";
@@ -86,6 +88,8 @@ namespace Beltetro.SerialProtocol
 			{
 				if (name != "EXCEPTION" && ExceptionWaiting)
 					return -1;
+				if (name == "OPMODE" && DateTime.Now < busyUntil)
+					return 1;		// the protocol is still running
 				if (name == "RESULT")
 				{
 					if (results.Count == 0)
@@ -151,6 +155,7 @@ namespace Beltetro.SerialProtocol
 		{
 			if (go < 0)
 			{
+				busyUntil = DateTime.MinValue;
 				Set("OPMODE", "go", (short)0);
 				return;
 			}
@@ -158,7 +163,7 @@ namespace Beltetro.SerialProtocol
 			{
 				case "PLATE_MOVE": Move(); break;
 				case "PLATE_DET": Set("INSTRUM", "plate", (short)1); break;
-				case "PUMP": break;
+				case "PUMP": busyUntil = DateTime.Now.AddMilliseconds(StrokeMilliseconds); break;
 				case "NVD": Dictionary(); break;
 				case "TCS": Heat(); break;
 				case "PROT_LUMI":

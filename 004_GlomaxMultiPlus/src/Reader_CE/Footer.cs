@@ -147,7 +147,7 @@ namespace Modulus
 
             switch(dlg.DialogResult)
             {
-                case DialogResult.OK:
+                case DialogResult.Yes:
 
                     Instrument.StopAction();
                     Instrument.InterruptAction(true);

@@ -37,6 +37,7 @@ namespace Modulus
         private const int moveToHeater = 3;
 
 		public delegate void HeaterActivationChangeHandler();
+		private delegate void UserPromptHandler(Protocol protocol);
 
 		private static event EventHandler doorCallback;
 		public static event HeaterActivationChangeHandler HeaterActivationChange;
@@ -65,6 +66,17 @@ namespace Modulus
             long freeBytesAvailable;
             long totalBytes;
             long totalFreeBytes;
+
+            if (Environment.OSVersion.Platform != PlatformID.WinCE)
+            {
+                // the drive that holds the folder (beside the program, as the data folder is)
+                string path = Path.GetFullPath(Path.Combine(Beltetro.LLC.Client.ConfigSettings.ConfigPath, targetFolder));
+                DriveInfo folderDrive = null;
+                foreach (DriveInfo drive in DriveInfo.GetDrives())
+                    if (path.StartsWith(drive.RootDirectory.FullName) && (folderDrive == null || drive.RootDirectory.FullName.Length > folderDrive.RootDirectory.FullName.Length))
+                        folderDrive = drive;
+                return folderDrive.AvailableFreeSpace;
+            }
 
             if (!WinCE.GetDiskFreeSpaceEx(targetFolder, out freeBytesAvailable, out totalBytes, out totalFreeBytes))
             {
@@ -1400,6 +1412,12 @@ namespace Modulus
         // and go to the next protocol.
         public static void DoUserPrompt(Protocol protocol)
 		{
+			// the door callback comes on the instrument's thread: the prompt belongs on the screen's thread
+			if (UIManager.Instance().mainForm.InvokeRequired)
+			{
+				UIManager.Instance().mainForm.BeginInvoke(new UserPromptHandler(DoUserPrompt), new object[] { protocol });
+				return;
+			}
 			lock (currentStatus)
 			{
                 currentStatus.IsUserPrompt = true;
@@ -1440,6 +1458,11 @@ namespace Modulus
 
         private static void cmdResponseOpenDoor_Action(object sender, EventArgs e)
         {
+            if (UIManager.Instance().mainForm.InvokeRequired)
+            {
+                UIManager.Instance().mainForm.BeginInvoke(new EventHandler(cmdResponseOpenDoor_Action), new object[] { sender, e });
+                return;
+            }
             lock (currentStatus)
             {
                 currentStatus.IsUserPrompt = true;

@@ -8,8 +8,8 @@ using UIControls;
 
 namespace Modulus.InjectorSetup
 {
-	public enum InjectorOptions { injector1 = 1, injector2, bothInjectors } ;
-	public enum ActionOptions { prime = 1, flush, purge } ;
+	public enum InjectorOptions { injector1, injector2, bothInjectors } ;
+	public enum ActionOptions { prime, flush, purge } ;
 	public enum FlushOptions { standard, custom } ;
 
 	public class SetupWizard : WizardBase

@@ -258,6 +258,10 @@ namespace Modulus
         {
             if (Instrument.Status.RunState == RunState.RunComplete)
             {
+                if (DataAvailable != null)
+                {
+                    DataAvailable(this, null);      // results that arrived since the last status tick
+                }
                 this.results.SaveFinalResult();
                 FlashDrive.DataWritten = true;
 
