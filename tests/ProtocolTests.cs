@@ -42,7 +42,7 @@ namespace Modulus.Tests
             UiHelper.Begin(delegate { if (setup != null) setup(page); wizard.NextPage(); });
             DialogFrm dialog = (DialogFrm)UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm; });
             string message = dialog.DialogControl.Message;
-            UiHelper.Touch(UiHelper.Find<PlainButton>(dialog, button));
+            UiHelper.Press(dialog, button);
             return message;
         }
 
@@ -176,6 +176,18 @@ namespace Modulus.Tests
             Assert.True(help.Visible);
             Assert.Equal("New Protocol Wizard", title.Text);
             UiHelper.Run(delegate { help.Visible = false; UiHelper.Call(wizard, "CloseWizard"); });
+
+            // the Help button beside the tabs
+            string[] titles = { "Results Display", "Tools" };
+            TabSelector.Tabs[] tabs = { TabSelector.Tabs.Results, TabSelector.Tabs.Service };
+            for (int i = 0; i < tabs.Length; i++)
+            {
+                UiHelper.Run(delegate { ui.ShowGuide(false); ui.ActivateTab(tabs[i]); });
+                UiHelper.Touch((Control)UiHelper.Field(ui.TabSelector, "cmdHelp"));
+                Assert.True(help.Visible);
+                Assert.Equal(titles[i], title.Text);
+                UiHelper.Run(delegate { help.Visible = false; });
+            }
         }
 
         [Fact]

@@ -218,7 +218,7 @@ namespace Modulus.Tests
         private static Form Prompt(string button)
         {
             Form prompt = UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm && ((DialogFrm)f).DialogControl.Message == "Add the reagent"; });
-            UiHelper.Touch(UiHelper.Find<PlainButton>(prompt, button));
+            UiHelper.Press(prompt, button);
             return prompt;
         }
 
@@ -301,7 +301,7 @@ namespace Modulus.Tests
             {
                 Start(ui, "NoPlate");
                 Form message = UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm && ((DialogFrm)f).DialogControl.Message == "No plate in instrument"; });
-                UiHelper.Touch(UiHelper.Find<PlainButton>(message, "OK"));
+                UiHelper.Press(message, "OK");
                 ProgramHelper.WaitFor(delegate { return !Instrument.Status.IsRunningScript; });
                 Assert.Equal(RunState.Ready, Instrument.Status.RunState);
             }

@@ -97,7 +97,7 @@ namespace Modulus.Tests
                     return found;
                 Thread.Sleep(50);
             }
-            throw new TimeoutException("form did not open");
+            throw new TimeoutException("form did not open; forms:" + Run(delegate { return OpenForms(); }));
         }
 
         public static void Touch(Control control, int x, int y)
@@ -114,6 +114,17 @@ namespace Modulus.Tests
         public static void Touch(Control control)
         {
             Touch(control, control.Width / 2, control.Height / 2);
+        }
+
+        /// <summary>Touches a modal dialog's button until the dialog closes (under Mono a touch can land before its modal loop runs).</summary>
+        public static void Press(Form dialog, string button)
+        {
+            for (int i = 0; i < 5 && !dialog.IsDisposed && dialog.Visible; i++)
+            {
+                Touch(Find<UIControls.PlainButton>(dialog, button));
+                for (int j = 0; j < 40 && !dialog.IsDisposed && dialog.Visible; j++)
+                    Thread.Sleep(50);
+            }
         }
 
         public static object Call(object target, string method, params object[] args)

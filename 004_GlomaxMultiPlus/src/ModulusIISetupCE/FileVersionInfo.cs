@@ -32,6 +32,13 @@ namespace ModulusIISetupCE
 			FileVersion = (QueryVersionString(infoPtr, localeCode, "FileVersion", FileVersion));
 			Comments = (QueryVersionString(infoPtr, localeCode, "Comments", FileVersion));
 		}
+
+		private FileVersionInfo(System.Diagnostics.FileVersionInfo info)
+		{
+			FileName = info.FileName;
+			FileVersion = info.FileVersion;
+			Comments = info.Comments;
+		}
 		#endregion
 
 		#region Private Methods
@@ -63,6 +70,11 @@ namespace ModulusIISetupCE
 
 		public static FileVersionInfo GetVersionInfo(string fileName)
 		{
+			if (Environment.OSVersion.Platform != PlatformID.WinCE)
+			{
+				return new FileVersionInfo(System.Diagnostics.FileVersionInfo.GetVersionInfo(fileName));
+			}
+
 			int handle;
 			int len = Win32.GetFileVersionInfoSize(fileName, out handle);
 			if (len > 0)

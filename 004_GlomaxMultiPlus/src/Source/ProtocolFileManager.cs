@@ -211,17 +211,17 @@ namespace Modulus
 
         public DirectoryInfo GetFlashDataDirectory()
         {
-            return CheckUSBPath(@"\Promega\Data");
+            return CheckUSBPath(Path.Combine("Promega", "Data"));
         }
 
         public DirectoryInfo GetFlashArchiveDirectory()
         {
-            return CheckUSBPath(@"\Promega\Data");
+            return CheckUSBPath(Path.Combine("Promega", "Data"));
         }
 
         DirectoryInfo CheckUSBPath(string USBpath)
         {
-            string path = FlashDrive.Root + USBpath;
+            string path = Path.Combine(FlashDrive.Root, USBpath);
 
             DirectoryInfo directory = new DirectoryInfo(path);
             if (!directory.Exists)

@@ -27,6 +27,11 @@ namespace UIControls
 
 				visible = false;
 			}
+			else
+			{
+				System.Windows.Forms.Cursor.Hide();
+				visible = false;
+			}
 		}
 
 		public static void Show()
@@ -41,6 +46,11 @@ namespace UIControls
 				while (handles > 0)
 					handles = ShowCursor(false);
 
+				visible = true;
+			}
+			else
+			{
+				System.Windows.Forms.Cursor.Show();
 				visible = true;
 			}
 		}

@@ -535,7 +535,7 @@ namespace Modulus {
             else
                 flashDataDir = uiManager.ProtocolFiles.GetFlashDataDirectory();
 
-            string newFileName = flashDataDir.FullName + @"\" + dataFiles[resultsFileIndex].Name;
+            string newFileName = Path.Combine(flashDataDir.FullName, dataFiles[resultsFileIndex].Name);
             dataFiles[resultsFileIndex].CopyTo(newFileName, true);
         }
 
@@ -548,7 +548,7 @@ namespace Modulus {
 
             for (int ix = 0; ix < dataFiles.Length; ix++) {
                 try {
-                    string newFileName = flashDataDir.FullName + @"\" + dataFiles[ix].Name;
+                    string newFileName = Path.Combine(flashDataDir.FullName, dataFiles[ix].Name);
                     dataFiles[ix].CopyTo(newFileName, true);
                 }
                 catch (FileNotFoundException) {
@@ -560,7 +560,7 @@ namespace Modulus {
             FileInfo[] archiveFiles = uiManager.ProtocolFiles.GetArchiveFiles();
 
             for (int ix = 0; ix < archiveFiles.Length; ix++) {
-                string newFileName = flashArchiveDir.FullName + @"\" + archiveFiles[ix].Name;
+                string newFileName = Path.Combine(flashArchiveDir.FullName, archiveFiles[ix].Name);
                 archiveFiles[ix].CopyTo(newFileName, true);
             }
         }

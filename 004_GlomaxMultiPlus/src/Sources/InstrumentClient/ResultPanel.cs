@@ -239,7 +239,7 @@ namespace Modulus
 
 			if(firstColumn + numColumns > (this.PlateColumns(RunIndex)))
 			{
-				firstColumn		= (this.PlateColumns(RunIndex)) - 1 - numColumns;
+				firstColumn		= (this.PlateColumns(RunIndex)) - numColumns;
 			}
 
 			if(firstRow + numRows > (this.PlateRows(RunIndex)))

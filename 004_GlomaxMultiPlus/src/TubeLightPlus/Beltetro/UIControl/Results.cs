@@ -96,7 +96,7 @@ namespace Modulus
                         DeleteFile (Instrument.Status.ResultsFilename) ;
                         return ;
                     }
-                    if (fileInfoAr.Length > 0) fileInfoAr[0].Delete ();
+                    if (fileInfoAr.Length > 0) fileInfoAr[fileInfoAr.Length - 1].Delete ();	// newest first
                     SaveFinalResult () ;
                 }
                 else

@@ -370,25 +370,25 @@ namespace Modulus
 
 				for (int i = 0; i < LogFiles.Length; ++i)
 				{
-					String dest = flashDir.FullName + "\\" + LogFiles[i].Name;
+					String dest = System.IO.Path.Combine(flashDir.FullName, LogFiles[i].Name);
 					LogFiles[i].CopyTo(dest, true);
 				}
 
 				for (int i = 0; i < SerialSessionLogs.Length; i++)
 				{
-					String dest = flashDir.FullName + "\\" + SerialSessionLogs[i].Name;
+					String dest = System.IO.Path.Combine(flashDir.FullName, SerialSessionLogs[i].Name);
 					SerialSessionLogs[i].CopyTo(dest, true);
 				}
 
 				for (int i = 0; i < SerialTransportLogs.Length; i++)
 				{
-					String dest = flashDir.FullName + "\\" + SerialTransportLogs[i].Name;
+					String dest = System.IO.Path.Combine(flashDir.FullName, SerialTransportLogs[i].Name);
 					SerialTransportLogs[i].CopyTo(dest, true);
 				}
 
 				//Copy app config as well
 				if (ConfigFile.Exists)
-					ConfigFile.CopyTo(flashDir.FullName + "\\" + ConfigFile.Name, true);
+					ConfigFile.CopyTo(System.IO.Path.Combine(flashDir.FullName, ConfigFile.Name), true);
 
 				uim.MessageDialog("Copy Log File", "EventLog.txt copied to flash drive", MessageBoxIcon.Information);
 			}

@@ -137,7 +137,7 @@ namespace Modulus
 			FileInfo[] uSBLDFFiles = GetUSBLDFFiles();
 			for (int i = 0; i < uSBLDFFiles.Length; i++)
 			{
-				string destFileName = configPath + "\\" + uSBLDFFiles[i].Name;
+				string destFileName = Path.Combine(configPath, uSBLDFFiles[i].Name);
 				uSBLDFFiles[i].CopyTo(destFileName, true);
 			}
 		}

@@ -127,6 +127,8 @@ namespace Modulus
 
         protected override void OnPaint(PaintEventArgs e)
         {
+            if (protocol == null)   // a results panel made only to copy results shows none
+                return;
             int runIndex = ((ResultsTabPanel)Parent).getRunIndex();
             int run_result;
             if (protocol.MultiplexProtocolList.Count == 0)
