@@ -39,10 +39,11 @@ namespace Modulus.Tests
         private static string NextWithDialog(WizardBase wizard, Action<WizardPage> setup, string button)
         {
             WizardPage page = ActivePage(wizard);
-            UiHelper.Begin(delegate { if (setup != null) setup(page); wizard.NextPage(); });
+            IAsyncResult next = UiHelper.Begin(delegate { if (setup != null) setup(page); wizard.NextPage(); });
             DialogFrm dialog = (DialogFrm)UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm; });
             string message = dialog.DialogControl.Message;
             UiHelper.Press(dialog, button);
+            Assert.True(next.AsyncWaitHandle.WaitOne(30000), "Next did not return");     // the page goes on once the dialog's modal loop ends
             return message;
         }
 

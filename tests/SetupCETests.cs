@@ -70,6 +70,30 @@ namespace Modulus.Tests
         }
 
         [Fact]
+        public void InstallerCarriesTheProgramAndUnpacksItsProtocols()
+        {
+            string program = AppDomain.CurrentDomain.BaseDirectory;     // the program beside the tests
+            string image = Path.Combine(Path.GetTempPath(), "Image 1");
+            if (Directory.Exists(image))
+                Directory.Delete(image, true);
+            UiHelper.Run(delegate
+            {
+                using (ModulusIISetupCE.SetupForm setup = new ModulusIISetupCE.SetupForm(new string[0]))
+                {
+                    string[] files = (string[])UiHelper.Call(setup, "PrepareResourceFiles", "SourceFiles");
+                    Assert.Contains("Protocols.setup", files);
+                    UiHelper.Call(setup, "InstallResourceFiles", image, "SourceFiles", files);
+                }
+            });
+            foreach (string file in new string[] { "Glomax Multi Plus CE.exe", "VersionInfo.dll", "UIControls.dll", "Beltetro.LLC.Client.dll", "log4net.dll", "gen_hlp.txt" })
+                Assert.Equal(File.ReadAllBytes(Path.Combine(program, file)), File.ReadAllBytes(Path.Combine(image, file)));
+            string[] protocols = Directory.GetFiles(Path.Combine(program, "Protocols"));
+            Assert.Equal(4, protocols.Length);
+            foreach (string protocol in protocols)     // unpacked by SetupFileReader to Protocols\<name> (a folder on Windows CE)
+                Assert.Equal(File.ReadAllText(protocol), File.ReadAllText(Path.Combine(image, "Protocols\\" + Path.GetFileName(protocol))));
+        }
+
+        [Fact]
         public void VersionInfoCarriesTheVersion()
         {
             string path = typeof(VersionInfo).Assembly.Location;

@@ -77,9 +77,9 @@ namespace Modulus.Tests
         }
 
         /// <summary>Starts a call that shows a modal form; returns at once.</summary>
-        public static void Begin(MethodInvoker action)
+        public static IAsyncResult Begin(MethodInvoker action)
         {
-            Host.BeginInvoke(action);
+            return Host.BeginInvoke(action);
         }
 
         public static Form WaitForForm(Predicate<Form> match)
