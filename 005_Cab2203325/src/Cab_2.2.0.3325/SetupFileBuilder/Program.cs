@@ -17,16 +17,16 @@ namespace SetupFileBuilder
 				return 1;
 			}
 
-			string[] files = Directory.GetFiles(args[1]);
+			DirectoryInfo folder = new DirectoryInfo(args[1]);
+			string[] files = Directory.GetFiles(folder.FullName);
 			Array.Sort(files, StringComparer.Ordinal);
-			string folderName = Path.GetFileName(Path.GetFullPath(args[1]).TrimEnd(Path.DirectorySeparatorChar));
 
 			using (SetupFileWriter writer = new SetupFileWriter(args[0]))
 			{
 				foreach (string file in files)
 				{
 					byte[] data = File.ReadAllBytes(file);
-					writer.BeginWrite(folderName + "\\" + Path.GetFileName(file), data.Length);
+					writer.BeginWrite(folder.Name + "\\" + Path.GetFileName(file), data.Length);
 					writer.WriteData(data, 0, data.Length);
 					writer.EndWrite();
 				}
