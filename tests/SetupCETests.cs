@@ -91,6 +91,14 @@ namespace Modulus.Tests
             Assert.Equal(4, protocols.Length);
             foreach (string protocol in protocols)     // unpacked by SetupFileReader to Protocols\<name> (a folder on Windows CE)
                 Assert.Equal(File.ReadAllText(protocol), File.ReadAllText(Path.Combine(image, "Protocols\\" + Path.GetFileName(protocol))));
+
+            string alone = Path.Combine(Path.GetTempPath(), "SetupCE alone");     // on the stick the installer is its exe alone
+            Directory.CreateDirectory(alone);
+            string exe = Path.Combine(alone, "ModulusIISetupCE.exe");
+            File.Copy(Path.Combine(program, "ModulusIISetupCE.exe"), exe, true);
+            using (Stream stream = Assembly.LoadFile(exe).GetManifestResourceStream("ModulusIISetupCE.SetupForm.resources"))
+            using (System.Resources.ResourceReader icon = new System.Resources.ResourceReader(stream))
+                Assert.IsType<System.Drawing.Bitmap>(new System.Resources.ResourceSet(icon).GetObject("installIcon.Image"));
         }
 
         [Fact]
