@@ -16,7 +16,7 @@ namespace Modulus
 	public enum InjectorID { Left = 0, Right = 1 }
 
 	/// <summary>Absorbance result display: OD, %T, %A.</summary>
-	public enum AbsCalc { AB = 0, PercentT, PercentA, AVG }
+	public enum AbsCalc { AB = 0, PercentT, PercentA, AVG = AB }
 
 	public enum ProtocolCat { User, Factory }
 

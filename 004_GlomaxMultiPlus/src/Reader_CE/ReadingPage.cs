@@ -315,11 +315,12 @@ namespace Modulus
 			SetSubValues();
 			if (subValues != null)
 			{
+				int completed = Active ? SubPageIndex : SubPageIndex + 1;	// leaving the page completes its last item
                 if (SubPageIndex > 0)
-				    SetInjectorResults(SubPageIndex, InjectorID.Left);
+				    SetInjectorResults(completed, InjectorID.Left);
 				
                 if (SubPageIndex > subItemCount)
-                    SetInjectorResults(SubPageIndex - (subItemCount), InjectorID.Right);
+                    SetInjectorResults(completed - (subItemCount), InjectorID.Right);
 			}
 
 		}

@@ -30,6 +30,7 @@ namespace Modulus.InjectorSetup
             this.ControlBox = false;
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.Name = "SetupWizardFrm";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "SetupWizardFrm";
             this.ResumeLayout(false);
         }

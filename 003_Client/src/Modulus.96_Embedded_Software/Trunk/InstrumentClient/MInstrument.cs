@@ -271,7 +271,11 @@ namespace Beltetro.LLC.Client
 
             List<string> list = AsciiHexHelper.SplitToLength(AsciiHexHelper.StringToAsciiHex(contents), LLCClient.nvdSegmentLength);
 
-            if (!list[list.Count - 1].EndsWith(LLCClient.nvdStringTerminator))
+            if (list.Count == 0)
+            {
+                list.Add(LLCClient.nvdStringTerminator);
+            }
+            else if (!list[list.Count - 1].EndsWith(LLCClient.nvdStringTerminator))
             {
                 if (list[list.Count - 1].Length < LLCClient.nvdSegmentLength)
                 {

@@ -38,6 +38,7 @@ namespace Modulus
 		private void Initialize()
 		{
 			BackColor = Color.Black;
+			base.StartPosition = FormStartPosition.Manual;
 			base.Location = new Point((640 - Width) / 2, 94);
 			Visible = false;
 			base.Size = dialogControl.Size;

@@ -59,7 +59,7 @@ namespace Modulus
 		private FileInfo[] GetUSBLDFFiles()
 		{
 			DirectoryInfo dir = new DirectoryInfo(FlashDrive.Root);
-			FileInfo[] files = dir.GetFiles("*.ldf");
+			FileInfo[] files = Array.FindAll(dir.GetFiles(), IsLDFFile);
 			if (files.Length > 0)
 			{
 				return files;
@@ -70,12 +70,17 @@ namespace Modulus
 		public FileInfo[] GetLDFFiles()
 		{
 			DirectoryInfo dir = new DirectoryInfo(ConfigSettings.ConfigPath);
-			FileInfo[] files = dir.GetFiles("*.ldf");
+			FileInfo[] files = Array.FindAll(dir.GetFiles(), IsLDFFile);
 			if (files.Length > 0)
 			{
 				return files;
 			}
 			return null;
+		}
+
+		private static bool IsLDFFile(FileInfo file)
+		{
+			return file.Extension.Equals(".ldf", StringComparison.OrdinalIgnoreCase);	// as the stick's FAT file system
 		}
 
 		private void ldfUpdateOptions()
@@ -154,7 +159,7 @@ namespace Modulus
 		{
 			FileInfo fileInfo = null;
 			DirectoryInfo dir = new DirectoryInfo(FlashDrive.Root);
-			FileInfo[] files = dir.GetFiles("Modulus*.exe");
+			FileInfo[] files = Array.FindAll(dir.GetFiles(), delegate(FileInfo file) { return file.Name.StartsWith(installerPrefix, StringComparison.OrdinalIgnoreCase) && file.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase); });
 			foreach (FileInfo fileInfo2 in files)
 			{
 				if (fileInfo2.Name.IndexOf("SetupCE") > 0)

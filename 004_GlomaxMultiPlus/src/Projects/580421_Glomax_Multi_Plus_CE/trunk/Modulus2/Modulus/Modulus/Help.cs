@@ -49,6 +49,7 @@ namespace Modulus
 
            	skinPanel = new SkinPanel(this, "HelpPadNormal.png", "");
             this.ClientSize = skinPanel.Size;
+            this.StartPosition = FormStartPosition.Manual;
             this.Location = new Point(0, 0);
             
             //Controls
