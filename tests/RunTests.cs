@@ -281,14 +281,19 @@ namespace Modulus.Tests
         {
             UIManager ui = Ready();
             OpenFactory(ui, "Fluorometer Protocol", delegate(Protocol p) { p.WellMap = "800000000000000000000000"; });
-            Control incubate = (Control)UiHelper.Field(ReadTab(ui), "cmdIncubate");
-            UiHelper.Touch(incubate, 100 - 11, 150 - incubate.Top);
-            ((Protocol)ui.ProtocolFiles.Script[1]).IncubateTime = 60;
+            foreach (string name in new string[] { "cmdShake", "cmdIncubate" })
+            {
+                Control button = (Control)UiHelper.Field(ReadTab(ui), name);
+                UiHelper.Touch(button, 100 - 11, 150 - button.Top);
+            }
+            ((Protocol)ui.ProtocolFiles.Script[1]).ShakeTime = 1;         // a step that the status sees running
+            ((Protocol)ui.ProtocolFiles.Script[2]).IncubateTime = 60;
             DateTime start = DateTime.Now;
+            Control stop = (Control)UiHelper.Field(ui.Footer, "cmdStop");
             StartRun(ui, "Stopped", delegate
             {
-                ProgramHelper.WaitFor(delegate { return Instrument.Status.IsIncubating; });
-                UiHelper.Touch((Control)UiHelper.Field(ui.Footer, "cmdStop"));
+                ProgramHelper.WaitFor(delegate { return Instrument.Status.IsIncubating && UiHelper.Run(delegate { return stop.Visible; }); });    // Stop shows in every step
+                UiHelper.Touch(stop);
                 UiHelper.Touch(UiHelper.Find<PlainButton>(ui.Dialog, "Yes"));
             });
             Assert.Equal(-2, Instrument.Status.RunError);      // stopped by the user
@@ -367,6 +372,7 @@ namespace Modulus.Tests
                 {
                     // the simulated head is new to the program: the user skips its position calibration
                     Form calibration = UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm && ((DialogFrm)f).DialogControl.Title == "Position Calibration"; });
+                    Assert.False(UiHelper.Run(delegate { return calibration.InvokeRequired; }));     // shown on the screen's thread
                     UiHelper.Touch(UiHelper.Find<PlainButton>(calibration, "Skip"));
                 }));
                 Assert.Equal(0, Instrument.Status.RunError);

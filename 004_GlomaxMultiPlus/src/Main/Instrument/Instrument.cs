@@ -544,6 +544,12 @@ namespace Modulus
 
 		public static void CalibrateLumiHead()
 		{
+			// the door callback comes on the instrument's thread: the calibration's dialogs belong on the screen's thread
+			if (UIManager.Instance().mainForm.InvokeRequired)
+			{
+				UIManager.Instance().mainForm.Invoke(new MethodInvoker(CalibrateLumiHead));
+				return;
+			}
 			bool enabled = (bool)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "EnablePlateCalibration", true);
 			string oldCalib = "NULL";
 
@@ -1320,6 +1326,12 @@ namespace Modulus
 
 		internal static void PMTStatus(PMTState state)
 		{
+			lock (currentStatus)
+			{
+				currentStatus.PMTState = state;
+				StatusComplete();
+			}
+
 			if ((state == PMTState.Activated) &&
 				(currentStatus.OperationType == OperationType.Luminescence) &&
 				(currentStatus.RunState == RunState.StartingRun) &&
@@ -1328,12 +1340,6 @@ namespace Modulus
 			{
 				UIManager manager = UIManager.Instance();
 				StartRun(manager.Results.ResultsProtocol);
-			}
-
-			lock (currentStatus)
-			{
-				currentStatus.PMTState = state;
-				StatusComplete();
 			}
 		}
 

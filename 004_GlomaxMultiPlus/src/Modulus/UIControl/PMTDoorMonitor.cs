@@ -27,7 +27,7 @@ namespace Modulus
 		public void TestDoorState()
 		{
 			InstrumentStatus status = Instrument.Status;
-			bool pmtOn = status.PMTState == PMTState.Activated || status.PMTState == PMTState.Activating;
+			bool pmtOn = (status.PMTState == PMTState.Activated || status.PMTState == PMTState.Activating) && !status.IsCalibrating;
 			Instrument.DoorState door = pmtOn ? Instrument.DoorClosedSensor() : Instrument.DoorState.Closed;
 
 			if (showing)

@@ -264,6 +264,7 @@ namespace Modulus
                 }
                 this.results.SaveFinalResult();
                 FlashDrive.DataWritten = true;
+                this.lastRunState = RunState.RunComplete;     // the next step's Running is a change again
 
                 if (InstrumentRunStateChanged != null)
                 {
