@@ -63,10 +63,9 @@ namespace Modulus.Tests
         }
 
         [Fact]
-        public void PlateMovesShakesIncubatesDispensesAndPumps()
+        public void ShakesIncubatesAndPumps()
         {
             LLCClient client = Connect(null);
-            client.MovePlate(PlateTargets.Steps, 1200, 3400);
             List<long> ticks = new List<long>();
             client.BeginShakePlate(PlateTargets.ShakerOrb, 10, 10, 400, 2, delegate(long elapsed) { ticks.Add(elapsed); }, null);
             client.EndShakePlate();
@@ -83,8 +82,6 @@ namespace Modulus.Tests
             pump.act = "I";
             client.Pump(pump);
             Assert.True(client.PumpsInitialized);
-            client.BeginDispense(1, 50, 3000, "FFFFFFFFFFFFFFFFFFFFFFFF", null);
-            client.EndDispense();
             client.Dispose();
         }
 

@@ -7,7 +7,7 @@ using Xunit;
 namespace Modulus.Tests
 {
     /// <summary>
-    /// The program started the way App.Main starts it, once for all tests, on the serial-link stand-in.
+    /// The program started by App, once for all tests, on the serial-link stand-in.
     /// </summary>
     public static class ProgramHelper
     {
@@ -28,12 +28,10 @@ namespace Modulus.Tests
                     ConfigSettings.Application.SetValue("Communications", "SerialPort", "COM1");
                     ConfigSettings.Application.SetValue("UserInterface", "LastProtocol", "");
                     ConfigSettings.Application.Save();
-                    manager = UIManager.Instance();
-                    manager.Initialize();
+                    manager = App.Start();
                     FirstProtocol = manager.CurrentProtocol.Label;
                     FirstScriptLength = manager.ProtocolFiles.Script.Count;
                     FirstShowsGuide = manager.StartForm.Visible;
-                    Instrument.Initialize();
                 });
                 WaitFor(delegate { return Instrument.Status.RunState == RunState.Ready; });
                 FirstStatus = Instrument.Status;

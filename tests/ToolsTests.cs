@@ -95,11 +95,10 @@ namespace Modulus.Tests
             Stick(true);
             try
             {
-                // the event log and the settings land on the stick
-                File.WriteAllText(Path.Combine(ConfigSettings.ConfigPath, "EventLog.txt"), "log");
+                // the program's event log and the settings land on the stick
                 UiHelper.Begin(delegate { UiHelper.Call(UiHelper.Field(tools, "cmdCopyLog"), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); });
                 Answer("EventLog.txt copied to flash drive", "OK");
-                Assert.True(File.Exists(Path.Combine(FlashDrive.Root, "EventLog.txt")));
+                Assert.Contains("Instrument SN: 930000118", File.ReadAllText(Path.Combine(FlashDrive.Root, "EventLog.txt")));
                 Assert.True(File.Exists(Path.Combine(FlashDrive.Root, "ConfigSettings.xml")));
 
                 // delete the archive, first copying it to the stick, then straight away

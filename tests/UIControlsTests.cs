@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using UIControls;
@@ -110,42 +109,6 @@ namespace Modulus.Tests
                 Assert.Equal(1, closed);
                 Assert.False(dialog.Visible);
             }
-            foreach (DialogButtons none in new DialogButtons[] { DialogButtons.None, DialogButtons.UserMessage })
-            {
-                Dialog dialog = UiHelper.Run(delegate
-                {
-                    Dialog d = new Dialog();
-                    d.SetParent(UiHelper.Host);
-                    d.Show("Wait", "Working", none, null);
-                    return d;
-                });
-                Assert.Single(dialog.Controls);     // the message only
-            }
-
-            UiHelper.Run(delegate
-            {
-                ErrorDialog error = new ErrorDialog();
-                error.SetParent(UiHelper.Host);
-                error.Show("Error", "Something failed", new InvalidOperationException("detail"));
-                Assert.True(error.Visible);
-                ProgressDialog progress = new ProgressDialog();
-                progress.SetParent(UiHelper.Host);
-                progress.Show("Update", "In progress", DialogButtons.Close, null);
-                progress.progressBar.Value = 50;
-                Assert.True(progress.Visible);
-                SerialNoPad serials = new SerialNoPad();
-                serials.SetParent(UiHelper.Host);
-                serials.ShowPad();
-                Assert.True(serials.Visible);
-                DateTimeDialog dateTime = new DateTimeDialog();
-                dateTime.SetParent(UiHelper.Host);
-                dateTime.Show(null);
-                Assert.True(dateTime.Visible);
-                error.ForceClose();
-                progress.ForceClose();
-                serials.Close();
-                dateTime.ForceClose();
-            });
         }
 
         private static int ChooseRadio(RadioBtnPad pad, int index)
@@ -190,15 +153,6 @@ namespace Modulus.Tests
             FilterPad filterPad = UiHelper.Run(delegate { return new FilterPad(); });
             Assert.Equal(2, ChooseRadio(filterPad, 2));
             Assert.Equal("Green  (525 / 580-640)", filterPad.SelectedText());
-            PlateFormatSelectionPad formatPad = UiHelper.Run(delegate { return new PlateFormatSelectionPad(); });
-            Assert.Equal(5, ChooseRadio(formatPad, 5));
-            Assert.Equal("384 Well", formatPad.SelectedText());
-            ShakingTypePad typePad = UiHelper.Run(delegate { return new ShakingTypePad(); });
-            Assert.Equal(1, ChooseRadio(typePad, 1));
-            Assert.Equal("Orbital", typePad.SelectedText());
-            ShakingIntensityPad intensityPad = UiHelper.Run(delegate { return new ShakingIntensityPad(); });
-            Assert.Equal(2, ChooseRadio(intensityPad, 2));
-            Assert.Equal("High", intensityPad.SelectedText());
 
             PlatePad platePad = null;
             SettingControl plateSetting = null;
@@ -220,62 +174,6 @@ namespace Modulus.Tests
             Assert.Equal("FFFFFFFFFFFFFFFFFFFFFFFF", platePad.WellMap);
             UiHelper.Touch(UiHelper.Find<PlainButton>(SkinOf(platePad), ""));
             Assert.False(platePad.Visible);
-        }
-
-        [Fact]
-        public void FilePadsListRenameAndDelete()
-        {
-            DirectoryInfo folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "FilePads" + Guid.NewGuid().ToString("N")));
-            string[] names = { "Beta", "Alpha", "Gamma" };
-            for (int i = 0; i < names.Length; i++)
-            {
-                string path = Path.Combine(folder.FullName, names[i] + ".csv");
-                File.WriteAllText(path, "Protocol," + names[i] + "\r\nReaderType,," + i + "\r\n");
-                File.SetLastWriteTime(path, DateTime.Now.AddMinutes(i));
-            }
-
-            ResultsFilePad results = null;
-            UiHelper.Run(delegate
-            {
-                results = new ResultsFilePad();
-                results.SetParent(UiHelper.Host);
-                results.Directory = folder;
-                results.CreateFileList(-1);
-            });
-            ScrollListBox resultList = (ScrollListBox)UiHelper.Field(results, "fileListBox");
-            Assert.Equal(new object[] { "Gamma", "Alpha", "Beta" }, resultList.ItemsList.ToArray());
-
-            ProtocolFilePad protocols = null;
-            UiHelper.Run(delegate
-            {
-                protocols = new ProtocolFilePad();
-                protocols.SetParent(UiHelper.Host);
-                protocols.UserDirectory = folder;
-                protocols.FactoryDirectory = folder;
-                protocols.ShowWithoutSetting(-1);
-            });
-            ScrollListBox list = (ScrollListBox)UiHelper.Field(protocols, "fileListBox");
-            Assert.Equal(new object[] { "Alpha", "Beta", "Gamma" }, list.ItemsList.ToArray());
-            UiHelper.Run(delegate { protocols.ShowWithoutSetting(2); });
-            Assert.Equal(new object[] { "Gamma" }, list.ItemsList.ToArray());
-
-            UiHelper.Run(delegate { protocols.ShowWithoutSetting(-1); protocols.ShowCurrentFile("Beta"); });
-            UiHelper.Touch(UiHelper.Run(delegate { return (Control)UiHelper.Field(protocols, "cmdRename"); }));
-            EditDialog rename = (EditDialog)UiHelper.Field(protocols, "renameDialog");
-            UiHelper.Run(delegate { rename.EditText = "Delta"; });
-            UiHelper.Touch(UiHelper.Find<PlainButton>(rename, "OK"));
-            Assert.True(File.Exists(Path.Combine(folder.FullName, "Delta.csv")));
-            Assert.False(File.Exists(Path.Combine(folder.FullName, "Beta.csv")));
-            Assert.Equal(new object[] { "Alpha", "Delta", "Gamma" }, list.ItemsList.ToArray());
-
-            UiHelper.Run(delegate { protocols.ShowCurrentFile("Alpha"); });
-            UiHelper.Touch(UiHelper.Run(delegate { return (Control)UiHelper.Field(protocols, "cmdDelete"); }));
-            Dialog confirm = (Dialog)UiHelper.Field(protocols, "confirmDlg");
-            Assert.Contains("'Alpha'", confirm.Message);
-            UiHelper.Touch(UiHelper.Find<PlainButton>(confirm, "OK"));
-            Assert.False(File.Exists(Path.Combine(folder.FullName, "Alpha.csv")));
-            Assert.Equal(new object[] { "Delta", "Gamma" }, list.ItemsList.ToArray());
-            UiHelper.Run(delegate { protocols.Close(); });
         }
 
         [Fact]

@@ -286,9 +286,6 @@ namespace UIControls
 				case DialogButtons.Single:
 					CreateCancelButton((Width - buttonWidth) / 2);
 					break;
-				case DialogButtons.None:
-				case DialogButtons.UserMessage:
-					break;
 			}
 		}
 

@@ -24,7 +24,6 @@ namespace Beltetro.SerialProtocol
 		private int nvdRead;
 		private short ambient = 770;		// 25 °C in 0.1 °F
 		private DateTime busyUntil;			// the pump stroke in progress
-		private Dictionary<string, byte[]> firmware = new Dictionary<string, byte[]>();
 
 		public readonly string LoaderVersion = "LDR 1.2";
 
@@ -120,7 +119,6 @@ namespace Beltetro.SerialProtocol
 		{
 			lock (this)
 			{
-				firmware[name] = image;
 				Reboot();
 			}
 		}

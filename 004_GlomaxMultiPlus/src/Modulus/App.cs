@@ -19,6 +19,16 @@ namespace Modulus
 		[STAThread]
 		public static void Main()
 		{
+			UIManager mgr = Start();
+			Application.Run(mgr.StartForm);
+			Instrument.Dispose();
+		}
+
+		/// <summary>
+		/// Everything before the Guide runs; returns the screens' manager.
+		/// </summary>
+		public static UIManager Start()
+		{
 			if (Environment.OSVersion.Platform != PlatformID.WinCE && Environment.OSVersion.Platform != PlatformID.Win32NT)
 				Environment.SetEnvironmentVariable("MONO_WINFORMS_XIM_STYLE", "disabled");	// Mono's X input method
 
@@ -32,9 +42,7 @@ namespace Modulus
 			mgr.CheckCalibration();
 			UIControls.Sleep.StartTimer();
 			CloseSplash();
-
-			Application.Run(mgr.StartForm);
-			Instrument.Dispose();
+			return mgr;
 		}
 
 		private static void ShowSplash()

@@ -14,7 +14,9 @@ namespace Modulus
 			interval.Label = Guide.Resources.GetString("interval");
 			interval.Unit = Guide.Resources.GetString("seconds");
 			interval.Message = Guide.Resources.GetString("kineticIntervalMessage");
-			interval.Min = 0.1f; interval.Max = 60; interval.Step = 0.1f;
+			interval.Min = 0.1f;
+			interval.Max = 60;
+			interval.Step = 0.1f;
 			interval.Get = delegate { return RunWizard.Protocol.KineticIntTime; };
 			interval.Set = delegate(float value) { RunWizard.Protocol.KineticIntTime = value; };
 			interval.Limits = delegate(object sender, UIControls.SettingControl.LimitsEventArgs le) { ui.kineticIntLimitMessage(le); };
@@ -23,7 +25,9 @@ namespace Modulus
 			count.Label = Guide.Resources.GetString("readings");
 			count.Unit = Guide.Resources.GetString("readingsUnit");
 			count.Message = Guide.Resources.GetString("kineticCountMessage");
-			count.Min = 2; count.Max = 250; count.Step = 1;
+			count.Min = 2;
+			count.Max = 250;
+			count.Step = 1;
 			count.Get = delegate { return RunWizard.Protocol.KineticCount; };
 			count.Set = delegate(float value) { RunWizard.Protocol.KineticCount = (int)value; };
 			count.Limits = delegate(object sender, UIControls.SettingControl.LimitsEventArgs le) { ui.KineticReadingsLimitMessage(le); };
