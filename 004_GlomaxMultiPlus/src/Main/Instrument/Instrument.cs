@@ -1901,13 +1901,12 @@ namespace Modulus
 
 			try
 			{
+				ReadStarted(OperationType.Absorbance);
 				instrumentClient.BeginReadAbs(lastStatus.AbsHeadIndex, runningProtocol.WellMapBits, protocolAbsb,
 					runningProtocol.MultiReadsPerWell,
 					new Beltetro.LLC.Client.InstrumentCallback(ReadResult),
 					new Beltetro.LLC.Client.InstrumentCallback(AbsReadComplete)
 					);
-
-				ReadStarted(OperationType.Absorbance);
 			}
 			catch (InvalidOperationException e)
 			{
@@ -1992,13 +1991,12 @@ namespace Modulus
 
 			try
 			{
+				ReadStarted(OperationType.Luminescence);
 				instrumentClient.BeginReadLumi(lastStatus.LumoHeadIndex, runningProtocol.WellMapBits, protocolLumi,
 					runningProtocol.MultiReadsPerWell,
 					new Beltetro.LLC.Client.InstrumentCallback(ReadResult),
 					new Beltetro.LLC.Client.InstrumentCallback(LumiReadComplete)
 					);
-
-				ReadStarted(OperationType.Luminescence);
 			}
 			catch (InvalidOperationException e)
 			{
@@ -2050,13 +2048,12 @@ namespace Modulus
 
 			try
 			{
+				ReadStarted(OperationType.Fluorescence);
 				instrumentClient.BeginReadFluo(lastStatus.FluoroHeadIndex, runningProtocol.WellMapBits, parmSetFluo,
 					runningProtocol.MultiReadsPerWell,
 					new Beltetro.LLC.Client.InstrumentCallback(ReadResult),
 					new Beltetro.LLC.Client.InstrumentCallback(FluoReadComplete)
 					);
-
-				ReadStarted(OperationType.Fluorescence);
 			}
 			catch (InvalidOperationException e)
 			{
