@@ -126,6 +126,12 @@ namespace Modulus.Tests
             sixWells[0] = sixWells[4] = true;
             client.ReadAbs(2, sixWells, abs, true, null);
             Assert.Equal(2 + 2 * 9 * 2, Results(client).Count);    // reference, then 9 points per well at two wavelengths
+
+            BitArray oneWell = new BitArray(1, true);                  // several reads in a one-well map
+            client.ReadFluo(1, oneWell, fluo, true, null);
+            Assert.Equal(5, Results(client).Count);
+            client.ReadLumi(0, oneWell, lumi, true, null);
+            Assert.Equal(5, Results(client).Count);                    // a reading at each of five points
             client.Dispose();
         }
 
@@ -149,6 +155,8 @@ namespace Modulus.Tests
             client.ActivatePMT(true);
             client.WriteNonVolatileDictionary(contents);
             Assert.Equal(contents, client.ReadNonVolatileDictionary());
+            client.WriteNonVolatileDictionary("P\n");                 // hex 50 0A holds 00 across two characters
+            Assert.Equal("P\n", client.ReadNonVolatileDictionary());
 
             string file = Path.Combine(Path.GetTempPath(), "LLC_3_3_3.ldf");
             File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
@@ -158,6 +166,28 @@ namespace Modulus.Tests
             ConfigSettings.Application.SetValue("NVRam", "FWUpdated", false);
             client.BeginLDFUpdate(new FileInfo[] { new FileInfo(file + ".missing") }, null);
             Assert.Throws<FileNotFoundException>(delegate { client.EndLDFUpdate(); });
+            client.Dispose();
+        }
+
+        [Fact]
+        public void MovesAskForMotionFiguresOnlyWhenTheyAreLogged()
+        {
+            List<string> traffic = new List<string>();
+            LLCClient client = Connect(traffic);
+            Assert.True(System.Threading.Tasks.Task.Run(new Action(delegate { client.CloseDoor(false); })).Wait(10000), "the move did not return");
+            lock (traffic)
+                Assert.DoesNotContain("> ? RESULT r", traffic);
+            ConfigSettings.Application.SetValue("Communications", "LogMotionDiagnosticData", true);
+            try
+            {
+                Assert.True(System.Threading.Tasks.Task.Run(new Action(delegate { client.CloseDoor(true); })).Wait(10000), "the move did not return");
+                lock (traffic)
+                    Assert.Contains("> ? RESULT r", traffic);
+            }
+            finally
+            {
+                ConfigSettings.Application.SetValue("Communications", "LogMotionDiagnosticData", false);
+            }
             client.Dispose();
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the serial link library Beltetro.SerialProtocol (not available): the instrument at the other end of the port.
 // A plain in-memory model of the GloMax Multi+ controller (LLC): one record per controller structure, and the
 // protocols that OPMODE starts (plate moves, plate detection, pumps, non-volatile dictionary, heater, reads).
+// A plate move leaves its motion figures in RESULT until the next read starts.
 // There is no timing but the pump's: a started protocol completes at once, a pump stroke takes a quarter second.
 using System;
 using System.Collections.Generic;
@@ -24,6 +25,7 @@ namespace Beltetro.SerialProtocol
 		private int nvdRead;
 		private short ambient = 770;		// 25 °C in 0.1 °F
 		private DateTime busyUntil;			// the pump stroke in progress
+		private bool moved;					// RESULT holds the last move's motion figures
 
 		public readonly string LoaderVersion = "LDR 1.2";
 
@@ -91,11 +93,14 @@ namespace Beltetro.SerialProtocol
 					return 1;		// the protocol is still running
 				if (name == "RESULT")
 				{
-					if (results.Count == 0)
+					if (results.Count == 0 && !moved)
 						return 1;		// no result waiting yet
-					KeyValuePair<int, float> result = results.Dequeue();
-					Set(name, "si", result.Key);
-					Set(name, "r", result.Value);
+					if (results.Count > 0)
+					{
+						KeyValuePair<int, float> result = results.Dequeue();
+						Set(name, "si", result.Key);
+						Set(name, "r", result.Value);
+					}
 				}
 				if (name == "INSTRUM" && Array.IndexOf(fields, "head") >= 0)
 				{
@@ -180,6 +185,8 @@ namespace Beltetro.SerialProtocol
 			int row = Convert.ToInt32(Get("PLATE_MOVE", "row"));
 			int col = Convert.ToInt32(Get("PLATE_MOVE", "col"));
 			bool door = code == DoorCode;
+			moved = true;
+			Set("RESULT", "r", (float)Math.Abs(row) + Math.Abs(col));
 			Set("OINT", "door_closed", (short)(door ? 0 : 1));
 			Set("OINT", "y_door", (short)(door ? 1 : 0));
 			if (door)
@@ -234,6 +241,7 @@ namespace Beltetro.SerialProtocol
 		private void Read(string protocol)
 		{
 			results.Clear();
+			moved = false;
 			string pmap = Convert.ToString(Get("OPMODE", "pmap") ?? "0");
 			int wells = 0;
 			foreach (char digit in pmap)

@@ -6,9 +6,9 @@ namespace Beltetro.LLC.Structures
     {
         [DescriptionAttribute("exception code")]
         public short code;
-        [DescriptionAttribute("diagnostic string")]
+        [MaxLengthAttribute(0x18), DescriptionAttribute("diagnostic string")]
         public string s;
-        [MaxLengthAttribute(0x18), DescriptionAttribute("status")]
+        [DescriptionAttribute("status")]
         public short sts;
     }
 }

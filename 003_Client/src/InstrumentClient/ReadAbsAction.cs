@@ -56,7 +56,7 @@ namespace Beltetro.LLC.Client
                 {
                     for (int j = 0; j < plateColumnCount; ++j)
                     {
-                        if (plateMap[(i * plateColumnCount) + j])
+                        if ((i * plateColumnCount) + j < plateMap.Length && plateMap[(i * plateColumnCount) + j])
                         {
                             opmode.pmap = pmap;
                             CheckStatus(presentationClient.Command(opmode, "pmap"));

@@ -46,7 +46,7 @@ namespace Beltetro.LLC.Client
 				throw;
 			}
 
-			bool fDebugMotion = !(bool)ConfigSettings.Application.GetValue("Communications", "LogMotionDiagnosticData", false);
+			bool fDebugMotion = (bool)ConfigSettings.Application.GetValue("Communications", "LogMotionDiagnosticData", false);
 			if (fDebugMotion)
 			{
 				// The real operation is complete.  do the extra work so that operational diagnostics are logged.
@@ -54,7 +54,7 @@ namespace Beltetro.LLC.Client
 				Thread.Sleep(100);
 				RESULT r = new RESULT();
 
-				while (this.CheckStatus(this.presentationClient.Query(r, "r")) == 0)	// Get motion metrics
+				while (this.CheckStatus(this.presentationClient.Query(r, "r")) > 0)	// Get motion metrics
 					Thread.Sleep(100);
 			}
 		}

@@ -113,7 +113,7 @@ namespace Beltetro.LLC.Client
 		{
             try
             {
-                if (this.dataSet.HasChanges())
+                if (forceSave || this.dataSet.HasChanges())
                 {
                     this.dataSet.WriteXml(this.fileInfo.FullName);
                     this.dataSet.AcceptChanges();
@@ -208,7 +208,7 @@ namespace Beltetro.LLC.Client
                     table.Rows.Add(row = table.NewRow());
                 }
 
-                row[column] = settingValue.ToString();
+                row[column] = Convert.ToString(settingValue);
 			}
 			catch
 			{

@@ -44,7 +44,7 @@ namespace Beltetro.LLC.Client
 				{
 					for (int col = 0; col < plateColumnCount; col++)
 					{
-						if (plateMap[row * this.plateColumnCount + col])
+						if (row * this.plateColumnCount + col < plateMap.Length && plateMap[row * this.plateColumnCount + col])
 						{
 							// Only move to well if it is part of the plateMap
 							opmode.pmap = pmap;

@@ -257,8 +257,8 @@ namespace Beltetro.LLC.Client
                 dest += opmode.pmap;
             } while (!dest.EndsWith(nvdStringTerminator)&&dest.Length!=0);
 
-            string convert = dest.Replace(nvdStringTerminator, "");
-            return AsciiHexHelper.AsciiHexToString(convert);
+            string convert = AsciiHexHelper.AsciiHexToString(dest);
+            return convert.Split('\0')[0];     // the text ends at the terminator
 		}
 
 		/// <summary>
@@ -293,6 +293,11 @@ namespace Beltetro.LLC.Client
             opmode.prot = "NVD";	// call protocol
             opmode.go = 1;
             presentationClient.Command(opmode,"prot", "go");
+
+            while (presentationClient.Query(opmode, "go") > 0)  // wait until done
+            {
+                Thread.Sleep(100);
+            };
 			
             foreach (string segment in list)
             {
