@@ -123,6 +123,24 @@ namespace Modulus.Tests
             Assert.Equal(2, abs.GetWavelengthCount(InjectorID.Left));
             Assert.Equal("560", abs.GetWavelength1(InjectorID.Left));
             Assert.Equal("750", abs.GetWavelength2(InjectorID.Left));
+
+            // injector 2 alone: the reading page shows injector 2's own settings
+            UiHelper.Run(delegate { ui.ShowGuide(true); wizard.StartWizard(); });
+            Next(wizard, null);
+            Next(wizard, Radio(0));                 // luminescence
+            Next(wizard, Radio(0));                 // single reading
+            Next(wizard, delegate(WizardPage page)
+            {
+                RunWizard.Protocol.SetVolume(InjectorID.Left, 150);
+                RunWizard.Protocol.SetIntegrationTime(InjectorID.Left, 5f);
+                ((RadioWizPage)page).ActivateRadio(2);
+            });
+            Control setting = (Control)UiHelper.Field(ActivePage(wizard), "cmdSetting");
+            Assert.Equal(RunWizard.Protocol.GetVolume(InjectorID.Right).ToString(), setting.Text);
+            Next(wizard, null);
+            Next(wizard, null);
+            Assert.Equal(RunWizard.Protocol.GetIntegrationTime(InjectorID.Right).ToString(), setting.Text);
+            UiHelper.Run(delegate { UiHelper.Call(wizard, "CloseWizard"); });
         }
 
         [Fact]
@@ -134,6 +152,7 @@ namespace Modulus.Tests
             string userFolder = ui.ProtocolFiles.GetProtocolDirectory(user).FullName;
             File.Copy(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Protocols"), "Luminescence Protocol.csv"),
                 Path.Combine(userFolder, "My Lumi.csv"), true);
+            File.WriteAllText(Path.Combine(userFolder, "Notes.csv"), "Plate notes\r\n");     // no ReaderType row
 
             UiHelper.Run(delegate { ui.ShowGuide(true); wizard.StartWizard(); });
             Next(wizard, null);
@@ -150,11 +169,15 @@ namespace Modulus.Tests
             ProtocolFilePad pad = Guide.GuideProtocolPad;
             UiHelper.Touch((Control)UiHelper.Field(pad, "cmdUser"));
             UiHelper.Run(delegate { pad.ShowCurrentFile("My Lumi"); });
+            UiHelper.Run(delegate { UiHelper.Call(wizard, "cmdBack_Action", null, EventArgs.Empty); wizard.NextPage(); });   // back and on: the user folder by measurement
+            Assert.False(pad.Factory);
+            UiHelper.Run(delegate { pad.ShowCurrentFile("My Lumi"); });
             Next(wizard, null);
             UiHelper.Run(delegate { UiHelper.Call(wizard, "cmdFinish_Action", null, EventArgs.Empty); });
             Assert.Equal("My Lumi", ui.CurrentProtocol.Label);
             Assert.Equal(ProtocolCat.User, ui.CurrentInfo.Category);
             Assert.Equal(1f, ui.CurrentProtocol.GetIntegrationTime(InjectorID.Left));
+            File.Delete(Path.Combine(userFolder, "Notes.csv"));
         }
 
         [Fact]
@@ -281,17 +304,26 @@ namespace Modulus.Tests
             result.Prefix = "";
             result.WellMap = "C00000000000000000000000";
             result.AddDataPoint(5000, 0, 0);
-            result.AddDataPoint(5200, 0, 0);
+            result.AddDataPoint(5200.5f, 0, 0);
             DirectoryInfo folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Results" + Guid.NewGuid().ToString("N")));
             Instrument.CurrentStatus.AddProtocol = false;
             result.WriteDataFile(folder, "Fluo result");
 
             Protocol read = new Protocol();
-            read.ReadDataFile(Path.Combine(folder.FullName, "Fluo result.csv"));
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");     // read where the decimal separator is a comma
+            try
+            {
+                read.ReadDataFile(Path.Combine(folder.FullName, "Fluo result.csv"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal("C00000000000000000000000", read.WellMap);
             Assert.Equal(FluorometerFP.Green, read.FluoroFilter);
             Assert.Equal(OperationType.Fluorescence, read.Type);
-            Assert.Equal(5200f, read.GetMapValueRead(0, 1));
+            Assert.Equal(5200.5f, read.GetMapValueRead(0, 1));
         }
     }
 }

@@ -34,6 +34,13 @@ namespace Modulus.Tests
         public void ResultsTabBrowsesShowsAndDeletesResults()
         {
             UIManager ui = RunTests.Ready();
+            RunTests.OpenFactory(ui, "Fluorometer Protocol", delegate(Protocol p)
+            {
+                p.PlateColumns = 24;
+                p.PlateRows = 16;
+                p.WellMap = "8" + new string('0', 95);
+            });
+            RunTests.StartRun(ui, "Big", null);
             RunTests.OpenFactory(ui, "Absorbance Protocol", delegate(Protocol p) { p.WellMap = "C00000000000000000000000"; });
             string single = RunTests.StartRun(ui, "One", null);
             RunTests.OpenFactory(ui, "Absorbance Protocol", delegate(Protocol p)
@@ -42,7 +49,7 @@ namespace Modulus.Tests
                 p.SetWavelengthCount(InjectorID.Left, 2);
                 p.SetWavelength2(InjectorID.Left, "600");
             });
-            RunTests.StartRun(ui, "Two", null);
+            string two = RunTests.StartRun(ui, "Two", null);
             UiHelper.Run(delegate { ui.ActivateTab(TabSelector.Tabs.Results); });
             Assert.Equal("Two", Shown(ui).Prefix);                 // the newest result
 
@@ -67,6 +74,19 @@ namespace Modulus.Tests
             TouchHeader(ui, "cmdPrevResults");
             Assert.Equal("Two", Shown(ui).Prefix);
 
+            // 384 wells scrolled to the last rows, then a 96-well result starts at row A
+            TouchHeader(ui, "cmdNextResults");
+            TouchHeader(ui, "cmdNextResults");
+            Assert.Equal("Big", Shown(ui).Prefix);
+            PlainButton down = (PlainButton)UiHelper.Field(Tab(ui), "cmdResultRowDown");
+            while (!down.InActive)
+                Touch(ui, "cmdResultRowDown");
+            Touch(ui, "cmdFull");
+            Touch(ui, "cmdFull");
+            TouchHeader(ui, "cmdPrevResults");
+            Assert.Equal("One", Shown(ui).Prefix);
+            Assert.Equal(0, (int)UiHelper.Field(UiHelper.Field(Tab(ui), "resultPanel"), "firstRow"));
+
             // a kinetic result draws a graph in each well
             RunTests.OpenFactory(ui, "Luminescence Protocol", delegate(Protocol p)
             {
@@ -86,6 +106,8 @@ namespace Modulus.Tests
                     if (graph.GetPixel(x, y).ToArgb() == Color.Blue.ToArgb())
                         drawn++;
             Assert.True(drawn >= 5);                                // a point for each of the 5 readings
+            UiHelper.Run(delegate { Tab(ui).Refresh(); });
+            Assert.Equal(2, graphs.Count);                          // one graph a well, however often it paints
 
             // a result read several times a well lists the readings of the touched well
             RunTests.OpenFactory(ui, "Luminescence Protocol", delegate(Protocol p)
@@ -104,9 +126,18 @@ namespace Modulus.Tests
             Assert.Equal(5, ((ListBox)scanned.Controls[0]).Items.Count);
             UiHelper.Run(delegate { scanned.Hide(); });
 
+            // a result chosen from the list, where a newer result's name begins with its name
+            string later = Path.Combine(Path.GetDirectoryName(single), Path.GetFileNameWithoutExtension(single) + " b.csv");
+            File.WriteAllText(later, File.ReadAllText(two));
+            ResultsFilePad pad = ui.ResultsFilePad;
+            TouchHeader(ui, "cmdListResults");
+            UiHelper.Run(delegate { pad.ShowCurrentFile(Path.GetFileNameWithoutExtension(single)); });
+            UiHelper.Touch(UiHelper.Find<PlainButton>((Control)UiHelper.Run(delegate { return UiHelper.Call(pad, "get_SkinPanel"); }), ""));
+            Assert.Equal("One", Shown(ui).Prefix);
+            File.Delete(later);
+
             // delete a result from the pad
             TouchHeader(ui, "cmdListResults");
-            ResultsFilePad pad = ui.ResultsFilePad;
             Assert.True(pad.Visible);
             UiHelper.Run(delegate { pad.ShowCurrentFile(Path.GetFileNameWithoutExtension(single)); });
             UiHelper.Touch((Control)UiHelper.Field(pad, "cmdDelete"));

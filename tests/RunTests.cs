@@ -23,6 +23,8 @@ namespace Modulus.Tests
             ConfigSettings.Application.SetValue("Communications", "SerialPort", "COM1");    // the client tests use other ports
             if (!calibrated)
             {
+                InstrumentClient client = (InstrumentClient)typeof(Instrument).GetField("instrumentClient", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                client.WriteNonVolatileDictionary("Uid=1234;Sig=172.80F;" + client.ReadNonVolatileDictionary());     // entries written as key=value
                 Instrument.WriteDataToNonVolatileDictionary("PMT0871", "4847,4259");
                 Instrument.WriteDataToNonVolatileDictionary("KIT0516", "4797,6935");
                 Instrument.WriteDataToNonVolatileDictionary("ABS0209", "3340,6662");
@@ -125,6 +127,7 @@ namespace Modulus.Tests
         public void ReadsOfEachKindWriteTheirResults()
         {
             UIManager ui = Ready();
+            Assert.Equal("4847,4259", Instrument.ReadDataFromNonVolatileDictionary("PMT0871"));    // the stored calibration, past key=value entries
             OpenFactory(ui, "Luminescence Protocol", delegate(Protocol p) { p.WellMap = "F00F00000000000000000000"; });
             ActivatePMT(ui);
             string file = StartRun(ui, "Lumi", null);
@@ -260,6 +263,26 @@ namespace Modulus.Tests
         }
 
         [Fact]
+        public void HeatedIncubationAtAnotherTemperatureAsksOnTheScreensThread()
+        {
+            UIManager ui = Ready();
+            OpenFactory(ui, "Fluorometer Protocol", delegate(Protocol p) { p.WellMap = "800000000000000000000000"; });
+            Control button = (Control)UiHelper.Field(ReadTab(ui), "cmdIncubate");
+            UiHelper.Touch(button, 100 - 11, 150 - button.Top);
+            Protocol incubation = (Protocol)ui.ProtocolFiles.Script[1];
+            incubation.IncubateTime = 1;
+            incubation.IsHeatedIncubation = true;
+            incubation.IncubateTemp = 37f;          // the heater is off: the plate is at 25 °C
+            StartRun(ui, "Warm", delegate
+            {
+                Form question = UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm && ((DialogFrm)f).DialogControl.Message.StartsWith("Instrument temperature is different"); });
+                Assert.False(UiHelper.Run(delegate { return question.InvokeRequired; }));
+                UiHelper.Press(question, "Continue");
+            });
+            Assert.Equal(-3, Instrument.Status.RunError);      // read at another temperature
+        }
+
+        [Fact]
         public void RepeatedRunReadsAgainAfterThePeriod()
         {
             UIManager ui = Ready();
@@ -377,6 +400,15 @@ namespace Modulus.Tests
                 }));
                 Assert.Equal(0, Instrument.Status.RunError);
                 Assert.Matches(",A,[0-9.]+,[0-9.]+,X,", text);
+
+                OpenFactory(ui, "Absorbance Protocol", delegate(Protocol p) { p.WellMap = "800000000000000000000000"; });
+                StartRun(ui, "Simulated", delegate
+                {
+                    Form calibration = UiHelper.WaitForForm(delegate(Form f) { return f is DialogFrm && ((DialogFrm)f).DialogControl.Title == "Position Calibration"; });
+                    Assert.False(UiHelper.Run(delegate { return calibration.InvokeRequired; }));     // the absorbance head's too
+                    UiHelper.Touch(UiHelper.Find<PlainButton>(calibration, "Skip"));
+                });
+                Assert.Equal(0, Instrument.Status.RunError);
             }
             finally
             {

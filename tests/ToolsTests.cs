@@ -269,11 +269,14 @@ namespace Modulus.Tests
         {
             UIManager ui = RunTests.Ready();
             Form sleep = (Form)UiHelper.Field(ui, "sleepScreen");
+            UiHelper.Touch((Control)UiHelper.Field(Tools(ui), "cmdHeater"));      // the heater is on when the screen sleeps
+            Assert.Equal(HeaterState.Activated, Instrument.Status.HeaterState);
             try
             {
                 Sleep.StartTimer(TimeSpan.FromSeconds(1));
                 ProgramHelper.WaitFor(delegate { return UiHelper.Run(delegate { return sleep.Visible; }); });
                 Assert.True(Sleep.SleepMode);
+                Assert.Equal(HeaterState.Deactivated, Instrument.Status.HeaterState);
                 UiHelper.Touch(sleep);
                 ProgramHelper.WaitFor(delegate { return !UiHelper.Run(delegate { return sleep.Visible; }); });
                 Assert.False(Sleep.SleepMode);

@@ -55,6 +55,14 @@ namespace Modulus.Tests
             Assert.Equal(28f, limits.EditValue);
             Assert.Equal(10f, number.CurrentValue);
 
+            UiHelper.Run(delegate { number.MaxValue = 5; number.StepValue = 0.25f; });     // one digit, two decimals
+            UiHelper.Touch(number);
+            TouchKey(skin, 1, 3, 55, 49, 7, 11);    // .
+            TouchKey(skin, 1, 2, 55, 49, 7, 11);    // 2
+            TouchKey(skin, 1, 1, 55, 49, 7, 11);    // 5
+            UiHelper.Touch(UiHelper.Find<PlainButton>(skin, ""));
+            Assert.Equal(0.25f, number.CurrentValue);
+
             EditDialog dialog = null;
             KeyPad keyPad = null;
             UiHelper.Run(delegate
@@ -109,6 +117,17 @@ namespace Modulus.Tests
                 Assert.Equal(1, closed);
                 Assert.False(dialog.Visible);
             }
+
+            Dialog shown = null;
+            UiHelper.Run(delegate
+            {
+                shown = new Dialog("DialogLarge.png");
+                shown.SetParent(UiHelper.Host);
+                shown.Show("Title", "Message", DialogButtons.OK, null);
+                shown.Show("Title", "Message", DialogButtons.YesNo, null);
+                UiHelper.Call(shown, "OnKeyPress", new KeyPressEventArgs((char)Keys.Enter));
+            });
+            Assert.Equal(DialogResult.Yes, shown.DialogResult);     // Enter takes the buttons now shown
         }
 
         private static int ChooseRadio(RadioBtnPad pad, int index)
@@ -171,6 +190,10 @@ namespace Modulus.Tests
             UiHelper.Touch(plate, 12 * 38 + 19, 18);          // column 12
             Assert.Equal("801FFF001001001001001001", platePad.WellMap);
             UiHelper.Touch(plate, 19, 18);                    // the corner: all wells
+            Assert.Equal("FFFFFFFFFFFFFFFFFFFFFFFF", platePad.WellMap);
+            UiHelper.Touch(plate, 19, 18);                    // the corner again clears the full plate
+            Assert.Equal("000000000000000000000000", platePad.WellMap);
+            UiHelper.Touch(plate, 19, 18);
             Assert.Equal("FFFFFFFFFFFFFFFFFFFFFFFF", platePad.WellMap);
             UiHelper.Touch(UiHelper.Find<PlainButton>(SkinOf(platePad), ""));
             Assert.False(platePad.Visible);

@@ -71,6 +71,7 @@ namespace Modulus
 		
 		private Brush messageBrush = new SolidBrush( Color.Black );
 		private Font messageFont = new Font( "Tahoma", 8, FontStyle.Regular );
+		private Font temperatureFont = new Font( "Arial", 8, FontStyle.Regular );
 
 		private Brush iconBrush = new SolidBrush( Color.FromArgb( 214, 219, 191 ) );
 		
@@ -403,9 +404,9 @@ namespace Modulus
 				g.FillRectangle(iconBrush, tempStringLeft, iconTop, 33, 15);
 				DrawIcon( heaterIconBmp, iconTop, heaterIconLeft );
 				if ( Math.Abs(tempC - Instrument.TargetTemp) > 1 )
-					g.DrawString(tempC.ToString("n1")+"°C", new Font("Arial", 8, FontStyle.Regular), new SolidBrush(Color.Red), tempStringLeft, iconTop);
+					g.DrawString(tempC.ToString("n1")+"°C", temperatureFont, Brushes.Red, tempStringLeft, iconTop);
 				else
-					g.DrawString(tempC.ToString("n1") + "°C", new Font("Arial", 8, FontStyle.Regular), new SolidBrush(Color.Black), tempStringLeft, iconTop);
+					g.DrawString(tempC.ToString("n1") + "°C", temperatureFont, Brushes.Black, tempStringLeft, iconTop);
 
 			}
 			else
@@ -413,6 +414,7 @@ namespace Modulus
 				ClearIcon( iconTop, heaterIconLeft );
 				g.FillRectangle(iconBrush, tempStringLeft, iconTop, 33, 15);
 			}
+			g.Dispose();
 		}
 
 		private void DrawInstrumentStatus()
@@ -592,8 +594,8 @@ namespace Modulus
 			DrawProgressBar(fraction, pmtBarLeft, pmtBarWidth);
 			string timeString = string.Empty;
 
-			if ( (int)countdown.Minutes > 0)
-				timeString = ((int)countdown.Minutes).ToString() + ":";
+			if ( (int)countdown.TotalMinutes > 0)
+				timeString = ((int)countdown.TotalMinutes).ToString() + ":";
 
 			string remainingString = timeString + ((int)countdown.Seconds).ToString( "00" );
 			ClearHeadMessageLine(MessageLine.bottom);
@@ -655,7 +657,7 @@ namespace Modulus
 			
 			int fillWidth = (int)(barWidth*fraction);
 
-			g.DrawRectangle( new Pen( Color.Black ), barLeft, barTop, barWidth, barHeight );
+			g.DrawRectangle( Pens.Black, barLeft, barTop, barWidth, barHeight );
 			g.FillRectangle( messageBrush, barLeft, barTop, fillWidth, barHeight );
 		}
 		

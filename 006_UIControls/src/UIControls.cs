@@ -258,6 +258,7 @@ namespace UIControls
 			if (cmdYes != null) cmdYes.Dispose();
 			if (cmdNo != null) cmdNo.Dispose();
 			if (cmdCancel != null) cmdCancel.Dispose();
+			cmdOK = cmdYes = cmdNo = cmdCancel = null;
 
 			switch (dialogButtons)
 			{
@@ -524,7 +525,7 @@ namespace UIControls
 			{				
 				EnablePad(true);
 				if (confirmDlg.DialogResult == System.Windows.Forms.DialogResult.OK) {	
-					FileInfo[] files = directory.GetFiles(SelectedResult + ".csv");
+					FileInfo[] files = directory.GetFiles(SelectedResult + (CSVformat ? ".csv" : ".xml"));
 					if (files.GetLength(0) > 0) {
 						files[0].Delete();
 						CreateFileList(-1);

@@ -24,7 +24,7 @@ namespace Beltetro.DirectIO
 		public static void TurnOn ()
 		{
 			byte state = IOPort.ReadByte (0x61);
-			state = (byte) (state | 0x2);
+			state = (byte) (state | 0x3);	// timer 2 gate and speaker data
 			IOPort.WriteByte (0x61, state);
 		}
 

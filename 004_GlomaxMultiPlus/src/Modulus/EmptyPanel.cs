@@ -14,6 +14,7 @@ namespace Modulus
     {
         private const int panelWidth = 520;
         private const int panelHeight = 220;
+        private Font messageFont = new Font("Tahoma", 10.0f, FontStyle.Bold);
 
         public EmptyPanel(Control parent, int left, int top)
         {
@@ -30,8 +31,8 @@ namespace Modulus
         private void EmptyPanel_Paint(object sender, PaintEventArgs e)
         {
             e.Graphics.DrawString("Drag and drop protocols from Protocol Options \nin the Protocol Composer. To remove protocols,\ndrag them outside the Protocol Composer.",
-                new Font("Tahoma", 10.0f, FontStyle.Bold),
-                new SolidBrush(Color.Black),
+                messageFont,
+                Brushes.Black,
                 80,
                 110);
         }

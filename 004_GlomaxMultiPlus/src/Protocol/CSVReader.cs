@@ -307,7 +307,7 @@ namespace Modulus
                      {
                          if(IsNumeric(split[i]))
                          {
-                         protocol.AddDataPoint(float.Parse(split[i]), multiplexing, currentProtocolIdx);
+                         protocol.AddDataPoint(float.Parse(split[i], CultureInfo.InvariantCulture), multiplexing, currentProtocolIdx);
                          }
                      }
                     } 
@@ -323,7 +323,7 @@ namespace Modulus
         {
             try
             {
-                Convert.ToDouble(str);
+                Convert.ToDouble(str, CultureInfo.InvariantCulture);
                 return true;
             }
             catch (Exception)

@@ -425,7 +425,7 @@ namespace Modulus
 			string[] el = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
 			bool ratio = (readIndex == 2);
 			int rowIndex;
-			int valueCount = resultProtocol.GetValueCount(0);
+			int valueCount = resultProtocol.GetValueCount(runCount);
 			bool references = resultProtocol.AbsWellRef;
 			AbsCalc absorbanceCalculation = resultProtocol.AbsCalcMethod;
 

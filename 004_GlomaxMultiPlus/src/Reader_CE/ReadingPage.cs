@@ -181,7 +181,7 @@ namespace Modulus
                         cmdSetting.MaxValue = 200;
                         cmdSetting.StepValue = 5;
                         cmdSetting.Editing = true;
-                        cmdSetting.CurrentValue = RunWizard.Protocol.GetVolume((InjectorID)(SubPageIndex / subItemCount));
+                        cmdSetting.CurrentValue = RunWizard.Protocol.GetVolume(ShownInjector());
                         break;
 
                     case (int)settingType.delay:
@@ -193,7 +193,7 @@ namespace Modulus
                         cmdSetting.MaxValue = 1000;
                         cmdSetting.StepValue = (float)0.1;
                         cmdSetting.Editing = true;
-                        cmdSetting.CurrentValue = RunWizard.Protocol.GetDelay((InjectorID)(SubPageIndex / subItemCount));
+                        cmdSetting.CurrentValue = RunWizard.Protocol.GetDelay(ShownInjector());
                         break;
 
                     case (int)settingType.integration:
@@ -214,7 +214,15 @@ namespace Modulus
 			cmdSetting.MaxValue = 10;
 			cmdSetting.StepValue = (float)0.1;
 			cmdSetting.Editing = true;
-			cmdSetting.CurrentValue = RunWizard.Protocol.GetIntegrationTime((InjectorID)(SubPageIndex / subItemCount));
+			cmdSetting.CurrentValue = RunWizard.Protocol.GetIntegrationTime(ShownInjector());
+		}
+
+		// The injector whose settings the sub page shows: the one SaveSetting stores them for
+		private InjectorID ShownInjector()
+		{
+			if (subPageCount != 0 && !RunWizard.Protocol.GetInject(InjectorID.Left))
+				return InjectorID.Right;
+			return (InjectorID)(SubPageIndex / subItemCount);
 		}
 
 		protected override void SetSubTitles()

@@ -74,7 +74,8 @@ namespace Modulus.InjectorSetup
 					{
 						SetupWizard.progressDialog.progressBar.Value = SetupWizard.progressDialog.progressBar.Minimum;
 						SetupWizard.progressDialog.ForceClose();
-						ActionCompleted();
+						if (Instrument.Status.PumpError == null)
+							ActionCompleted();
 					}
 
 					if (Instrument.Status.PumpError != null)

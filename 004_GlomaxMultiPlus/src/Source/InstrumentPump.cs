@@ -216,8 +216,8 @@ namespace Modulus
 			}
 			catch (Exception ex)
 			{
-				Instrument.PumpStatus(RunState.RunComplete);
 				Instrument.PumpErrorStatus(ex);
+				Instrument.PumpStatus(RunState.RunComplete);
 			}
 		}
 	}

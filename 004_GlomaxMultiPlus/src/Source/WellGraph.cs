@@ -99,10 +99,6 @@ namespace Modulus
 			int imageWidth;
 			
 			Color lineColor = System.Drawing.Color.Blue;
-			Pen pen = new Pen(lineColor);
-			// create a new image
-			image = new System.Drawing.Bitmap(ImageWidth, ImageHeight);
-			Graphics graphics = Graphics.FromImage(image);
 
 			// Calculate the image data first to make sure that the data is fully collected
 			// before we actually start plotting the image
@@ -118,10 +114,17 @@ namespace Modulus
 				maxOffset = Math.Max(maxOffset, value);
 			}
 
-			if (imageWidth <= lastPixelIndex)
+			if (imageWidth <= lastPixelIndex && image != null)
 			{
-				return false;
+				return false;		// no new data: the image drawn last stays
 			}
+
+			Pen pen = new Pen(lineColor);
+			// create a new image
+			if (image != null)
+				image.Dispose();
+			image = new System.Drawing.Bitmap(ImageWidth, ImageHeight);
+			Graphics graphics = Graphics.FromImage(image);
 		
 			graphics.Clear(backColor);
 			lastPixelIndex = imageWidth;	// uses the first data point

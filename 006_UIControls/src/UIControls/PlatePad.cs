@@ -139,6 +139,7 @@ namespace UIControls
 				new EventHandler(cmdCancel_Action));
 			this.Controls.Add(cmdCancel);
 			cmdCancel.BringToFront();
+			WellCount = plateFormat;
 		}
 
 		private PlainButton cmdCancel;

@@ -25,7 +25,7 @@ namespace UIControls
 		{
 			if(normalArtBmp != null)
 				normalArtBmp.Dispose();
-			if(downArt != null)
+			if(downArtBmp != null)
 				downArtBmp.Dispose();
 
 			LoadArtResources(normalArt, downArt);
@@ -150,6 +150,7 @@ namespace UIControls
 			Graphics g = this.CreateGraphics();
 			RectangleDraw(g, btn.Position, btn.State);
 			DrawText(g, btn);
+			g.Dispose();
 		}
 		
 		protected override void OnPaint( PaintEventArgs e ) 

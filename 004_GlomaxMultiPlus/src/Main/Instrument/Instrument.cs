@@ -360,6 +360,12 @@ namespace Modulus
 
 		public static void CalibrateAbsHead()
 		{
+			// the door callback comes on the instrument's thread: the calibration's dialogs belong on the screen's thread
+			if (UIManager.Instance().mainForm.InvokeRequired)
+			{
+				UIManager.Instance().mainForm.Invoke(new MethodInvoker(CalibrateAbsHead));
+				return;
+			}
 			bool enabled = (bool)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "EnablePlateCalibration", true);
 			string oldCalib = "NULL";
 
@@ -756,7 +762,7 @@ namespace Modulus
 				//1st:Uid=1234, 2nd:Sig=172.80F
 				string[] kvpair = s.Split(':');
 				if (kvpair.Length < 2)//this check is to be safe not to interrupt the execution.
-					return "NULL";
+					continue;
 				//1234
 				string Key = kvpair[0];
 				string Value = kvpair[1];
@@ -901,8 +907,7 @@ namespace Modulus
 
 		private static void StatusComplete()
 		{
-			lastStatus = currentStatus;
-			currentStatus = new InstrumentStatus(lastStatus);
+			lastStatus = new InstrumentStatus(currentStatus);      // currentStatus stays the object that is locked
 		}
 
 		private static void InitializeClient(Beltetro.LLC.Client.InstrumentClient instrumentClient)
@@ -1369,6 +1374,7 @@ namespace Modulus
 			catch (InvalidOperationException)
 			{
 				manager.MessageDialog("Start Problem", "Instrument Busy", MessageBoxIcon.Error);
+				return;
 			}
 
 			instrumentRun.Initialize(protocol);
@@ -1766,6 +1772,12 @@ namespace Modulus
 
 		private static void UpdateStatusBar(long timeElapsed)
 		{
+			// the elapsed time comes on the instrument's thread: the temperature question belongs on the screen's thread
+			if (UIManager.Instance().mainForm.InvokeRequired)
+			{
+				UIManager.Instance().mainForm.Invoke(new Beltetro.LLC.Client.TimeElapsedCallback(UpdateStatusBar), new object[] { timeElapsed });
+				return;
+			}
 			if ((runningProtocol.Type == OperationType.Incubation) && runningProtocol.IsHeatedIncubation)
 			{
 				float temperature = GetTemperature();

@@ -131,7 +131,7 @@ namespace Modulus
 						}
 					}
 				}
-				if (protocol.Type == OperationType.Luminescence && protocol.Kinetics)
+				if (cmdScanning.State && protocol.Type == OperationType.Luminescence && protocol.Kinetics)
 				{
 					DialogFrm.Show("MultiScanning",
 						"Kinetics will be disabled",
@@ -148,7 +148,7 @@ namespace Modulus
 						cmdScanning.State = false;
 					}
 				}
-				if (protocol.RunCount > 1)
+				if (cmdScanning.State && protocol.RunCount > 1)
 				{
 					DialogFrm.Show("MultiScanning",
 						"Multiple reading selection will be disabled",

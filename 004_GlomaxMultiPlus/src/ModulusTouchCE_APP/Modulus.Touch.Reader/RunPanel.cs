@@ -43,7 +43,7 @@ namespace Modulus
 
 		private void RunPanel_Paint(object sender, PaintEventArgs e)
 		{
-			e.Graphics.DrawString("of", labelFont, new SolidBrush(Color.Black), ofLeft, 14);
+			e.Graphics.DrawString("of", labelFont, Brushes.Black, ofLeft, 14);
 		}
 
 		private Label CreateNumLabel(int left, ContentAlignment align)

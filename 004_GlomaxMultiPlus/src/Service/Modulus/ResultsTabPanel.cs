@@ -351,7 +351,7 @@ namespace Modulus {
             UIManager uiManager = UIManager.Instance();
             dataFiles = ((FilePad) uiManager.ResultsFilePad).GetDateSortedFiles();
             for (int ix = 0; ix < dataFiles.Length; ix++) {
-                if (dataFiles[ix].Name.StartsWith(resultName)) {
+                if (Path.GetFileNameWithoutExtension(dataFiles[ix].Name) == resultName) {
                     ReadDataFile(ix);
                     return;
                 }

@@ -244,7 +244,7 @@ namespace Modulus
 
 			if(firstRow + numRows > (this.PlateRows(RunIndex)))
 			{
-				firstRow		= (this.PlateRows(RunIndex)) - 1 - numRows;
+				firstRow		= (this.PlateRows(RunIndex)) - numRows;
 			}
 		}
 
@@ -704,7 +704,8 @@ namespace Modulus
 		{
 			if (protocol.GetMultiplexScanning(this.runIndex) && Instrument.CurrentStatus.RunState == RunState.Running)
 			{
-				DrawGrid(this.CreateGraphics());
+				using (Graphics g = this.CreateGraphics())
+					DrawGrid(g);
 				DrawData(true);
 			}
 			else
@@ -747,8 +748,9 @@ namespace Modulus
 		private void DrawMessage()
 		{
 			string protocolParams = GetProtocolParams();
-			Graphics g = this.CreateGraphics();
-			g.DrawString(protocolParams, new Font("Tahoma", 14, FontStyle.Bold), new SolidBrush(Color.Black), 160, 90);
+			using (Graphics g = this.CreateGraphics())
+			using (Font font = new Font("Tahoma", 14, FontStyle.Bold))
+				g.DrawString(protocolParams, font, black, 160, 90);
 		}
 
 		private string GetProtocolParams()
@@ -803,6 +805,7 @@ namespace Modulus
 			if(force)
 			{
 				lastDataIndex = 0;
+				graphs.Clear();
 			}
 
 			int startIndex = lastDataIndex;
@@ -832,8 +835,9 @@ namespace Modulus
 					c = oddColor;
 				}
 
-				WellGraph graph = new WellGraph(protocol, i, c, runIndex);
-				graphs.Add(graph);
+				WellGraph graph = i < graphs.Count ? (WellGraph)graphs[i] : new WellGraph(protocol, i, c, runIndex);    // a well's graph grows with its data
+				if (i == graphs.Count)
+					graphs.Add(graph);
 				if(graph.UpdateImage(RunIndex) || force)
 				{
 					lastDataIndex = i;

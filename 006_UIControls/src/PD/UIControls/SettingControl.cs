@@ -80,8 +80,11 @@ namespace UIControls
 			get { return State; }
 			set
 			{
-				State = true;
-				ShowPad();
+				State = value;
+				if (value)
+					ShowPad();
+				else
+					EditComplete();
 			}
 		}
 

@@ -393,7 +393,7 @@ namespace UIControls
 
 				if (DebugInfo)	// Fills the button area
 				{
-					SolidBrush dbgBrush = new SolidBrush(Color.BlueViolet);
+					Brush dbgBrush = Brushes.BlueViolet;
 					g.FillRectangle(dbgBrush, 0, 0, Width, Height);
 				}
 			}

@@ -293,12 +293,12 @@ namespace UIControls
                                 line = line.TrimStart(',');
                             }
 
-                            item = (line).Split(',');
+                            item = (line ?? "").Split(',');
 
-                        } while (item[0].ToString() != "ReaderType");
+                        } while (line != null && item[0].ToString() != "ReaderType");
 
                         //  get the operational type.
-                        if (Convert.ToInt16(item[2]) == operationType)
+                        if (line != null && Convert.ToInt16(item[2]) == operationType)
                         {
 
                             FileInfo finfo = new FileInfo(dataFiles[file].Name); ;

@@ -67,13 +67,14 @@ namespace UIControls
       set 
       {
         stepValue = value;
-        if (1/stepValue <= 1)
+        decimal step = (decimal)stepValue;    // the decimals the step itself has
+        if (step % 1 == 0)
           decimalLength = 0;
-        else if (1/stepValue <= 10)
+        else if (step * 10 % 1 == 0)
           decimalLength = 1;
-        else if (1/stepValue <= 100)
+        else if (step * 100 % 1 == 0)
           decimalLength = 2;
-        else if (1/stepValue <= 1000)
+        else if (step * 1000 % 1 == 0)
           decimalLength = 3;
       }
     }
@@ -90,7 +91,7 @@ namespace UIControls
         FirstKey = false;
       }
 
-      if (numberLength == 1)
+      if (numberLength == 1 && decimalLength == 0)
         this.Text = "";
 
       switch (keyCode)

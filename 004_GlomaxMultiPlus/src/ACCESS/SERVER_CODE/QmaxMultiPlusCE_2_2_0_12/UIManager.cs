@@ -105,7 +105,7 @@ namespace Modulus
         {
             if (!Instrument.Status.IsRunningScript)
             {
-                if (Instrument.Status.HeaterState == HeaterState.Deactivated)
+                if (Instrument.Status.HeaterState == HeaterState.Activated)
                 {
                     Instrument.SetTemperature(0f);
                     Instrument.ChangeHeaterState(HeaterState.Deactivated);
@@ -920,6 +920,11 @@ namespace Modulus
         }
         public bool TestFluorFilter(Protocol protocol)
         {
+            // the fluorescence read starts on the instrument's thread: the kit and calibration dialogs belong on the screen's thread
+            if (mainForm.InvokeRequired)
+            {
+                return (bool)mainForm.Invoke(new Predicate<Protocol>(TestFluorFilter), new object[] { protocol });
+            }
             Beltetro.LLC.Structures.HD_FLUO structValue = Instrument.GetFluoParams();
             FluorometerFP kitID = Instrument.FluoSignatureToKit(structValue.fsg);
             if (kitID == protocol.FluoroFilter)

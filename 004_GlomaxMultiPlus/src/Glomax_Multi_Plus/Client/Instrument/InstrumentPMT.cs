@@ -30,6 +30,8 @@ namespace Modulus
         currentStatus.PMTState = PMTState.Activating;
         currentStatus.PMTActivationStartTime = DateTime.Now;
 
+        if ( activationTimer != null )
+          activationTimer.Dispose();
         activationTimer = new Timer( new TimerCallback( onActivated ), null, (int)activationSpan.TotalMilliseconds, Timeout.Infinite );
       }
       else

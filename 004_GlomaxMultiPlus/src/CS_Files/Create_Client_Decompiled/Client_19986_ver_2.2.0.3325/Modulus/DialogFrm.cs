@@ -39,9 +39,9 @@ namespace Modulus
 		{
 			BackColor = Color.Black;
 			base.StartPosition = FormStartPosition.Manual;
+			base.Size = dialogControl.Size;
 			base.Location = new Point((640 - Width) / 2, 94);
 			Visible = false;
-			base.Size = dialogControl.Size;
 			dialogControl.SetParent(this);
 			dialogControl.Location = new Point(0, 0);
 			dialogControl.Modal = true;

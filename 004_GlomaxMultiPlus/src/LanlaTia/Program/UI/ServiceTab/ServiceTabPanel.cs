@@ -270,7 +270,7 @@ namespace Modulus
 					ShowDeleteComplete();
 				}
 			}
-			else   // Deletion: no transfer - delete directly
+			else if (result == DialogResult.No)   // Deletion: no transfer - delete directly
 			{
 				confirmDlg.Show("Delete Archive", "Permanently delete all Archived Results Files", -1, UIControls.DialogButtons.OKCancel, SaveResults);
 				result = confirmDlg.DialogResult;

@@ -296,19 +296,21 @@ namespace Modulus
 			CreateControls();
 		}
 
+		private Font captionFont = new Font("Tahoma", 9.0f, FontStyle.Bold);
+
 		private void ReadTabPanel_Paint(object sender, PaintEventArgs e)
 		{
-            e.Graphics.DrawLine(new Pen(Color.Black),   158, 0, 158, this.Bottom);
-            e.Graphics.DrawLine(new Pen(Color.White),   159, 0, 159, this.Bottom);
-            e.Graphics.DrawLine(new Pen(Color.Black),   scriptingPanelTop, 0, scriptingPanelTop, this.Bottom);
-            e.Graphics.DrawLine(new Pen(Color.White),   scriptingPanelTop + 1, 0, scriptingPanelTop + 1, this.Bottom);
-            e.Graphics.DrawLine(new Pen(Color.Black),   readHeaderLeft + 20, 300, this.Width, 300);
-            e.Graphics.DrawLine(new Pen(Color.White),   readHeaderLeft + 20, 301, this.Width, 301);
+            e.Graphics.DrawLine(Pens.Black,   158, 0, 158, this.Bottom);
+            e.Graphics.DrawLine(Pens.White,   159, 0, 159, this.Bottom);
+            e.Graphics.DrawLine(Pens.Black,   scriptingPanelTop, 0, scriptingPanelTop, this.Bottom);
+            e.Graphics.DrawLine(Pens.White,   scriptingPanelTop + 1, 0, scriptingPanelTop + 1, this.Bottom);
+            e.Graphics.DrawLine(Pens.Black,   readHeaderLeft + 20, 300, this.Width, 300);
+            e.Graphics.DrawLine(Pens.White,   readHeaderLeft + 20, 301, this.Width, 301);
 
-			e.Graphics.DrawString("Protocol", new Font("Tahoma", 9.0f, FontStyle.Bold), new SolidBrush(Color.Black), 2.0f, -3.0f);
-			e.Graphics.DrawString("options",  new Font("Tahoma", 9.0f, FontStyle.Bold), new SolidBrush(Color.Black), 2.0f, 7.0f);
-			e.Graphics.DrawString("Protocol", new Font("Tahoma", 9.0f, FontStyle.Bold), new SolidBrush(Color.Black), 80.0f, -3.0f);
-			e.Graphics.DrawString("Composer", new Font("Tahoma", 9.0f, FontStyle.Bold), new SolidBrush(Color.Black), 80.0f, 7.0f);
+			e.Graphics.DrawString("Protocol", captionFont, Brushes.Black, 2.0f, -3.0f);
+			e.Graphics.DrawString("options",  captionFont, Brushes.Black, 2.0f, 7.0f);
+			e.Graphics.DrawString("Protocol", captionFont, Brushes.Black, 80.0f, -3.0f);
+			e.Graphics.DrawString("Composer", captionFont, Brushes.Black, 80.0f, 7.0f);
 		}
 		#endregion
 
@@ -764,7 +766,6 @@ namespace Modulus
 							
 						}
 						while(Instrument.GetFreeSpaceAvailable("Hard Disk") < 10 * 1048576);
-						resultsDlg.ShowDialog();
 					} 
 						
 					// If this protocol was added to a currently executing protocol,

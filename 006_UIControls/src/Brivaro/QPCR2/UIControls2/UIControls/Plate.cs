@@ -81,7 +81,7 @@ namespace UIControls {
               plateWells.HiliteWell(startCol, startRow, selectState, hilitingState);
               break;
            case Hiliting.All: 
-              if (plateWells.GetPlateSelection() == PlateSelection.empty) {
+              if (plateWells.GetPlateSelection() == PlateSelection.full) {
                  selectState = SelectState.unselected; 
               } else {
                  selectState = SelectState.selected; 
@@ -551,7 +551,7 @@ namespace UIControls {
       // Draw 1536 well map icon
         public void DrawIconGrid(Graphics g, bool drawAll) {
             Pen outLine = new Pen(ColorTranslator.FromOle(0x6D6D6D));
-            Brush white = new SolidBrush(ColorTranslator.FromOle(0xFFFFFF));
+            Brush white = Brushes.White;
 
             for (int i = 0; i < cols; i++) {
                 for (int j = 0; j < rows; j++) {
@@ -569,6 +569,7 @@ namespace UIControls {
                     wells[i, j].redraw = false;
                 }
             }
+            outLine.Dispose();
         }
 
         void DrawUnselected(Graphics g, int x, int y) {
@@ -627,9 +628,9 @@ namespace UIControls {
 
       private void DrawRefWellLabel(Graphics g, int x, int y) {
          if (WellCount == 384) {
-            g.DrawString("Ref", ref384Font, new SolidBrush(ColorTranslator.FromOle(0xFFFFFF)), wells[x, y].rect.X+1, wells[x, y].rect.Y+4);
+            g.DrawString("Ref", ref384Font, Brushes.White, wells[x, y].rect.X+1, wells[x, y].rect.Y+4);
          } else {
-            g.DrawString("Ref", refFont, new SolidBrush(ColorTranslator.FromOle(0xFFFFFF)), wells[x, y].rect.X+4, wells[x, y].rect.Y+9);
+            g.DrawString("Ref", refFont, Brushes.White, wells[x, y].rect.X+4, wells[x, y].rect.Y+9);
          }
       }
 
@@ -667,7 +668,7 @@ namespace UIControls {
                 if (x > 0 && wells[x-1, y].isSelected) {
                     horizontalAdj = 2;
                 }
-                g.FillRectangle(unselected, wells[x, y].rect.X + 1 + horizontalAdj, wells[x, y].rect.Y + 1, wells[x, y].rect.Width - 1 + horizontalAdj, 2);
+                g.FillRectangle(unselected, wells[x, y].rect.X + 1 + horizontalAdj, wells[x, y].rect.Y + 1, wells[x, y].rect.Width - 1 - horizontalAdj, 2);
             }
         }
 

@@ -154,6 +154,7 @@ namespace Modulus
             bodyText.BringToFront();
             bodyText.ReadOnly = true;
             bodyText.BackColor = topicsListBox.BackColor;
+            bodyText.MouseDown += new MouseEventHandler(bodyText_MouseDown);
         }
 
         private void bodyText_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)

@@ -92,7 +92,7 @@ namespace Modulus
             {
                 string[] values = page.GetSubValues(index); // may be null
 
-                if (page.Active && (index <= page.SubPageIndex/values.Length))
+                if (page.Active && (index <= (values == null ? page.SubPageIndex : page.SubPageIndex/values.Length)))
                 {
                     brush = Guide.White;
                 }
@@ -148,8 +148,8 @@ namespace Modulus
                 int G = (int)(trailStart.G + ((255 - trailStart.G) * colorStrength));
                 int B = (int)(trailStart.B + ((255 - trailStart.B) * colorStrength));
 
-                Brush brush = new SolidBrush(Color.FromArgb(R, G, B));
-                g.FillRectangle(brush, trail);
+                using (Brush brush = new SolidBrush(Color.FromArgb(R, G, B)))
+                    g.FillRectangle(brush, trail);
                 trail.Offset(0, trailStep);
             }
 
