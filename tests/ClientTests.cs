@@ -169,18 +169,26 @@ namespace Modulus.Tests
             client.Dispose();
         }
 
+        private static bool Moves(ThreadStart move)
+        {
+            Thread thread = new Thread(move);
+            thread.IsBackground = true;
+            thread.Start();
+            return thread.Join(10000);
+        }
+
         [Fact]
         public void MovesAskForMotionFiguresOnlyWhenTheyAreLogged()
         {
             List<string> traffic = new List<string>();
             LLCClient client = Connect(traffic);
-            Assert.True(System.Threading.Tasks.Task.Run(new Action(delegate { client.CloseDoor(false); })).Wait(10000), "the move did not return");
+            Assert.True(Moves(delegate { client.CloseDoor(false); }), "the move did not return");
             lock (traffic)
                 Assert.DoesNotContain("> ? RESULT r", traffic);
             ConfigSettings.Application.SetValue("Communications", "LogMotionDiagnosticData", true);
             try
             {
-                Assert.True(System.Threading.Tasks.Task.Run(new Action(delegate { client.CloseDoor(true); })).Wait(10000), "the move did not return");
+                Assert.True(Moves(delegate { client.CloseDoor(true); }), "the move did not return");
                 lock (traffic)
                     Assert.Contains("> ? RESULT r", traffic);
             }
