@@ -93,14 +93,14 @@ namespace Beltetro.SerialProtocol
 					return 1;		// the protocol is still running
 				if (name == "RESULT")
 				{
-					if (results.Count == 0 && !moved)
-						return 1;		// no result waiting yet
 					if (results.Count > 0)
 					{
 						KeyValuePair<int, float> result = results.Dequeue();
 						Set(name, "si", result.Key);
 						Set(name, "r", result.Value);
 					}
+					else if (!moved)
+						return 1;		// no result waiting yet
 				}
 				if (name == "INSTRUM" && Array.IndexOf(fields, "head") >= 0)
 				{
