@@ -307,13 +307,13 @@ namespace Modulus.Tests
             result.AddDataPoint(5200.5f, 0, 0);
             DirectoryInfo folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Results" + Guid.NewGuid().ToString("N")));
             Instrument.CurrentStatus.AddProtocol = false;
-            result.WriteDataFile(folder, "Fluo result");
 
             Protocol read = new Protocol();
             System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
-            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");     // read where the decimal separator is a comma
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");     // write and read where the decimal separator is a comma
             try
             {
+                result.WriteDataFile(folder, "Fluo result");
                 read.ReadDataFile(Path.Combine(folder.FullName, "Fluo result.csv"));
             }
             finally

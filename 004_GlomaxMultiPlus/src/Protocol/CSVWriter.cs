@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using UIControls;
@@ -82,7 +83,7 @@ namespace Modulus
 			foreach (DataRow row in table.Rows) {
 				writer.Write(",");
 				foreach (object value in row.ItemArray)
-					writer.Write("{0},", value.ToString());
+					writer.Write("{0},", Convert.ToString(value, CultureInfo.InvariantCulture));
 				writer.WriteLine("");
 			}
 			writer.WriteLine("");
@@ -96,7 +97,7 @@ namespace Modulus
 			{
 				writer.Write(",{0},", column.ColumnName);
 				foreach (DataRow row in table.Rows)
-					writer.Write(",{0}", row.ItemArray[column.Ordinal].ToString());
+					writer.Write(",{0}", Convert.ToString(row.ItemArray[column.Ordinal], CultureInfo.InvariantCulture));
 				writer.WriteLine("");
 			}
 			writer.WriteLine("");
@@ -151,7 +152,7 @@ namespace Modulus
 							{
 								foreach (DataRow row in table.Rows) 
 								{
-									writer.Write("{0},", row.ItemArray[column.Ordinal].ToString());
+									writer.Write("{0},", Convert.ToString(row.ItemArray[column.Ordinal], CultureInfo.InvariantCulture));
 								}
 							}
 						}
@@ -196,7 +197,7 @@ namespace Modulus
 						writer.Write(refRead[i]);
 						if (i < resultList.Count) 
 						{
-							writer.Write(",{0}", resultList[i].ToString());
+							writer.Write(",{0}", Convert.ToString(resultList[i], CultureInfo.InvariantCulture));
 						}
 						writer.WriteLine("");
 					}
@@ -211,7 +212,7 @@ namespace Modulus
 
 						if (i < ((float[])resultList[0]).Length) 
 						{
-							writer.Write(",{0}", ((float[])resultList[0]).GetValue(i));
+							writer.Write(",{0}", Convert.ToString(((float[])resultList[0]).GetValue(i), CultureInfo.InvariantCulture));
 						}
 						writer.WriteLine("");
 					}
@@ -263,14 +264,14 @@ namespace Modulus
 								{
 									for(int j = rowMax + 1; j <= resultArray[0]; j++)
 									{
-										writer.Write(",{0}", resultArray[j].ToString());
+										writer.Write(",{0}", resultArray[j].ToString(CultureInfo.InvariantCulture));
 										rowMax = 0;
 									}
 								} 
 								else 
 								{
 									for(int j = 1; j <= resultArray[0]; j++)
-										writer.Write(",{0}", resultArray[j].ToString());
+										writer.Write(",{0}", resultArray[j].ToString(CultureInfo.InvariantCulture));
 								}
 								resultListIndex++;
 								writer.WriteLine("");
@@ -282,7 +283,7 @@ namespace Modulus
 							{
 								if (resultListIndex < resultList.Count) 
 								{
-									writer.Write(",{0}", resultList[resultListIndex].ToString());
+									writer.Write(",{0}", Convert.ToString(resultList[resultListIndex], CultureInfo.InvariantCulture));
 									resultListIndex++;
 								}
 							}
@@ -365,7 +366,7 @@ namespace Modulus
 				{
 					if (i < dataRow.Count) 
 					{
-						writer.Write(",{0}", dataRow[i].ToString());
+						writer.Write(",{0}", Convert.ToString(dataRow[i], CultureInfo.InvariantCulture));
 					}
 					
 				}
@@ -382,7 +383,7 @@ namespace Modulus
 						{
 							if (resultIndex < dataRow.Count) 
 							{
-								writer.Write(",{0}", dataRow[resultIndex].ToString());
+								writer.Write(",{0}", Convert.ToString(dataRow[resultIndex], CultureInfo.InvariantCulture));
 								resultIndex++;
 							}
 						}
@@ -494,7 +495,7 @@ namespace Modulus
 					if (rowIndex < (lastDataRow - 1))
 					{
 						float ratioValue = (float)resultsList[rowIndex] / (float)resultsList[rowIndex + 1];
-						writer.Write(",{0}", ratioValue.ToString());
+						writer.Write(",{0}", ratioValue.ToString(CultureInfo.InvariantCulture));
 					}
 					else
 					{
@@ -509,7 +510,7 @@ namespace Modulus
 				else
 				{
 					float val = resultProtocol.GetMapValueRead(runIndex, rowIndex);
-					writer.Write(",{0}", val.ToString());
+					writer.Write(",{0}", val.ToString(CultureInfo.InvariantCulture));
 				}
 				rowIndex = rowIndex + numValues;
 			}
