@@ -30,7 +30,7 @@ namespace ModulusIISetupCE
 
 			FileName = fileName;
 			FileVersion = (QueryVersionString(infoPtr, localeCode, "FileVersion", FileVersion));
-			Comments = (QueryVersionString(infoPtr, localeCode, "Comments", FileVersion));
+			Comments = (QueryVersionString(infoPtr, localeCode, "Comments", null));
 		}
 
 		private FileVersionInfo(System.Diagnostics.FileVersionInfo info)

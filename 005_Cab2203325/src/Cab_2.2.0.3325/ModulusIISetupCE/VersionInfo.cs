@@ -33,7 +33,7 @@ namespace ModulusIISetupCE
 
 			// Extract some values with the locale
 			FileVersion = QueryVersionString(infoPtr, localeCode, "FileVersion", FileVersion);
-			Comments = QueryVersionString(infoPtr, localeCode, "Comments", FileVersion);
+			Comments = QueryVersionString(infoPtr, localeCode, "Comments", null);
 		}
 
 		private static string QueryVersionString(IntPtr infoPtr, int localeCode, string valueName, string defaultValue)
