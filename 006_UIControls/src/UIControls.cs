@@ -616,6 +616,7 @@ namespace UIControls
 
 		private void ShowDetails(bool details)
 		{
+			dialogArtBmp.Dispose();
 			if (details) {
 				dialogArtBmp = new System.Drawing.Bitmap(Resource.ResourceImage("ErrorDialog.png"));
 				detailsBox.Visible = true;

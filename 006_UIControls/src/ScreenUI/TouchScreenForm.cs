@@ -141,8 +141,8 @@ namespace UIControls
 			try
 			{
 				// Wait for the calibration process to exit.
-				Process p = Process.Start(calibrationApp, string.Empty);
-				p.WaitForExit();
+				using (Process p = Process.Start(calibrationApp, string.Empty))
+					p.WaitForExit();
 			}
 			catch {}
 			if (calibrationData != TouchScreen.CalibrationData)

@@ -84,7 +84,8 @@ namespace UIControls
 
         private void FilePad_KeyDown(object sender, KeyEventArgs e)
         {
-            base.EditPad_KeyDown(sender, e);
+            if (sender == fileListBox)
+                base.EditPad_KeyDown(sender, e);
 
             if (e.KeyCode == Keys.Up)
                 cmdUp_Action(null, null);
