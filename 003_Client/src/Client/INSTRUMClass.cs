@@ -1,4 +1,0 @@
-namespace Beltetro.LLC.Structures
-{
-	using Beltetro.SerialProtocol;
-}
