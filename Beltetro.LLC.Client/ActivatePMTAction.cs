@@ -1,7 +1,7 @@
 namespace Beltetro.LLC.Client
 {
 	/// <summary>
-	/// Summary description for SwitchPMT.
+	/// Summary description for ActivatePMTAction.
 	/// </summary>
 	internal class ActivatePMTAction : LLCAction
 	{

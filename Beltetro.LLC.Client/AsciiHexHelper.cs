@@ -19,8 +19,7 @@ namespace Beltetro.LLC.Client
             string asHex = "";
             foreach (char c in sourceString)
             {
-                int tmp = c;
-                asHex += String.Format("{0:X2}", System.Convert.ToUInt32(tmp.ToString()));
+                asHex += String.Format("{0:X2}", (int)c);
             }
             return asHex;
         }

@@ -29,8 +29,7 @@ namespace Beltetro.LLC.Client
             config = new InstrumentConfig();
             config.HeadTypes = new string[3];
 
-            object isFWUpdated = ConfigSettings.Application.GetValue("NVRam", "FWUpdated", false);
-            if ((bool)isFWUpdated)
+            if ((bool)ConfigSettings.Application.GetValue("NVRam", "FWUpdated", false))
             {
                 WriteParametersToNVRAM();
                 ConfigSettings.Application.SetValue("NVRam", "FWUpdated", false);

@@ -23,10 +23,10 @@ namespace Beltetro.LLC.Client
         /// <param name="headType">The name of a supported head or optic.</param>
         public DetectHeadAction(string headType)
         {
-            Type headTypeType = typeof(Beltetro.LLC.Structures.INSTRUM);
-            string assemblyName = headTypeType.FullName.Replace(headTypeType.Name, headType);
+            Type instrumType = typeof(Beltetro.LLC.Structures.INSTRUM);
+            string typeName = instrumType.FullName.Replace(instrumType.Name, headType);
 
-            headParams = headTypeType.Assembly.CreateInstance(assemblyName);
+            headParams = instrumType.Assembly.CreateInstance(typeName);
         }
 
         #endregion

@@ -229,7 +229,7 @@ namespace Beltetro.LLC.Client
         /// <param name="headType">The head type.</param>
         public object DetectHead(System.Type headType)
         {
-            this.BeginDetectHead(headType, (InstrumentCallback)null);
+            this.BeginDetectHead(headType, null);
             return this.EndDetectHead();
         }
 

@@ -46,7 +46,7 @@ namespace Beltetro.LLC.Client
             get
             {
                 string message = String.Empty;
-                switch ((EXCEPTION_CODES)(short)errorCode)
+                switch ((EXCEPTION_CODES)errorCode)
                 {
                     case EXCEPTION_CODES.NONE         : message = "Error Cleared"; break;
                     case EXCEPTION_CODES.BREAK_ON_CMD : message = "Instrument busy"; break;

@@ -331,7 +331,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndInitialize()
 		{
-			InitializeAction action = (InitializeAction)this.EndAction();
+			this.EndAction();
 			this.OpenConnection();
 		}
 
@@ -498,7 +498,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndShakePlate()
 		{
-			PlateShakeAction action = (PlateShakeAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>
@@ -582,7 +582,7 @@ namespace Beltetro.LLC.Client
 		{
 			try
 			{
-				PumpAction action = (PumpAction)this.EndAction();
+				this.EndAction();
 				this.pumpsInitialized = true;
 			}
 			catch
@@ -623,7 +623,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndReadLumi()
 		{
-			ReadLumiAction action = (ReadLumiAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>
@@ -666,7 +666,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndReadFluo()
 		{
-			ReadFluoAction action = (ReadFluoAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>
@@ -699,7 +699,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndReadAbs()
 		{
-			ReadAbsAction action = (ReadAbsAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>
@@ -735,7 +735,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndLDFUpdate()
 		{
-			LDFUpdateAction action = (LDFUpdateAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>
@@ -756,7 +756,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndIncubate()
 		{
-			IncubateAction action = (IncubateAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>
@@ -778,7 +778,7 @@ namespace Beltetro.LLC.Client
 		/// </summary>
 		public override void EndDispense()
 		{
-			DispenseAction action = (DispenseAction)this.EndAction();
+			this.EndAction();
 		}
 
 		/// <summary>

@@ -91,21 +91,21 @@ namespace Beltetro.LLC.Client
 			{
 				while (resultCount-- > 0)
 				{
-					Beltetro.LLC.Structures.RESULT RESULT_DATA = new Beltetro.LLC.Structures.RESULT();
+					Beltetro.LLC.Structures.RESULT result = new Beltetro.LLC.Structures.RESULT();
 
-					while (CheckStatus(presentationClient.Query(RESULT_DATA, "si", "r")) > 0)
+					while (CheckStatus(presentationClient.Query(result, "si", "r")) > 0)
 					{
 						System.Threading.Thread.Sleep(100);
 					}
 
 					if (isMultiReadsPerWell)
 					{
-						RESULT_DATA.si = totalReadResult;
+						result.si = totalReadResult;
 					}
 
 					lock (llcClient.ResultQueue.SyncRoot)
 					{
-						llcClient.ResultQueue.Enqueue(RESULT_DATA);
+						llcClient.ResultQueue.Enqueue(result);
 					}
 
 					if (readCallback != null)
@@ -187,7 +187,7 @@ namespace Beltetro.LLC.Client
 		{
 			ArrayList retPoints = new ArrayList();
 			
-			float scanDivisor = (float) ConfigSettings.Application.GetValue("Scanning", "scanDivisor", (Single)3.87);
+			float scanDivisor = (float) ConfigSettings.Application.GetValue("Scanning", "scanDivisor", 3.87f);
 			int radius = GetWellRadius(plateMap); 
 
 			int distance = (int)(radius/scanDivisor);

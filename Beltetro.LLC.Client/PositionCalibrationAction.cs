@@ -216,7 +216,7 @@ namespace Beltetro.LLC.Client
 
             // Get all the points within the reference threshold
             ArrayList list = new ArrayList();
-            float calCoeff = (float)ConfigSettings.Application.GetValue( "PlateCalibration", "CalibrationCoefficient", (float)1.0);
+            float calCoeff = (float)ConfigSettings.Application.GetValue( "PlateCalibration", "CalibrationCoefficient", 1.0f);
             float maxValue = float.MinValue;
             Point maxPoint = new Point();
             foreach (KeyValuePair<Point, float> kvPair in dict)

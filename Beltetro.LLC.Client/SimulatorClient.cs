@@ -133,7 +133,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndInitialize()
         {
-            InitializeAction action = (InitializeAction)this.EndAction();
+            this.EndAction();
 
             this.OpenConnection();
         }
@@ -304,7 +304,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndPump()
         {
-            PumpAction action = (PumpAction)this.EndAction();
+            this.EndAction();
         }
 
         public override void BeginIncubate(int incubateTime, TimeElapsedCallback timerCallback, InstrumentCallback completeCallback)
@@ -319,7 +319,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndIncubate()
         {
-            IncubateAction action = (IncubateAction)this.EndAction();
+            this.EndAction();
         }
 
         public override void BeginDispense(short pumpIndex, short dispVolume, short speed, string dispMap, InstrumentCallback completeCallback)
@@ -332,7 +332,7 @@ namespace Beltetro.LLC.Client
         }
         public override void EndDispense()
         {
-            DispenseAction action = (DispenseAction)this.EndAction();
+            this.EndAction();
         }
 
         public override void BeginCloseDoor(bool close, InstrumentCallback completeCallback)
@@ -364,7 +364,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndShakePlate()
         {
-            PlateShakeAction action = (PlateShakeAction)this.EndAction();
+            this.EndAction();
         }
 
         public override void BeginMovePlate(PlateTargets target, int row, int col, InstrumentCallback completCallback)
@@ -379,7 +379,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndMovePlate()
         {
-            MovePlateAction action = (MovePlateAction)this.EndAction();
+            this.EndAction();
         }
 
         public override void BeginReadLumi(int headIndex, BitArray plateMap, PROT_LUMI lumiProtocol, bool multiReadsPerWell, InstrumentCallback readCallback, InstrumentCallback completeCallback)
@@ -407,7 +407,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndReadLumi()
         {
-            ReadLumiAction action = (ReadLumiAction)this.EndAction();
+            this.EndAction();
         }
 
         [Obsolete("Use the GetReadResult method instead.", false)]
@@ -438,7 +438,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndReadFluo()
         {
-            ReadFluoAction action = (ReadFluoAction)this.EndAction();
+            this.EndAction();
         }
 
         public override void BeginReadAbs(int headIndex, BitArray plateMap, PROT_ABSB absProtocol, bool multiReadsPerWell, InstrumentCallback readCallback, InstrumentCallback completeCallback)
@@ -463,7 +463,7 @@ namespace Beltetro.LLC.Client
 
         public override void EndReadAbs()
         {
-            ReadAbsAction action = (ReadAbsAction)this.EndAction();
+            this.EndAction();
         }
 
         public override RESULT GetReadResult()
@@ -858,8 +858,8 @@ namespace Beltetro.LLC.Client
             {
                 /* Generate the name for the class in the instrument struct by 
                  * using the type parameter passed to us */
-                Type houseType = typeof(INSTRUM);
-                String typeName = houseType.FullName.Replace(houseType.Name, headType);
+                Type instrumType = typeof(INSTRUM);
+                String typeName = instrumType.FullName.Replace(instrumType.Name, headType);
 
                 /* Instantiate the type */
 
@@ -869,7 +869,7 @@ namespace Beltetro.LLC.Client
                  * head class gets put in another namespace or another assembly, 
                  * we will need to modify this code. */
 
-                this.headParams = houseType.Assembly.CreateInstance(typeName);
+                this.headParams = instrumType.Assembly.CreateInstance(typeName);
             }
 
             public Object HeadParams
@@ -961,7 +961,7 @@ namespace Beltetro.LLC.Client
 
             public int PlateStatus
             {
-                get { return (int)this.instrum.plate; }
+                get { return this.instrum.plate; }
             }
 
             protected override void Execute()
@@ -1354,7 +1354,7 @@ namespace Beltetro.LLC.Client
                 float b = (float)(1000000 * rand.NextDouble());
                 float dr = (float)(1 + 10 * rand.NextDouble());
 
-                int drHalf = rand.Next((int)this.lumiProtocol.nk);
+                int drHalf = rand.Next(this.lumiProtocol.nk);
 
                 int cf = 1;
 
