@@ -396,9 +396,9 @@ namespace ModulusIISetupCE
                 {
                     if (File.Exists(shortcutPath))
                     {
-                        string shortcutPath2 = WinCE.SHGetShortcutTarget(shortcutPath).Trim('"');
-                        if (shortcutPath2.Length > 0 &&
-                            shortcutPath2.Equals(bootupPath, StringComparison.OrdinalIgnoreCase))
+                        string shortcutTarget = WinCE.SHGetShortcutTarget(shortcutPath).Trim('"');
+                        if (shortcutTarget.Length > 0 &&
+                            shortcutTarget.Equals(bootupPath, StringComparison.OrdinalIgnoreCase))
                         {
                             currentLink = shortcutPath;
                             break;
