@@ -32,7 +32,7 @@ namespace UIControls
 		{
 			set
 			{
-				cmdNumbers[btnsTop].InActive = value;
+				cmdNumbers[11].InActive = value;
 			}
 		}
 		public bool DecimalInActive
@@ -128,10 +128,10 @@ namespace UIControls
 
 		protected void cmdNum_Action(object sender, EventArgs e)
 		{
-			int num = ((SkinButton)sender).ButtonIndex;
+			int index = ((SkinButton)sender).ButtonIndex;
             if (SettingControl != null)
             {
-                SettingControl.OnKey(num, keyCodes[num], "");
+                SettingControl.OnKey(index, keyCodes[index], "");
             }
 		}
 

@@ -650,19 +650,19 @@ namespace UIControls {
 
         void DrawLeftShadow(Graphics g, bool draw, int x, int y) {
             if (draw) {
-                g.FillRectangle(shadow, (int)wells[x, y].rect.X + 1, (int)wells[x, y].rect.Y + 1, 2, (int)wells[x, y].rect.Height - 1);
+                g.FillRectangle(shadow, wells[x, y].rect.X + 1, wells[x, y].rect.Y + 1, 2, wells[x, y].rect.Height - 1);
             } else {
                 int verticalAdj = 0;
                 if (y > 0 && wells[x, y-1].isSelected) {
                     verticalAdj = 2;
                 }
-                g.FillRectangle(unselected, (int)wells[x,y].rect.X + 1, (int)wells[x,y].rect.Y + 1 + verticalAdj, 2, (int)wells[x,y].rect.Height - 1 - verticalAdj);
+                g.FillRectangle(unselected, wells[x,y].rect.X + 1, wells[x,y].rect.Y + 1 + verticalAdj, 2, wells[x,y].rect.Height - 1 - verticalAdj);
             }
         }
 
         void DrawTopShadow(Graphics g, bool draw, int x, int y) {
             if (draw) {
-                g.FillRectangle(shadow, (int)wells[x, y].rect.X + 1, (int)wells[x, y].rect.Y + 1, (int)wells[x, y].rect.Width - 1, 2);
+                g.FillRectangle(shadow, wells[x, y].rect.X + 1, wells[x, y].rect.Y + 1, wells[x, y].rect.Width - 1, 2);
             } else {
                 int horizontalAdj = 0;
                 if (x > 0 && wells[x-1, y].isSelected) {

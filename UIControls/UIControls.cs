@@ -314,7 +314,7 @@ namespace UIControls
 		protected PlainButton CreateButton(Int32 leftLocation, bool longBtn, System.Drawing.Font buttonFont, string label, System.EventHandler action)
 		{
 			PlainButton button;
-			System.Drawing.Point location = new System.Drawing.Point((Int32)leftLocation, (Int32)dialogBtnTop);
+			System.Drawing.Point location = new System.Drawing.Point(leftLocation, dialogBtnTop);
 
 			if (longBtn) {
 				button = new PlainButton(location, "DialogBtnLongNormal.png", "DialogBtnLongDown.png", label, action);
