@@ -14,9 +14,9 @@ namespace Modulus
 		{
 		}
 
-		public void WriteDataFile(Protocol resultsDataSet, DirectoryInfo directory, string filename) {
+		public void WriteDataFile(Protocol resultProtocol, DirectoryInfo directory, string filename) {
 			string fullFilename = Path.Combine(directory.FullName, filename + ".csv");
-			DataSet dataSet = resultsDataSet.GetDataSet();
+			DataSet dataSet = resultProtocol.GetDataSet();
 			using (StreamWriter writer = new StreamWriter(new FileStream(fullFilename, FileMode.OpenOrCreate)))
 			{
 				if(Instrument.CurrentStatus.AddProtocol)
@@ -29,28 +29,28 @@ namespace Modulus
 						writer.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
 					}
 				WriteVersion(writer, 4);
-				WriteHeaderTable(writer, dataSet.Tables[0], resultsDataSet);
+				WriteHeaderTable(writer, dataSet.Tables[0], resultProtocol);
 				writer.WriteLine("");
-				WriteHeaderTable(writer, dataSet.Tables[1], resultsDataSet);
+				WriteHeaderTable(writer, dataSet.Tables[1], resultProtocol);
 				writer.WriteLine("");
-				if ((!resultsDataSet.Kinetics)&&(!resultsDataSet.MultiReadsPerWell))
+				if ((!resultProtocol.Kinetics)&&(!resultProtocol.MultiReadsPerWell))
 				{
-					if ((resultsDataSet.PlateColumns != 24) && (resultsDataSet.RunCount > 1))
+					if ((resultProtocol.PlateColumns != 24) && (resultProtocol.RunCount > 1))
 					{
-						WriteRepeatResults(writer, resultsDataSet);
+						WriteRepeatResults(writer, resultProtocol);
 					}
 					else
 					{
-						WriteResultPlates(writer, resultsDataSet);
+						WriteResultPlates(writer, resultProtocol);
 					}
 					
 				}
-				if ((resultsDataSet.Type == OperationType.Absorbance) || (resultsDataSet.ValuesPerWell == 2) || resultsDataSet.Kinetics || resultsDataSet.MultiReadsPerWell) 
+				if ((resultProtocol.Type == OperationType.Absorbance) || (resultProtocol.ValuesPerWell == 2) || resultProtocol.Kinetics || resultProtocol.MultiReadsPerWell) 
 				{
-					if (resultsDataSet.RunCount > 1)
-						WriteRepeatResultsTable(writer, resultsDataSet);
+					if (resultProtocol.RunCount > 1)
+						WriteRepeatResultsTable(writer, resultProtocol);
 					else
-						WriteResultsTable(writer, resultsDataSet);
+						WriteResultsTable(writer, resultProtocol);
 				
 				}
 				writer.WriteLine("\x000B");
@@ -170,7 +170,7 @@ namespace Modulus
 				numValues = resultProtocol.KineticCount;
 			BitArray wellMap = resultProtocol.WellMapBits;
 			
-			string[] el = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
+			string[] rowLetters = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
 			string[] refRead = {"Ref1(on)", "Ref1(off)", "Ref2(on)", "Ref2(off)"};
 			int resultListIndex = 0;
 			writer.WriteLine("Results");
@@ -229,7 +229,7 @@ namespace Modulus
 					for (int col = 0; col < resultProtocol.PlateColumns; col++) 
 					{
 						writer.Write(",");
-						writer.Write(el[row] + (col+1));
+						writer.Write(rowLetters[row] + (col+1));
 						if (numValues > 1) 
 						{
 							writer.Write(",");
@@ -256,7 +256,7 @@ namespace Modulus
 					{
 						if (resultProtocol.Kinetics || resultProtocol.MultiReadsPerWell) 
 						{
-							writer.Write(",{0}", el[row] + (col+1));
+							writer.Write(",{0}", rowLetters[row] + (col+1));
 							if (resultListIndex < resultList.Count) 
 							{
 								float[] resultArray = (float[])resultList[resultListIndex];
@@ -292,7 +292,7 @@ namespace Modulus
 					else 
 					{
 						if (resultProtocol.Kinetics || resultProtocol.MultiReadsPerWell)
-							writer.Write("," + el[row] + (col+1) + "\r\n");
+							writer.Write("," + rowLetters[row] + (col+1) + "\r\n");
 						else if (!resultProtocol.Kinetics && (numValues == 1))
 							writer.Write(",");
 						else if (!resultProtocol.Kinetics && (numValues == 2))
@@ -308,7 +308,7 @@ namespace Modulus
 		private void WriteRepeatResultsTable(StreamWriter writer, Protocol resultProtocol)
 		{
 			int numValues = resultProtocol.ValuesPerWell;
-			string[] el = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
+			string[] rowLetters = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
 			string[] refRead = {"Ref1(on)", "Ref1(off)", "Ref2(on)", "Ref2(off)"};
 			bool absorbance = (resultProtocol.Type == OperationType.Absorbance);
 
@@ -329,7 +329,7 @@ namespace Modulus
 			{
 				for (int col = 0; col < resultProtocol.PlateColumns; col++) 
 				{
-					writer.Write(","+el[row] + (col+1));
+					writer.Write(","+rowLetters[row] + (col+1));
 					if (numValues == 2)
 					{
 						writer.Write(",");
@@ -423,7 +423,7 @@ namespace Modulus
 			ArrayList resultsList = resultProtocol.GetResultList();
 			int numValues = resultProtocol.ValuesPerWell;
 			BitArray wellMap = resultProtocol.WellMapBits;
-			string[] el = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
+			string[] rowLetters = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
 			bool ratio = (readIndex == 2);
 			int rowIndex;
 			int valueCount = resultProtocol.GetValueCount(runCount);
@@ -467,7 +467,7 @@ namespace Modulus
 			for (int row = 0; row < resultProtocol.PlateRows; row++)
 			{
 				writer.Write(",");
-				writer.Write(el[row]);
+				writer.Write(rowLetters[row]);
 				for (int col = 0; col < resultProtocol.PlateColumns; col++)
 				{
 					WriteResult(writer, resultProtocol, resultsList, runCount, 
@@ -535,7 +535,7 @@ namespace Modulus
 			ArrayList resultsList = resultProtocol.GetResultList();
 			int numValues = resultProtocol.ValuesPerWell;
 			BitArray wellMap = resultProtocol.WellMapBits;
-			string[] el = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
+			string[] rowLetters = {"A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P"};
 			bool ratio = (readIndex == 2);
 			int rowIndex;
 			int valueCount;
@@ -574,7 +574,7 @@ namespace Modulus
 			{
 				for (int col = 1; col <= resultProtocol.PlateColumns; col++)
 				{
-					writer.Write(",{0}{1}", el[row], col);
+					writer.Write(",{0}{1}", rowLetters[row], col);
 				}
 			}
 			writer.WriteLine("");

@@ -102,7 +102,7 @@ namespace Modulus
 			if (result)
 			{
 				Guide.GuideNumPad.Visible = false;
-				Result = BuldResultString(cmdDelaySetting.CurrentValue);
+				Result = BuildResultString(cmdDelaySetting.CurrentValue);
 			}
 
 			RunWizard.Protocol.PreRunDelay = (int)cmdDelaySetting.CurrentValue;
@@ -110,7 +110,7 @@ namespace Modulus
 			return result;
 		}
 
-		private string BuldResultString(float wait)
+		private string BuildResultString(float wait)
 		{
 			if (wait == 0)
 			{

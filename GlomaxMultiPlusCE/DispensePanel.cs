@@ -49,10 +49,10 @@ namespace Modulus
 
 		private void CreateControls()
 		{
-			UIManager uIManager = UIManager.Instance();
+			UIManager ui = UIManager.Instance();
 			string label = "Volume";
-			string units2 = "µL";
-			cmdDispenseVolume = new NumberSettingControl(uIManager.NumPad, new Point(200, 155), label, units2);
+			string unit = "µL";
+			cmdDispenseVolume = new NumberSettingControl(ui.NumPad, new Point(200, 155), label, unit);
 			cmdDispenseVolume.EditedAction += cmdDispenseVolume_Action;
 			cmdDispenseVolume.MinValue = 25f;
 			cmdDispenseVolume.MaxValue = 200f;
@@ -99,8 +99,8 @@ namespace Modulus
 
 		private void UpdatePumpIndex(bool leftPump, bool rightPump)
 		{
-			UIManager uIManager = UIManager.Instance();
-			Protocol currentProtocol = uIManager.CurrentProtocol;
+			UIManager ui = UIManager.Instance();
+			Protocol currentProtocol = ui.CurrentProtocol;
 			if (leftPump)
 			{
 				if (rightPump)
@@ -138,16 +138,16 @@ namespace Modulus
 
 		private void cmdSetupWizard_Action(object sender, EventArgs e)
 		{
-			UIManager uIManager = UIManager.Instance();
-			uIManager.ShowSetupWizard(show: true);
+			UIManager ui = UIManager.Instance();
+			ui.ShowSetupWizard(show: true);
 		}
 
 		private void cmdDispenseVolume_Action(object sender, SettingControl.LimitsEventArgs le)
 		{
-			UIManager uIManager = UIManager.Instance();
-			Protocol currentProtocol = uIManager.CurrentProtocol;
+			UIManager ui = UIManager.Instance();
+			Protocol currentProtocol = ui.CurrentProtocol;
 			currentProtocol.DispenseVolume = (short)cmdDispenseVolume.CurrentValue;
-			uIManager.DispenseVolumeLimitMessage(le);
+			ui.DispenseVolumeLimitMessage(le);
 		}
 
 		public void Update(Protocol protocol)
@@ -175,10 +175,9 @@ namespace Modulus
 
 		private void UpdateInjectorSettings(int pumpIndex)
 		{
-			int num = pumpIndex;
-			if (num != 0)
+			if (pumpIndex != 0)
 			{
-				switch (num)
+				switch (pumpIndex)
 				{
 				case 1:
 					cmdLeftInjector.State = true;

@@ -53,7 +53,7 @@ namespace Modulus
 
         #endregion
 
-        private Button button1;
+        private Button quitButton;
         private TabSelector		tabSelector;
 		private Footer			footer;
 
@@ -95,9 +95,9 @@ namespace Modulus
             UIManager mgr = UIManager.Instance();
 
             ClientSize = new Size(screenWidth, screenHeight);
-            int xOffset = 24;
-            int yWase = 1;
-            Location = new Point(-yWase, -xOffset);
+            int yOffset = 24;
+            int xOffset = 1;
+            Location = new Point(-xOffset, -yOffset);
 
 
             resultsTabPanel = new ResultsTabPanel(this);
@@ -194,7 +194,7 @@ namespace Modulus
             this.chkSimulator = new System.Windows.Forms.CheckBox();
             this.mouseCursorButton = new System.Windows.Forms.Button();
             this.cmdSimulator = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.quitButton = new System.Windows.Forms.Button();
             this.chkPMTActive = new System.Windows.Forms.CheckBox();
             this.advancedPanel.SuspendLayout();
             this.SuspendLayout();
@@ -206,7 +206,7 @@ namespace Modulus
             this.advancedPanel.Controls.Add(this.chkSimulator);
             this.advancedPanel.Controls.Add(this.mouseCursorButton);
             this.advancedPanel.Controls.Add(this.cmdSimulator);
-            this.advancedPanel.Controls.Add(this.button1);
+            this.advancedPanel.Controls.Add(this.quitButton);
             this.advancedPanel.Location = new System.Drawing.Point(340, 115);
             this.advancedPanel.Name = "advancedPanel";
             this.advancedPanel.Size = new System.Drawing.Size(250, 260);
@@ -239,14 +239,14 @@ namespace Modulus
             this.cmdSimulator.Text = "Monitor";
             this.cmdSimulator.Click += new System.EventHandler(this.cmdSimulator_Click);
             // 
-            // button1
+            // quitButton
             // 
-            this.button1.Location = new System.Drawing.Point(104, 200);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 3;
-            this.button1.Text = "Quit";
-            this.button1.Click += new System.EventHandler(this.Close_Click);
+            this.quitButton.Location = new System.Drawing.Point(104, 200);
+            this.quitButton.Name = "quitButton";
+            this.quitButton.Size = new System.Drawing.Size(75, 23);
+            this.quitButton.TabIndex = 3;
+            this.quitButton.Text = "Quit";
+            this.quitButton.Click += new System.EventHandler(this.Close_Click);
             // 
             // chkPMTActive
             // 
@@ -276,8 +276,8 @@ namespace Modulus
         string[] GetProcessNames()
         {
             ArrayList procNames = new ArrayList();
-            IntPtr Snapshot = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
-            if ((int)Snapshot > 0)
+            IntPtr snapshot = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
+            if ((int)snapshot > 0)
             {
                 try
                 {
@@ -286,16 +286,16 @@ namespace Modulus
                     pEntry.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
 
                     // Iterate thru the Snapshot of proceses
-                    if (Process32First(Snapshot, ref pEntry))
+                    if (Process32First(snapshot, ref pEntry))
                     {
                         do
                             procNames.Add(pEntry.szExeFile);
-                        while (Process32Next(Snapshot, ref pEntry));
+                        while (Process32Next(snapshot, ref pEntry));
                     }
                 }
                 finally
                 {
-                    CloseToolhelp32Snapshot(Snapshot);
+                    CloseToolhelp32Snapshot(snapshot);
                 }
             }
 
@@ -306,21 +306,21 @@ namespace Modulus
 
         private void LaunchSystemShell()
         {
-            string system_shell = "Explorer.exe";
-            string[] proc_names = this.GetProcessNames();
+            string systemShell = "Explorer.exe";
+            string[] procNames = this.GetProcessNames();
 
             // Make sure that this upcoming system launch doesn't initiate an infinite launch loop
             // If system shell is already running then get out of here
-            foreach (string procName in proc_names)
+            foreach (string procName in procNames)
             {
-                if (String.Compare(system_shell, procName, StringComparison.OrdinalIgnoreCase) == 0)
+                if (String.Compare(systemShell, procName, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return;
                 }
             }
             
             // Sys shell is not running - hence starting it up now
-            Process.Start(system_shell, String.Empty);
+            Process.Start(systemShell, String.Empty);
         }
 
         private void Close_Click(object sender, System.EventArgs e)
@@ -501,8 +501,8 @@ namespace Modulus
         {
             DialogFrm dialog = new DialogFrm();
 
-            Update ugh = new Update();
-            FileInfo[] LDFFiles = ugh.GetLDFFiles();
+            Update update = new Update();
+            FileInfo[] LDFFiles = update.GetLDFFiles();
             if (LDFFiles == null)
             {
                 dialog.Show("Update", "No LDF files found to update", -1, DialogButtons.OK, null);
@@ -558,8 +558,8 @@ namespace Modulus
             downloadDialog.progressBar.Value = 0;
             downloadDialog.Show("Update", "Firmware update in progress", DialogButtons.Close, new EventHandler(cmdComplete_Action));
             
-            Update ugh = new Update();
-            FileInfo[] LDFFiles = ugh.GetLDFFiles();
+            Update update = new Update();
+            FileInfo[] LDFFiles = update.GetLDFFiles();
             Instrument.SendFiles(LDFFiles);
         }
 

@@ -814,7 +814,7 @@ namespace Modulus
 			}
 
 			s = s + strKey + ":" + strValue + ";";
-			float origTemp = currentStatus.TargetTempearature;
+			float origTemp = currentStatus.TargetTemperature;
 			bool isPMTActivated = currentStatus.PMTState == PMTState.Activated;
 			instrumentClient.WriteNonVolatileDictionary(s);
 
@@ -1284,7 +1284,7 @@ namespace Modulus
 
 		public static void SetTemperature(float temp)
 		{
-			currentStatus.TargetTempearature = temp;
+			currentStatus.TargetTemperature = temp;
 			instrumentClient.ActivateHeater(temp);
 		}
 

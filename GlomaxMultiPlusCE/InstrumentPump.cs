@@ -86,21 +86,21 @@ namespace Modulus
 		private void SetPrimeSequence()
 		{
 			ConfigSettings.Application.Load();
-			int prime0 = (int) ConfigSettings.Application.GetValue("Pump", "PrimeVolume", 300);
+			int primeVolume = (int) ConfigSettings.Application.GetValue("Pump", "PrimeVolume", 300);
 			int primeAspRate = (int) ConfigSettings.Application.GetValue("Pump", "PrimeAspRate", 9000);
 			int primeDispRate = (int) ConfigSettings.Application.GetValue("Pump", "PrimeDispRate", 3000);
-			int prime30 = (int) ConfigSettings.Application.GetValue("Pump", "PrimeShortVolume", 25);
+			int primeShortVolume = (int) ConfigSettings.Application.GetValue("Pump", "PrimeShortVolume", 25);
 			int primeStrokes = (int) ConfigSettings.Application.GetValue("Pump", "PrimeShortStrokes", 4);
 
-			AddProtocol("A", prime0, primeAspRate);
-			AddProtocol("D", prime0, primeDispRate);
+			AddProtocol("A", primeVolume, primeAspRate);
+			AddProtocol("D", primeVolume, primeDispRate);
 			for (int i = 0; i < primeStrokes; i++)
 			{
-				AddProtocol("A", prime30, primeAspRate);
-				AddProtocol("D", prime30, primeDispRate);
+				AddProtocol("A", primeShortVolume, primeAspRate);
+				AddProtocol("D", primeShortVolume, primeDispRate);
 			}
-			AddProtocol("A", prime0, primeAspRate);
-			AddProtocol("D", prime0, primeDispRate);
+			AddProtocol("A", primeVolume, primeAspRate);
+			AddProtocol("D", primeVolume, primeDispRate);
 		}
 
 		private void SetPurgeSequence()

@@ -22,7 +22,7 @@ namespace Modulus
 		public int Injector1PumpIndex, Injector2PumpIndex;
 		public bool DoorClosed;
 		public bool Plate;
-		public float TargetTempearature;
+		public float TargetTemperature;
 
 		public bool IsRunningScript, IsReading, IsShaking, IsIncubating, IsDispensing, IsUserPrompt, IsCalibrating;
 		public bool IsInterrupted;
@@ -62,7 +62,7 @@ namespace Modulus
 			Injector2PumpIndex = status.Injector2PumpIndex;
 			DoorClosed = status.DoorClosed;
 			Plate = status.Plate;
-			TargetTempearature = status.TargetTempearature;
+			TargetTemperature = status.TargetTemperature;
 			IsRunningScript = status.IsRunningScript;
 			IsReading = status.IsReading;
 			IsShaking = status.IsShaking;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using UIControls;
 using log4net;
 using log4net.Config;
-using Framewrk = System.Windows.Forms.Screen;
 
 namespace Modulus
 {

@@ -92,17 +92,17 @@ namespace Modulus
 			Protocol protocol = ui.CurrentProtocol;
 			if (cmdScanning.State)
 			{
-				Dialog Dialog = new Dialog("Dialog.png");
-				DialogFrm DialogFrm = new DialogFrm(Dialog);
-				DialogFrm.MessageIcon = MessageBoxIcon.Exclamation; 
+				Dialog dialog = new Dialog("Dialog.png");
+				DialogFrm dialogFrm = new DialogFrm(dialog);
+				dialogFrm.MessageIcon = MessageBoxIcon.Exclamation; 
 				if (protocol.Type == OperationType.Absorbance && protocol.ValuesPerWell == 2)
 				{
-					DialogFrm.Show("MultiScanning",
+					dialogFrm.Show("MultiScanning",
 						"Dual wavelength will be disabled",
 						-1,
 						DialogButtons.OKCancel,
 						null);
-					if (DialogFrm.DialogResult == DialogResult.OK)
+					if (dialogFrm.DialogResult == DialogResult.OK)
 					{
 						protocol.SetWavelengthCount(InjectorID.Left, 1);
 					}
@@ -115,12 +115,12 @@ namespace Modulus
 				{
 					if (protocol.GetInject(InjectorID.Left) || (protocol.GetInject(InjectorID.Right)))
 					{
-						DialogFrm.Show("MultiScanning",
+						dialogFrm.Show("MultiScanning",
 						"Injectors will be disabled",
 						-1,
 						DialogButtons.OKCancel,
 						null);
-						if (DialogFrm.DialogResult == DialogResult.OK)
+						if (dialogFrm.DialogResult == DialogResult.OK)
 						{
 							protocol.SetInject(InjectorID.Left, false);
 							protocol.SetInject(InjectorID.Right, false);
@@ -133,12 +133,12 @@ namespace Modulus
 				}
 				if (cmdScanning.State && protocol.Type == OperationType.Luminescence && protocol.Kinetics)
 				{
-					DialogFrm.Show("MultiScanning",
+					dialogFrm.Show("MultiScanning",
 						"Kinetics will be disabled",
 						-1,
 						DialogButtons.OKCancel,
 						null);
-					if (DialogFrm.DialogResult == DialogResult.OK)
+					if (dialogFrm.DialogResult == DialogResult.OK)
 					{
 						protocol.Kinetics = false;
 						protocol.Kinetics = false;
@@ -150,12 +150,12 @@ namespace Modulus
 				}
 				if (cmdScanning.State && protocol.RunCount > 1)
 				{
-					DialogFrm.Show("MultiScanning",
+					dialogFrm.Show("MultiScanning",
 						"Multiple reading selection will be disabled",
 						-1,
 						DialogButtons.OKCancel,
 						null);
-					if (DialogFrm.DialogResult == DialogResult.OK)
+					if (dialogFrm.DialogResult == DialogResult.OK)
 					{
 						protocol.RunCount = 1;
 					}
@@ -410,8 +410,8 @@ namespace Modulus
 			if (Sleep.EndSleepMode() == false)
 			{
 				// Sleep isn't enabled so we'll provide some miss feedback
-                Sounds m_sounds = new UIControls.Sounds();
-                m_sounds.Miss();
+                Sounds sounds = new UIControls.Sounds();
+                sounds.Miss();
 			}
 		}
 	}

@@ -654,7 +654,7 @@ namespace Modulus
 			return values;
 		}
 
-		public float[] GetScannedVales(int runIndex, int mapIndex)
+		public float[] GetScannedValues(int runIndex, int mapIndex)
 		{
 			int resultIndex = this.MapToResultsList(runIndex);
 			try
@@ -964,10 +964,9 @@ namespace Modulus
 		private ArrayList ConvertToArrayList(float[] floatArray)
 		{
 			ArrayList arrayList = new ArrayList();
-			foreach(float fArr in floatArray)
+			foreach(float value in floatArray)
 			{
-				float val = (float)fArr;
-				arrayList.Add(val);
+				arrayList.Add(value);
 			}
 			
 			return arrayList;			
@@ -1115,7 +1114,7 @@ namespace Modulus
 			CreateSchema(protocol);
 			DataRow protocolHeader = protocol.Tables["ProtocolHeader"].NewRow();
 			
-			protocol.Tables["Protocolheader"].Rows.Add(protocolHeader);
+			protocol.Tables["ProtocolHeader"].Rows.Add(protocolHeader);
 			
 			DataRow protocolStep = protocol.Tables["Steps"].NewRow();
 			protocol.Tables["Steps"].Rows.Add(protocolStep);
@@ -1406,9 +1405,9 @@ namespace Modulus
 			colDispenseVolume.DataType = typeof(System.Int16);
 			colDispenseVolume.DefaultValue = 100;
 
-			DataColumn colPUmpIndex = new DataColumn("PumpIndex");
-			colPUmpIndex.DataType = typeof(System.Int16);
-			colPUmpIndex.DefaultValue = 1;
+			DataColumn colPumpIndex = new DataColumn("PumpIndex");
+			colPumpIndex.DataType = typeof(System.Int16);
+			colPumpIndex.DefaultValue = 1;
 
 			DataColumn colPromptText = new DataColumn("PromptText");
 			colPromptText.DataType = typeof(System.String);
@@ -1442,7 +1441,7 @@ namespace Modulus
 			protocolHeader.Columns.Add(colShakeTime);
 			protocolHeader.Columns.Add(colShakeType);
 			protocolHeader.Columns.Add(colDispenseVolume);
-			protocolHeader.Columns.Add(colPUmpIndex);
+			protocolHeader.Columns.Add(colPumpIndex);
 			protocolHeader.Columns.Add(colMultiWells);
 			protocolHeader.Columns.Add(colPromptText);
 

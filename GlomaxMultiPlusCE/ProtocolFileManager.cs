@@ -158,11 +158,11 @@ namespace Modulus
             return false;
         }
 
-        public void SaveFlashData(Protocol resultsDataSet, string resultsFilename)
+        public void SaveFlashData(Protocol resultsProtocol, string resultsFilename)
         {
             if (FlashDrive.Detected)
             {
-                resultsDataSet.WriteDataFile(GetFlashDataDirectory(), resultsFilename);
+                resultsProtocol.WriteDataFile(GetFlashDataDirectory(), resultsFilename);
             }
         }
 

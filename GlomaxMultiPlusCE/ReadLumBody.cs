@@ -68,7 +68,7 @@ namespace Modulus
             cmdLeftIntegration = CreateIntegrationSetting(0);
             cmdRightIntegration = CreateIntegrationSetting(1);
 
-			this.MouseDown += new MouseEventHandler(ReadAbsBody_MouseDown);
+			this.MouseDown += new MouseEventHandler(ReadLumBody_MouseDown);
 
 			CreateKineticsButton();
 			CreateSetupButton();
@@ -335,7 +335,7 @@ namespace Modulus
 			}
 		}
 
-		private void ReadAbsBody_MouseDown(object sender, MouseEventArgs e)
+		private void ReadLumBody_MouseDown(object sender, MouseEventArgs e)
 		{
 			if (! UIControls.Sleep.EndSleepMode())
 			{

@@ -96,11 +96,11 @@ namespace Modulus
             totalReadingTime.Font = new Font("Tahoma", 10, FontStyle.Regular);
             totalReadingTime.Text = "";
 
-            string postLabel = "";
-            string preLabel = "Readings";
+            string preLabel = "";
+            string postLabel = "Readings";
             UIManager ui = UIManager.Instance();
             Point location = new Point(readingsLeft, settingsTop);
-            cmdReadings = new NumberSettingControl(ui.NumPad, location, postLabel, preLabel);
+            cmdReadings = new NumberSettingControl(ui.NumPad, location, preLabel, postLabel);
             cmdReadings.EditedAction += new SettingControl.EditedEventHandler(cmdReadings_Action);
             cmdReadings.MinValue = 1;
             cmdReadings.MaxValue = 99;

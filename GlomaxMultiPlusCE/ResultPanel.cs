@@ -860,8 +860,8 @@ namespace Modulus
 
 					System.Drawing.Imaging.ImageAttributes renderFlags = new System.Drawing.Imaging.ImageAttributes();
 					Bitmap b = graph.Image;
-					System.Drawing.Color c2 = System.Drawing.Color.Black;
-					renderFlags.SetColorKey(c2, c2);
+					System.Drawing.Color keyColor = System.Drawing.Color.Black;
+					renderFlags.SetColorKey(keyColor, keyColor);
 					g.DrawImage(b, new System.Drawing.Rectangle(x+1, y+1, b.Size.Width, b.Size.Height),
 							0, 0, b.Size.Width, b.Size.Height,
 							System.Drawing.GraphicsUnit.Pixel, renderFlags);
@@ -1126,7 +1126,7 @@ namespace Modulus
 							break;
 					}
 				}
-				float[] vals = protocol.GetScannedVales(runIndex, wellIdx);
+				float[] vals = protocol.GetScannedValues(runIndex, wellIdx);
 
 				if (!this.scannedValuesForm.IsOpen)
 					this.scannedValuesForm = new ScannedValuesForm();

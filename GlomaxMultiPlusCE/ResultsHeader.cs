@@ -130,14 +130,14 @@ namespace Modulus
             if (protocol == null)   // a results panel made only to copy results shows none
                 return;
             int runIndex = ((ResultsTabPanel)Parent).getRunIndex();
-            int run_result;
+            int runResult;
             if (protocol.MultiplexProtocolList.Count == 0)
             {
-                run_result = protocol.Result;
+                runResult = protocol.Result;
             }
             else
             {
-                run_result = ((MultiplexProtocol)protocol.MultiplexProtocolList[runIndex]).result;
+                runResult = ((MultiplexProtocol)protocol.MultiplexProtocolList[runIndex]).result;
             }
  
             if (protocol != null) // label
@@ -169,13 +169,13 @@ namespace Modulus
                     }
                     e.Graphics.DrawString(date, dateFont, dateBrush, dateLeft, dateTop);
 
-                    if (run_result != 0)
+                    if (runResult != 0)
                     {
-                        e.Graphics.DrawString(ErrorMessage(run_result), dateFont, dateBrush, errorLeft, dateTop);
+                        e.Graphics.DrawString(ErrorMessage(runResult), dateFont, dateBrush, errorLeft, dateTop);
                         e.Graphics.DrawImage(errorIcon, errIconLeft, errIconTop);
                     }
 
-                    if (run_result == 0) this.BackColor = stdBackColor;
+                    if (runResult == 0) this.BackColor = stdBackColor;
                     else this.BackColor = errBackColor;
                 }
                 catch 

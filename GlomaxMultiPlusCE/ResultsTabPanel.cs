@@ -50,7 +50,7 @@ namespace Modulus {
             get { return runningProtocol; }
             set {
                 runningProtocol = value;
-                DisplayRunningProtocool();
+                DisplayRunningProtocol();
             }
         }
 
@@ -59,7 +59,7 @@ namespace Modulus {
             return resultPanel.RunIndex;
         }
 
-        private void DisplayRunningProtocool() {
+        private void DisplayRunningProtocol() {
             resultsFileIndex = -1;
             resultPanel.DisplayRatio = false;
             cmdRatio.State = false;
@@ -359,7 +359,7 @@ namespace Modulus {
 
             //If we get here, result is for the currently running protocol.
             if (runningProtocol != null)
-                DisplayRunningProtocool();
+                DisplayRunningProtocol();
         }
 
         private void cmdResultColRight_Action(Object sender, EventArgs e) {

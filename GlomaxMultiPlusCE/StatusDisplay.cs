@@ -563,13 +563,13 @@ namespace Modulus
 
 		private void MonitorProgressBar( )
 		{
-			double msActivation = 0;
+			double activationSeconds = 0;
 			TimeSpan elapsed = new TimeSpan();
 			TimeSpan countdown = new TimeSpan();
 			
 			if (newStatus.PMTState == PMTState.Activating)
 			{
-				msActivation = Instrument.ActivationSpan.TotalSeconds;
+				activationSeconds = Instrument.ActivationSpan.TotalSeconds;
 				elapsed = DateTime.Now.Subtract(newStatus.PMTActivationStartTime);
 				countdown = Instrument.ActivationSpan.Subtract( elapsed );
 			}
@@ -581,16 +581,16 @@ namespace Modulus
 					// Delayed start mode
 					countdown		= delayRemainSpan;
 					elapsed			= maxDelaySpan.Subtract( countdown );
-					msActivation	= maxDelaySpan.TotalSeconds;
+					activationSeconds	= maxDelaySpan.TotalSeconds;
 				}
 			}
 			
-			if ( msActivation == 0 )
+			if ( activationSeconds == 0 )
 				// not activating, or starting without delay
 				return;
 
-			double msElapsed = elapsed.TotalSeconds + 1;
-			float fraction = (float)Math.Min(1, msElapsed/msActivation );
+			double elapsedSeconds = elapsed.TotalSeconds + 1;
+			float fraction = (float)Math.Min(1, elapsedSeconds/activationSeconds );
 			DrawProgressBar(fraction, pmtBarLeft, pmtBarWidth);
 			string timeString = string.Empty;
 

@@ -44,7 +44,7 @@ namespace Modulus
 			{
 				if (userUpdate || !LDFCopied())
 				{
-					ldfUpdateOptions();
+					LDFUpdateOptions();
 					return;
 				}
 			}
@@ -83,7 +83,7 @@ namespace Modulus
 			return file.Extension.Equals(".ldf", StringComparison.OrdinalIgnoreCase);	// as the stick's FAT file system
 		}
 
-		private void ldfUpdateOptions()
+		private void LDFUpdateOptions()
 		{
             updateDialog = new DialogFrm();
             updateDialog.Show("Update", "Update the firmware?", -1, DialogButtons.OKCancel, cmdUpdate_Action);
@@ -94,18 +94,18 @@ namespace Modulus
 			try
 			{
 				string configPath = ConfigSettings.ConfigPath;
-				FileInfo[] uSBLDFFiles = GetUSBLDFFiles();
-				FileInfo[] lDFFiles = GetLDFFiles();
-				FileStream st = uSBLDFFiles[0].OpenRead();
-				using (StreamReader stream = new StreamReader(st))
+				FileInfo[] usbLDFFiles = GetUSBLDFFiles();
+				FileInfo[] ldfFiles = GetLDFFiles();
+				FileStream usbFile = usbLDFFiles[0].OpenRead();
+				using (StreamReader usbReader = new StreamReader(usbFile))
 				{
-					FileStream st2 = lDFFiles[0].OpenRead();
-					using (StreamReader stream2 = new StreamReader(st2))
+					FileStream ldfFile = ldfFiles[0].OpenRead();
+					using (StreamReader ldfReader = new StreamReader(ldfFile))
 					{
 						for (int i = 0; i < 10; i++)
 						{
-							string strB = stream2.ReadLine();
-							if (stream.ReadLine() != strB)
+							string ldfLine = ldfReader.ReadLine();
+							if (usbReader.ReadLine() != ldfLine)
 							{
 								return false;
 							}
@@ -139,11 +139,11 @@ namespace Modulus
 		private void CopyLDFFiles()
 		{
 			string configPath = ConfigSettings.ConfigPath;
-			FileInfo[] uSBLDFFiles = GetUSBLDFFiles();
-			for (int i = 0; i < uSBLDFFiles.Length; i++)
+			FileInfo[] usbLDFFiles = GetUSBLDFFiles();
+			for (int i = 0; i < usbLDFFiles.Length; i++)
 			{
-				string destFileName = Path.Combine(configPath, uSBLDFFiles[i].Name);
-				uSBLDFFiles[i].CopyTo(destFileName, true);
+				string destFileName = Path.Combine(configPath, usbLDFFiles[i].Name);
+				usbLDFFiles[i].CopyTo(destFileName, true);
 			}
 		}
 
@@ -160,12 +160,12 @@ namespace Modulus
 			FileInfo fileInfo = null;
 			DirectoryInfo dir = new DirectoryInfo(FlashDrive.Root);
 			FileInfo[] files = Array.FindAll(dir.GetFiles(), delegate(FileInfo file) { return file.Name.StartsWith(installerPrefix, StringComparison.OrdinalIgnoreCase) && file.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase); });
-			foreach (FileInfo fileInfo2 in files)
+			foreach (FileInfo candidate in files)
 			{
-				if (fileInfo2.Name.IndexOf("SetupCE") > 0)
+				if (candidate.Name.IndexOf("SetupCE") > 0)
 				{
-					installerName = fileInfo2.Name;
-					fileInfo = fileInfo2;
+					installerName = candidate.Name;
+					fileInfo = candidate;
 					break;
 				}
 			}

@@ -74,8 +74,8 @@ namespace Modulus
             // Turn on  LCD if in sleep mode and ignore this "Activate"
             if (!Sleep.EndSleepMode())
             {
-                Sounds Med = new Sounds();
-                Med.Miss();
+                Sounds sounds = new Sounds();
+                sounds.Miss();
             }
         }
     }

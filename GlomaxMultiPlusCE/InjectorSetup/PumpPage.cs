@@ -84,9 +84,9 @@ namespace Modulus.InjectorSetup
 						Instrument.ClearPumpError();
 						if (exc.Message == "No Plate Detected")
 						{
-							DialogFrm f = new DialogFrm();
-							f.MessageIcon = System.Windows.Forms.MessageBoxIcon.Error;
-							f.Show("Instrument Problem", "No tray in instrument", -1, DialogButtons.OK, null);
+							DialogFrm dialogFrm = new DialogFrm();
+							dialogFrm.MessageIcon = System.Windows.Forms.MessageBoxIcon.Error;
+							dialogFrm.Show("Instrument Problem", "No tray in instrument", -1, DialogButtons.OK, null);
 						}
 						else
 						{
@@ -489,11 +489,11 @@ namespace Modulus.InjectorSetup
 		{
 			if (le.OutOfLimits)
 			{
-				Dialog f = new UIControls.Dialog("DialogLarge.png");
-				f.SetParent(mainWizard);
-				f.Modal = true;
-				f.MessageIcon = System.Windows.Forms.MessageBoxIcon.Warning;
-				f.Show("Flush Cycles Error", 
+				Dialog dialog = new UIControls.Dialog("DialogLarge.png");
+				dialog.SetParent(mainWizard);
+				dialog.Modal = true;
+				dialog.MessageIcon = System.Windows.Forms.MessageBoxIcon.Warning;
+				dialog.Show("Flush Cycles Error", 
 					String.Format("Changed {0} to {1}\r\n\r\nRange 1 - 9 cycles", le.EditValue, le.ReplaceValue),
 					DialogButtons.OK, null);
 			}
