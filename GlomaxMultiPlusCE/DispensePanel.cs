@@ -42,7 +42,7 @@ namespace Modulus
 			parent.Controls.Add(this);
 			base.Top = top;
 			base.Left = left;
-			base.Size = new Size(520, 220);
+			base.Size = new Size(panelWidth, panelHeight);
 			CreateControls();
 			base.MouseDown += new MouseEventHandler(DispensePanel_MouseDown);
 		}
@@ -52,27 +52,27 @@ namespace Modulus
 			UIManager ui = UIManager.Instance();
 			string label = "Volume";
 			string unit = "µL";
-			cmdDispenseVolume = new NumberSettingControl(ui.NumPad, new Point(200, 155), label, unit);
+			cmdDispenseVolume = new NumberSettingControl(ui.NumPad, new Point(settingLeft, dispenseVolTop), label, unit);
 			cmdDispenseVolume.EditedAction += cmdDispenseVolume_Action;
 			cmdDispenseVolume.MinValue = 25f;
 			cmdDispenseVolume.MaxValue = 200f;
 			cmdDispenseVolume.StepValue = 1f;
 			cmdDispenseVolume.CurrentValue = 50f;
 			base.Controls.Add(cmdDispenseVolume);
-			cmdLeftInjector = new PlainButton(new Point(200, 100), "LeftInjectorNormal.png", "LeftInjectorDown.png", "", cmdLeftInjector_Action);
+			cmdLeftInjector = new PlainButton(new Point(settingLeft, injectorTop), "LeftInjectorNormal.png", "LeftInjectorDown.png", "", cmdLeftInjector_Action);
 			cmdLeftInjector.Momentary = false;
 			cmdLeftInjector.Notify = true;
 			cmdLeftInjector.State = true;
 			base.Controls.Add(cmdLeftInjector);
 			cmdLeftInjector.BringToFront();
-			cmdRightInjector = new PlainButton(new Point(250, 100), "RightInjectorNormal.png", "RightInjectorDown.png", "", cmdRightInjector_Action);
+			cmdRightInjector = new PlainButton(new Point(rightInjectorLeft, injectorTop), "RightInjectorNormal.png", "RightInjectorDown.png", "", cmdRightInjector_Action);
 			cmdRightInjector.Momentary = false;
 			cmdRightInjector.Notify = true;
 			cmdRightInjector.State = false;
 			base.Controls.Add(cmdRightInjector);
 			cmdRightInjector.BringToFront();
 			CreateSetupButton();
-			plateSelectionPanel = new PlateSelectionPanel(this, 0, 5);
+			plateSelectionPanel = new PlateSelectionPanel(this, plateSelectionBodyLextX, plateSelectionBodyTopY);
 		}
 
 		public bool InActive
@@ -125,7 +125,7 @@ namespace Modulus
 
 		private void CreateSetupButton()
 		{
-			Point location = new Point(200, 45);
+			Point location = new Point(setupBtnLeft, setupBtnTop);
 			cmdSetupWizard = new PlainButton(location, "SetupBtnNormal.png", "SetupBtnDown.png", "Setup", cmdSetupWizard_Action);
 			cmdSetupWizard.Notify = true;
 			cmdSetupWizard.DownTextColor = Color.Black;

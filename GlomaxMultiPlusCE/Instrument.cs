@@ -32,7 +32,6 @@ namespace Modulus
 
 		// Busy constants
 		private const int moveWellToWell = 500;
-		private const int moveToInjector = 2000;
 		private const int dispenseTime = 1000;
         private const int moveToHeater = 3;
 
@@ -389,7 +388,7 @@ namespace Modulus
 			int steps = (int)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalibrationSteps", 7);
 			short filter1 = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalibrationFilter", (short)5);
 			// Use a larger integration value, to get more accurate measurements
-            short integrationTime = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalIntegrationTimeAbs", (short)moveWellToWell);
+            short integrationTime = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalIntegrationTimeAbs", (short)500);
             // Find the head positions- replacements for testa and testb to calibrate the newly installed filter
 
 			if (enabled)
@@ -579,7 +578,7 @@ namespace Modulus
 			}
 
 			// Use a larger integration value, to get more accurate measurements
-            short integrationTime = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalIntegrationTimeLumi", (short)moveWellToWell);
+            short integrationTime = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalIntegrationTimeLumi", (short)500);
             short integrationMode = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("PlateCalibration", "CalIntegrationModeLumi", (short)0);
 
 			if (enabled)
@@ -1546,8 +1545,8 @@ namespace Modulus
                 // Estimated time for this operation
                 lock (currentStatus)
                 {
-                    wellReadInterval = moveWellToWell + protocol.DispenseVolume * 2 * dispenseRate / dispenseTime + 1170;
-                    currentStatus.TotalTime = moveToHeater + protocol.WellMapTotal(0) * wellReadInterval / dispenseTime;
+                    wellReadInterval = moveWellToWell + protocol.DispenseVolume * 2 * dispenseRate / 1000 + 1170;
+                    currentStatus.TotalTime = moveToHeater + protocol.WellMapTotal(0) * wellReadInterval / 1000;
                     currentStatus.TimeRemaining = currentStatus.TotalTime;
 
                     // Set the current status
@@ -1716,7 +1715,7 @@ namespace Modulus
 			}
 			catch (Beltetro.LLC.Client.InstrumentAbortException e)
 			{
-				Thread.Sleep(dispenseTime);
+				Thread.Sleep(1000);
 
 				lock (currentStatus)
 					currentStatus.IsShaking = false;
@@ -1882,7 +1881,7 @@ namespace Modulus
 			CalibrateAbsHead();
 
 			Beltetro.LLC.Structures.PROT_ABSB protocolAbsb = new Beltetro.LLC.Structures.PROT_ABSB();
-			protocolAbsb.ti = moveWellToWell; // integration time, in ms
+			protocolAbsb.ti = 500; // integration time, in ms
 			protocolAbsb.flt1 = AbsFilterIndex(runningProtocol.GetWavelength1(InjectorID.Left));
 
 			Point point = runningProtocol.WellMapLocation(0, runningProtocol.WellMap);
@@ -1968,7 +1967,7 @@ namespace Modulus
 
 			Beltetro.LLC.Client.ConfigSettings.Application.Load();
 			protocolLumi.rj1 = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Pump", "RunDisp1Rate", (short)4000);
-			protocolLumi.rj2 = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Pump", "RunDisp2Rate", (short)moveToInjector);
+			protocolLumi.rj2 = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Pump", "RunDisp2Rate", (short)2000);
 			protocolLumi.ra1 = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Pump", "RunAsp1Rate", (short)6000);
 			protocolLumi.ra2 = (short)Beltetro.LLC.Client.ConfigSettings.Application.GetValue("Pump", "RunAsp2Rate", (short)6000);
 
@@ -2037,7 +2036,7 @@ namespace Modulus
 			instrumentClient.DetectPlate();
 
 			Beltetro.LLC.Structures.PROT_FLUO parmSetFluo = new Beltetro.LLC.Structures.PROT_FLUO();
-			parmSetFluo.ti = moveWellToWell; // integration time
+			parmSetFluo.ti = 500; // integration time
 
 			Point point = runningProtocol.WellMapLocation(0, runningProtocol.WellMap);
 			lock (currentStatus)
@@ -2130,7 +2129,7 @@ namespace Modulus
 						Point point = runningProtocol.WellMapLocation(wellIndex, runningProtocol.WellMap);
                         currentStatus.Row = point.Y;
 						currentStatus.Column = point.X;
-						currentStatus.TimeRemaining = (totalWells - wellIndex) * wellReadInterval / dispenseTime;
+						currentStatus.TimeRemaining = (totalWells - wellIndex) * wellReadInterval / 1000;
 						if (currentStatus.TimeRemaining < 0)
 							currentStatus.TimeRemaining = 0;
 						StatusComplete();
@@ -2170,7 +2169,7 @@ namespace Modulus
 				currentStatus.IsReading = true;
 				currentStatus.RunState = RunState.Running;
 				currentStatus.OperationType = operationType;
-				currentStatus.TotalTime = 5 + totalWells * wellReadInterval / dispenseTime;
+				currentStatus.TotalTime = 5 + totalWells * wellReadInterval / 1000;
 				currentStatus.TimeRemaining = currentStatus.TotalTime;
 				StatusComplete();
 			}
@@ -2276,7 +2275,7 @@ namespace Modulus
 			try
 			{
 				instrumentClient.EndShakePlate();
-				Thread.Sleep(dispenseTime);
+				Thread.Sleep(1000);
 				lock (currentStatus)
 				{
 					currentStatus.IsShaking = false;

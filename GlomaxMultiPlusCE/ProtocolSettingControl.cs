@@ -40,7 +40,7 @@ namespace Modulus
                 dialog.MessageFont = new Font("Tahoma", 16, FontStyle.Regular);
                 dialog.MessageLabel.BackColor = Color.FromArgb(224, 228, 226);
                 dialog.MessageLabel.ForeColor = Color.Black;
-                dialog.Show("Protocol", "Save Changes?", 16, DialogButtons.YesNoCancel, new EventHandler(cmdSaveChanges_Action));
+                dialog.Show("Protocol", "Save Changes?", (int)Help.Keys.ChangeStoredProtocols, DialogButtons.YesNoCancel, new EventHandler(cmdSaveChanges_Action));
             }
             else
             {

@@ -65,7 +65,7 @@ namespace Modulus
 				Point opTypeBtnLocation = GetOperationTypeBtnLocation();
 
 				if((isInList == false) &&
-					e.X > scriptingPanelLeft - opTypeBtnLocation.X && e.X < incubateBtnTop - opTypeBtnLocation.X &&
+					e.X > scriptingPanelLeft - opTypeBtnLocation.X && e.X < scriptingPanelLeft + scriptingPanelWidth - opTypeBtnLocation.X &&
 					e.Y > scriptingPanelTop - opTypeBtnLocation.Y && e.Y < (scriptingPanelTop + scriptingPanelHeight) - opTypeBtnLocation.Y &&
 					Instrument.Status.RunState != RunState.Running && Instrument.Status.RunState != RunState.StartingRun)
 				{
@@ -715,7 +715,7 @@ namespace Modulus
 			dlg.MessageLabel.ForeColor = System.Drawing.Color.Black;
 
 			 dlg.Show("Activate PMT", "The PMT requires 5 minutes of activation before reading.\n\rActivate PMT?", 
-					  22, DialogButtons.OKCancel, new EventHandler(cmdStartPMT_Action));	
+					  (int)Help.Keys.PMTact, DialogButtons.OKCancel, new EventHandler(cmdStartPMT_Action));	
 		}
 
 		private void cmdStartPMT_Action(object sender, EventArgs e)

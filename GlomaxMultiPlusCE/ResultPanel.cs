@@ -1079,7 +1079,7 @@ namespace Modulus
 			if ((this.PlateColumns(RunIndex)== 24)&&(this.FullPlate == true))
 			{
 				this.FullPlate = false;
-				if (e.Y < 22 + 8 * rowHeight) 
+				if (e.Y < gridTop + 8 * rowHeight) 
 				{
 					firstRow = 0;
 				}
@@ -1088,13 +1088,13 @@ namespace Modulus
 					firstRow = 8;
 				}
 
-				if (e.X < 22 + 3 * colWidth) firstColumn = 0;
-				else if (e.X < 22 + 6 * colWidth) firstColumn = 3;
-				else if (e.X < 22 + 9 * colWidth) firstColumn = 6;
-				else if (e.X < 22 + 12 * colWidth) firstColumn = 9;
-				else if (e.X < 22 + 15 * colWidth) firstColumn = 12;
-				else if (e.X < 22 + 18 * colWidth) firstColumn = 15;
-				else if (e.X < 22 + 21 * colWidth) firstColumn = 18;
+				if (e.X < gridLeft + 3 * colWidth) firstColumn = 0;
+				else if (e.X < gridLeft + 6 * colWidth) firstColumn = 3;
+				else if (e.X < gridLeft + 9 * colWidth) firstColumn = 6;
+				else if (e.X < gridLeft + 12 * colWidth) firstColumn = 9;
+				else if (e.X < gridLeft + 15 * colWidth) firstColumn = 12;
+				else if (e.X < gridLeft + 18 * colWidth) firstColumn = 15;
+				else if (e.X < gridLeft + 21 * colWidth) firstColumn = 18;
 				else firstColumn=21;
 
 				//turn off the full plate button

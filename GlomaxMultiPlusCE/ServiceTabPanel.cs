@@ -412,10 +412,10 @@ namespace Modulus
 
 			if (platform == "")
 			{
-				return string.Format("{0}", "2.2.0 (Rev 3325)");
+				return string.Format("{0}", VersionInfo.DisplayVersion);
 			}
 
-			return string.Format("{0}    Platform: {1}", "2.2.0 (Rev 3325)", platform);
+			return string.Format("{0}    Platform: {1}", VersionInfo.DisplayVersion, platform);
 		}
 
 		private void CreateSoundButton()

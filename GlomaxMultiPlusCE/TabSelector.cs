@@ -35,11 +35,11 @@ namespace Modulus
 			cmdRead.Action				+=new EventHandler(cmdRead_Action);
 
 			cmdResults					= CreateTabButton("Results");
-			cmdResults.Location			= new Point(buttonsLeftX + 104, 0);
+			cmdResults.Location			= new Point(buttonsLeftX + buttonWidth, 0);
 			cmdResults.Action 			+=new EventHandler(cmdResults_Action);
 
 			cmdService					= CreateTabButton("Tools");
-			cmdService.Location			= new Point(buttonsLeftX + 2*104, 0);
+			cmdService.Location			= new Point(buttonsLeftX + 2*buttonWidth, 0);
 			cmdService.Action			+=new EventHandler(cmdService_Action);
 
 			CreateHelpButton();

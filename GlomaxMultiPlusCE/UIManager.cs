@@ -889,7 +889,7 @@ namespace Modulus
 
                         if (!Instrument.Status.LumoAvailable)
                         {
-                            this.MessageDialog("Instrument Problem", "Luminometer not installed", MessageBoxIcon.Stop, 18);
+                            this.MessageDialog("Instrument Problem", "Luminometer not installed", MessageBoxIcon.Stop, (int)Help.Keys.LumNotIn);
                             return false;
                         }
                         break;
@@ -899,7 +899,7 @@ namespace Modulus
                     {
                         if (!Instrument.Status.FluoroAvailable)
                         {
-                            this.MessageDialog("Instrument Problem", "Fluorometer not installed", MessageBoxIcon.Stop, 17);
+                            this.MessageDialog("Instrument Problem", "Fluorometer not installed", MessageBoxIcon.Stop, (int)Help.Keys.FluNotIn);
                             return false;
                         }
                         break;
@@ -909,7 +909,7 @@ namespace Modulus
                     {
                         if (!Instrument.Status.AbsAvailable)
                         {
-                            this.MessageDialog("Instrument Problem", "Absorbance reader not installed", MessageBoxIcon.Stop, 19);
+                            this.MessageDialog("Instrument Problem", "Absorbance reader not installed", MessageBoxIcon.Stop, (int)Help.Keys.AbsNotIn);
                             return false;
                         }
                         break;
@@ -937,10 +937,10 @@ namespace Modulus
 
                 switch (protocol.FluoroFilter)
                 {
-                    case FluorometerFP.UV: helpKey = 20; break;
-                    case FluorometerFP.Blue: helpKey = 20; break;
-                    case FluorometerFP.Green: helpKey = 20; break;
-                    case FluorometerFP.Red: helpKey = 20; break;
+                    case FluorometerFP.UV: helpKey = (int)Help.Keys.ErrorNoFilter; break;
+                    case FluorometerFP.Blue: helpKey = (int)Help.Keys.ErrorNoFilter; break;
+                    case FluorometerFP.Green: helpKey = (int)Help.Keys.ErrorNoFilter; break;
+                    case FluorometerFP.Red: helpKey = (int)Help.Keys.ErrorNoFilter; break;
                 }
 
                 if (kitID == FluorometerFP.None)
@@ -975,7 +975,7 @@ namespace Modulus
                     dFrm.Show("Wrong Optical Kit",
                         String.Format("Open the door manually. \nReplace the {0} Optical Kit with the {1} Optical Kit.", 
                         kitID, protocol.FluoroFilter),
-                        21,
+                        (int)Help.Keys.ErrorWrongFilter,
                         UIControls.DialogButtons.OKCancel,
                         null);
 

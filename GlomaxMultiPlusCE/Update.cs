@@ -33,7 +33,7 @@ namespace Modulus
 			}
 			else if (user)
 			{
-				WaitForFlash waitForFlash = new WaitForFlash("Update", "");
+				WaitForFlash waitForFlash = new WaitForFlash(dialogTitle, "");
 				waitForFlash.ShowDialog(TestUpdates);
 			}
 		}
@@ -86,7 +86,7 @@ namespace Modulus
 		private void LDFUpdateOptions()
 		{
             updateDialog = new DialogFrm();
-            updateDialog.Show("Update", "Update the firmware?", -1, DialogButtons.OKCancel, cmdUpdate_Action);
+            updateDialog.Show(dialogTitle, "Update the firmware?", -1, DialogButtons.OKCancel, cmdUpdate_Action);
 		}
 
 		private bool LDFCopied()
@@ -133,7 +133,7 @@ namespace Modulus
 			ConfigSettings.Application.SetValue("UserInterface", "LDFUpdate", true);
 			ConfigSettings.Application.Save();
 			DialogFrm dialogFrm = new DialogFrm();
-			dialogFrm.Show("Update", "To start the firmware update, turn the instrument off, remove USB memory stick, then turn the instrument on.", -1, DialogButtons.None, null);
+			dialogFrm.Show(dialogTitle, "To start the firmware update, turn the instrument off, remove USB memory stick, then turn the instrument on.", -1, DialogButtons.None, null);
 		}
 
 		private void CopyLDFFiles()
@@ -162,7 +162,7 @@ namespace Modulus
 			FileInfo[] files = Array.FindAll(dir.GetFiles(), delegate(FileInfo file) { return file.Name.StartsWith(installerPrefix, StringComparison.OrdinalIgnoreCase) && file.Extension.Equals(".exe", StringComparison.OrdinalIgnoreCase); });
 			foreach (FileInfo candidate in files)
 			{
-				if (candidate.Name.IndexOf("SetupCE") > 0)
+				if (candidate.Name.IndexOf(installerID) > 0)
 				{
 					installerName = candidate.Name;
 					fileInfo = candidate;
@@ -182,7 +182,7 @@ namespace Modulus
 		private void NoInstaller()
 		{
 			UIManager uIManager = UIManager.Instance();
-			uIManager.MessageDialog("Update", "Installer file not found", MessageBoxIcon.Exclamation);
+			uIManager.MessageDialog(dialogTitle, "Installer file not found", MessageBoxIcon.Exclamation);
 		}
 
 		private void InstallerOptions(FileInfo installer)
@@ -193,13 +193,13 @@ namespace Modulus
                 string text = "Install software version " + installerVersion + "?";
 				UIManager uIManager = UIManager.Instance();
 				updateDialog = new DialogFrm();
-                updateDialog.Show("Update", text, -1, DialogButtons.OKCancel, cmdInstall_Action);
+                updateDialog.Show(dialogTitle, text, -1, DialogButtons.OKCancel, cmdInstall_Action);
 			}
 		}
 
 		private bool NewerVersion(Version newVersion)
 		{
-			Version version = new Version("2.2.0.3325");
+			Version version = new Version(VersionInfo.AssemblyVersion);
 			bool result = newVersion > version;
 			return result;
 		}

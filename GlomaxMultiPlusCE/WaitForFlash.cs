@@ -45,7 +45,7 @@ namespace Modulus
 			dialog.MessageLabel.BackColor	= System.Drawing.Color.FromArgb( 224, 228, 226 );
 			dialog.MessageLabel.ForeColor	= System.Drawing.Color.Black;
 
-			dialog.Show(title, this.message, 30, DialogButtons.Single, new EventHandler(this.cmdLooking_Action));
+			dialog.Show(title, this.message, (int)Help.Keys.USBPort, DialogButtons.Single, new EventHandler(this.cmdLooking_Action));
 			StartFlashTimer();
 		}
 

@@ -116,16 +116,16 @@ namespace Modulus
     private void CreateWizButtons()
     {
       // default button positions
-      cmdBack = new PlainButton(new Point(290, 432), BtnNormalArt, BtnDownArt,
+      cmdBack = new PlainButton(new Point(Guide.LeftBtnLoc, Guide.FooterBtnTop), BtnNormalArt, BtnDownArt,
         Guide.Resources.GetString("backBtn"),  new EventHandler( cmdBack_Action ));
 
-      cmdNext = new PlainButton(new Point(390, 432), BtnNormalArt, BtnDownArt,
+      cmdNext = new PlainButton(new Point(Guide.MiddleBtnLoc, Guide.FooterBtnTop), BtnNormalArt, BtnDownArt,
         Guide.Resources.GetString("nextBtn"),  new EventHandler( cmdNext_Action));
       
-      cmdFinish = new PlainButton(new Point(390, 432), BtnNormalArt, BtnDownArt,
+      cmdFinish = new PlainButton(new Point(Guide.MiddleBtnLoc, Guide.FooterBtnTop), BtnNormalArt, BtnDownArt,
         Guide.Resources.GetString("finish"),  new EventHandler( cmdFinish_Action));
 
-      cmdCancel = new PlainButton(new Point(540, 432), BtnNormalArt, BtnDownArt,
+      cmdCancel = new PlainButton(new Point(Guide.RightBtnLoc, Guide.FooterBtnTop), BtnNormalArt, BtnDownArt,
         Guide.Resources.GetString("cancelBtn"),  new EventHandler( cmdCancel_Action ));
 
       // all the same
@@ -179,8 +179,8 @@ namespace Modulus
 
     protected override void OnPaint( PaintEventArgs e )
     {
-      Rectangle bottomRect = new Rectangle(0, 420, 640, 60);
-      Rectangle topRect = new Rectangle(0, 0, 640, 76);
+      Rectangle bottomRect = new Rectangle(0, 420, 640, Guide.FooterHeight);
+      Rectangle topRect = new Rectangle(0, 0, 640, Guide.BannerHeight);
 
       e.Graphics.FillRectangle( HeaderBrush, topRect );
       e.Graphics.FillRectangle( HeaderBrush, bottomRect);
