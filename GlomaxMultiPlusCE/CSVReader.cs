@@ -17,8 +17,7 @@ namespace Modulus
         public void ReadFile(Protocol protocol, string fullFilename) 
         {
             string tableName;
-            ArrayList arrayList=new ArrayList();
-            arrayList=protocolInfoLength(fullFilename);
+            ArrayList arrayList=protocolInfoLength(fullFilename);
             fileName=fullFilename;
             for(int j=0;j<arrayList.Count;j++)
             {

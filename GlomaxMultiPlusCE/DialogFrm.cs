@@ -72,7 +72,7 @@ namespace Modulus
 
 		public void Show(string title, string message, Exception exception)
 		{
-			((ErrorDialog)(object)dialogControl).BuildDetailsText(exception);
+			((ErrorDialog)dialogControl).BuildDetailsText(exception);
 			Show(title, message, -1, DialogButtons.Cancel, null);
 		}
 

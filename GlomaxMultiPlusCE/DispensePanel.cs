@@ -157,7 +157,7 @@ namespace Modulus
 			plateSelectionPanel.UpdatepFormatSelectionButton();
 			plateSelectionPanel.UpdateScanningSettings(protocol);
 			cmdDispenseVolume.CurrentValue = protocol.DispenseVolume;
-			if (UIManager.Instance().PlatePad.WellCount == (short)384)
+			if (UIManager.Instance().PlatePad.WellCount == 384)
 			{
 				cmdLeftInjector.State = false;
 				cmdRightInjector.State = false;

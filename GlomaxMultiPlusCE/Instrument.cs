@@ -740,9 +740,8 @@ namespace Modulus
 
 		public static string ReadDataFromNonVolatileDictionary(string strKey)
 		{
-			String pStrKey = strKey;
 			String retValue = "NULL";
-			if (pStrKey.Length == 0)
+			if (strKey.Length == 0)
 				return "NULL";
 
 			string ret = instrumentClient.ReadNonVolatileDictionary();
@@ -765,7 +764,7 @@ namespace Modulus
 				//1234
 				string Key = kvpair[0];
 				string Value = kvpair[1];
-				if (Key == pStrKey)
+				if (Key == strKey)
 				{
 					retValue = Value;
 					break;
@@ -2140,7 +2139,6 @@ namespace Modulus
 			{
 				currentStatus.RunState = RunState.RunComplete;
 				currentStatus.RunError = -1;
-				bool initialized = instrumentClient.Initialized;
 				ErrorStatus(e);
 			}
 		}

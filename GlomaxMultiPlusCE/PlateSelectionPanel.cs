@@ -141,7 +141,6 @@ namespace Modulus
 					if (dialogFrm.DialogResult == DialogResult.OK)
 					{
 						protocol.Kinetics = false;
-						protocol.Kinetics = false;
 					}
 					else
 					{

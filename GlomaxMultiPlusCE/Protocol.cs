@@ -778,7 +778,7 @@ namespace Modulus
 				moddedValue[0] = valuesArray[0];
 				for(int i = 1; i < valuesArray.Length; i++)
 				{
-					moddedValue[i] = this.CalculateScanningODValue((float)valuesArray[i], runIndex, mapIndex);
+					moddedValue[i] = this.CalculateScanningODValue(valuesArray[i], runIndex, mapIndex);
 				}
 				return this.GetAverageValue(moddedValue);
 			}

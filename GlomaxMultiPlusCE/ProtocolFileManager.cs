@@ -137,7 +137,7 @@ namespace Modulus
         public bool TestResultFileLimit()
         {
             UIManager ui = UIManager.Instance();
-            FilePad resultspad = (FilePad)ui.ResultsFilePad;
+            FilePad resultspad = ui.ResultsFilePad;
             FileInfo[] files = resultspad.GetDateSortedFiles();
             
             if (files.Length >= maxDataFiles)
@@ -177,8 +177,6 @@ namespace Modulus
         {
             protocolInfo.Category = ProtocolCat.Factory;
             DirectoryInfo directory = GetProtocolDirectory(protocolInfo);
-            
-            FileInfo[] files = GetFiles(directory);
 
             protocolInfo.Name = "Protocol";
             try

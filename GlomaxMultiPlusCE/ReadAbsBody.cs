@@ -74,7 +74,7 @@ namespace Modulus
             cmdWaves = new PlainButton(waveslocation, "Wave1.png", "Wave2.png", "", new System.EventHandler(cmdWaves_Action));
             cmdWaves.Momentary = false;
             cmdWaves.Notify = true;
-            this.Controls.Add((Control)cmdWaves);
+            this.Controls.Add(cmdWaves);
             cmdWaves.BringToFront();
         }
 
@@ -235,7 +235,6 @@ namespace Modulus
 			// set ourselves up
 			int delta = int.MaxValue;
 			int reqInt = int.Parse(wavelength);
-			int foundIndex;
 
 			// loop thru the protocol and check the wavelength
 			// return as soon as a found value is found (as it's the closest match)
@@ -254,8 +253,7 @@ namespace Modulus
 				int newDelta = System.Math.Abs(tempInt - reqInt);
 				if (newDelta > delta)
 				{
-					foundIndex = i - 1;
-					return foundIndex;
+					return i - 1;
 				}
 
 				delta = newDelta;

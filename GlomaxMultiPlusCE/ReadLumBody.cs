@@ -181,7 +181,7 @@ namespace Modulus
             UIManager ui = UIManager.Instance();
             Protocol prot = ui.CurrentProtocol;
             int readIndex = ((UIControls.NumberSettingControl)sender).ButtonIndex;
-            prot.SetIntegrationTime((InjectorID)readIndex, (float)((UIControls.NumberSettingControl)sender).CurrentValue);
+            prot.SetIntegrationTime((InjectorID)readIndex, ((UIControls.NumberSettingControl)sender).CurrentValue);
             ui.IntegrationLimitMessage(le);
             (Parent as ReadTabPanel).UpdateTotals();
         }

@@ -93,7 +93,7 @@ namespace Modulus
                         RunWizard.Protocol.SetVolume(readingID, (int)cmdSetting.CurrentValue);
                         break;
                     case (int)settingType.delay:
-                        RunWizard.Protocol.SetDelay(readingID, (float)cmdSetting.CurrentValue);
+                        RunWizard.Protocol.SetDelay(readingID, cmdSetting.CurrentValue);
                         break;
                     case (int)settingType.integration:
                         SaveReading(readingID);
@@ -189,9 +189,9 @@ namespace Modulus
                         cmdSetting.PreLabel = Guide.Resources.GetString("delay");
                         cmdSetting.PostLabel = Guide.Resources.GetString("seconds");
                         cmdSetting.ButtonIndex = (int)settingType.delay;
-                        cmdSetting.MinValue = (float)0.5;
+                        cmdSetting.MinValue = 0.5f;
                         cmdSetting.MaxValue = 1000;
-                        cmdSetting.StepValue = (float)0.1;
+                        cmdSetting.StepValue = 0.1f;
                         cmdSetting.Editing = true;
                         cmdSetting.CurrentValue = RunWizard.Protocol.GetDelay(ShownInjector());
                         break;
@@ -210,9 +210,9 @@ namespace Modulus
 			cmdSetting.PreLabel = Guide.Resources.GetString("integration");
 			cmdSetting.PostLabel = Guide.Resources.GetString("seconds");
 			cmdSetting.ButtonIndex = (int)settingType.integration;
-			cmdSetting.MinValue = (float)0.1;
+			cmdSetting.MinValue = 0.1f;
 			cmdSetting.MaxValue = 10;
-			cmdSetting.StepValue = (float)0.1;
+			cmdSetting.StepValue = 0.1f;
 			cmdSetting.Editing = true;
 			cmdSetting.CurrentValue = RunWizard.Protocol.GetIntegrationTime(ShownInjector());
 		}

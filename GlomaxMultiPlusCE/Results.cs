@@ -78,7 +78,6 @@ namespace Modulus
             {
                 UI.ProtocolFiles.SaveData ( resultsProtocol, Instrument.Status.ResultsFilename  ) ;
                 UI.ProtocolFiles.SaveFlashData(resultsProtocol, Instrument.Status.ResultsFilename);
-                var protocolAdded = Instrument.CurrentStatus.AddProtocol;
              }
             catch (Exception e)
             {              

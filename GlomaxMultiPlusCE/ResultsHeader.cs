@@ -211,7 +211,7 @@ namespace Modulus
         {
             UIManager uiManager = UIManager.Instance();
 
-            string protocolFileName = ((FilePad)uiManager.ResultsFilePad).SelectedProtocol;
+            string protocolFileName = uiManager.ResultsFilePad.SelectedProtocol;
 
             ((ResultsTabPanel)Parent).DisplayResult(protocolFileName);
 

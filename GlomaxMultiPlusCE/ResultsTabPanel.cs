@@ -142,8 +142,7 @@ namespace Modulus {
         }
 
         public void UpdateFullBtn() {
-            int plateColumn = 12;
-            plateColumn = resultPanel.PlateColumns(resultPanel.RunIndex);
+            int plateColumn = resultPanel.PlateColumns(resultPanel.RunIndex);
 
             if ((displayProtocol != null && displayProtocol.getMultiplexKinetics(resultPanel.RunIndex)) ||
                 (displayProtocol != null && plateColumn == 3) ||
@@ -192,7 +191,7 @@ namespace Modulus {
         public void DisplayFirstFile() {
             HelpKey = Help.Keys.ResultsDisplay;
             UIManager uiManager = UIManager.Instance();
-            dataFiles = ((FilePad) uiManager.ResultsFilePad).GetDateSortedFiles();
+            dataFiles = uiManager.ResultsFilePad.GetDateSortedFiles();
             if (dataFiles.Length > 0) {
                 Instrument.CurrentStatus.AddProtocolFileName = dataFiles[0].Name.Substring(0,
                                                                                                   dataFiles[0].Name.Length -
@@ -349,7 +348,7 @@ namespace Modulus {
 
         public void DisplayResult(string resultName) {
             UIManager uiManager = UIManager.Instance();
-            dataFiles = ((FilePad) uiManager.ResultsFilePad).GetDateSortedFiles();
+            dataFiles = uiManager.ResultsFilePad.GetDateSortedFiles();
             for (int ix = 0; ix < dataFiles.Length; ix++) {
                 if (Path.GetFileNameWithoutExtension(dataFiles[ix].Name) == resultName) {
                     ReadDataFile(ix);

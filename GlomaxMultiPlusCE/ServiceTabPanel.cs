@@ -196,7 +196,7 @@ namespace Modulus
 		private void CreateTargetTempButton()
 		{
 			UIManager uim = UIManager.Instance();
-			cmdTargetTemp = new UIControls.NumberSettingControl((UIControls.EditPad)uim.NumPad, new System.Drawing.Point(this.cmdHeater.Left + 180, cmdHeater.Top), "", "°C");
+			cmdTargetTemp = new UIControls.NumberSettingControl(uim.NumPad, new System.Drawing.Point(this.cmdHeater.Left + 180, cmdHeater.Top), "", "°C");
 
 			cmdTargetTemp.EditedAction += new UIControls.SettingControl.EditedEventHandler(cmdTargetTemp_Action);
 
@@ -257,7 +257,7 @@ namespace Modulus
 
 				// Reference UIManager.ResultsFilePad to get the DateSortedFiles array
 				UIManager uim = UIManager.Instance();
-				resultsTab.dataFiles = ((UIControls.FilePad)uim.ResultsFilePad).GetDateSortedFiles();
+				resultsTab.dataFiles = uim.ResultsFilePad.GetDateSortedFiles();
 
 				// call CopyResults() to execute the transfer
 				resultsTab.CopyResults();
@@ -603,7 +603,7 @@ namespace Modulus
 			portLabel.Font = new Font("Tahoma", 14, FontStyle.Regular);
 			portLabel.BackColor = subPanelBackColor;
 			portLabel.Size = new Size(156, 23);
-			portLabel.Location = new Point((int)portComboBox.Right, (int)portComboBox.Top);
+			portLabel.Location = new Point(portComboBox.Right, portComboBox.Top);
 			portLabel.Text = "Instrument Port";
 			portLabel.TextAlign = System.Drawing.ContentAlignment.TopRight;
 			Controls.Add(portLabel);
@@ -669,7 +669,7 @@ namespace Modulus
 		{
 			base.OnPaintBackground(e);
 			e.Graphics.DrawImage(subPanelArt, panelGap, panelTop);
-			e.Graphics.DrawImage(subPanelArt, 630 - (int)subPanelArt.Width, panelTop);
+			e.Graphics.DrawImage(subPanelArt, 630 - subPanelArt.Width, panelTop);
 		}
 
 		private void ServiceTabPanel_MouseDown(object sender, MouseEventArgs e)

@@ -64,7 +64,7 @@ namespace Modulus
             cmdShakingTime.MaxValue = 120.0f;
             cmdShakingTime.StepValue = 0.1f;
             cmdShakingTime.CurrentValue = 30;
-            Controls.Add((Control)cmdShakingTime);
+            Controls.Add(cmdShakingTime);
             
             //Intensity
             topString = "Intensity";

@@ -597,7 +597,7 @@ namespace Modulus
 			if ( (int)countdown.TotalMinutes > 0)
 				timeString = ((int)countdown.TotalMinutes).ToString() + ":";
 
-			string remainingString = timeString + ((int)countdown.Seconds).ToString( "00" );
+			string remainingString = timeString + countdown.Seconds.ToString( "00" );
 			ClearHeadMessageLine(MessageLine.bottom);
 			DrawTimeRem(remainingString);
 

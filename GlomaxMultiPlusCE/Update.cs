@@ -93,7 +93,6 @@ namespace Modulus
 		{
 			try
 			{
-				string configPath = ConfigSettings.ConfigPath;
 				FileInfo[] usbLDFFiles = GetUSBLDFFiles();
 				FileInfo[] ldfFiles = GetLDFFiles();
 				FileStream usbFile = usbLDFFiles[0].OpenRead();
@@ -122,7 +121,6 @@ namespace Modulus
 
 		private void cmdUpdate_Action(object sender, EventArgs e)
 		{
-			UIManager uIManager = UIManager.Instance();
 			if (updateDialog.DialogResult != DialogResult.OK)
 			{
 				TestInstaller();
@@ -181,8 +179,8 @@ namespace Modulus
 
 		private void NoInstaller()
 		{
-			UIManager uIManager = UIManager.Instance();
-			uIManager.MessageDialog(dialogTitle, "Installer file not found", MessageBoxIcon.Exclamation);
+			UIManager ui = UIManager.Instance();
+			ui.MessageDialog(dialogTitle, "Installer file not found", MessageBoxIcon.Exclamation);
 		}
 
 		private void InstallerOptions(FileInfo installer)
@@ -191,7 +189,6 @@ namespace Modulus
 			if (NewerVersion(installerVersion) || userUpdate)
 			{
                 string text = "Install software version " + installerVersion + "?";
-				UIManager uIManager = UIManager.Instance();
 				updateDialog = new DialogFrm();
                 updateDialog.Show(dialogTitle, text, -1, DialogButtons.OKCancel, cmdInstall_Action);
 			}
@@ -200,8 +197,7 @@ namespace Modulus
 		private bool NewerVersion(Version newVersion)
 		{
 			Version version = new Version(VersionInfo.AssemblyVersion);
-			bool result = newVersion > version;
-			return result;
+			return newVersion > version;
 		}
 
 		private Version GetInstallerVersion(FileInfo installer)
@@ -212,7 +208,6 @@ namespace Modulus
 
 		private void cmdInstall_Action(object sender, EventArgs e)
 		{
-			UIManager uIManager = UIManager.Instance();
 			switch (updateDialog.DialogResult)
 			{
 			case DialogResult.OK:
